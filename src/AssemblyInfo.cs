@@ -1,0 +1,7 @@
+using System.Runtime.CompilerServices;
+using System.Windows;
+
+[assembly: ThemeInfo(
+     ResourceDictionaryLocation.None,
+     ResourceDictionaryLocation.SourceAssembly
+)]

@@ -1,0 +1,39 @@
+namespace WindowsFirewallControl {
+    public class ImageExtractor : System.Windows.Markup.MarkupExtension, System.Windows.Data.IValueConverter {
+        private static ImageExtractor m_ImageExtractor;
+        public override object ProvideValue(System.IServiceProvider serviceProvider) {
+            return m_ImageExtractor ?? (m_ImageExtractor = new ImageExtractor());
+        }
+        public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture) {
+            RuleData ruleData = value as RuleData;
+            if (ruleData != null) {
+                try {
+                    if (ruleData.ApplicationName != null && ruleData.ApplicationName.ToLower() != "system") {
+                        using (System.Drawing.Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(ruleData.ApplicationName)) {
+                            if (icon != null) {
+                                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(icon.ToBitmap().GetHbitmap(), System.IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                            }
+                        }
+                    }
+                } catch {
+                }
+            }
+            {
+                System.Drawing.Icon fallbackIcon = System.Drawing.Icon.ExtractAssociatedIcon( "C:\\Windows\\System32\\svchost.exe");
+                try {
+                    if (fallbackIcon != null) {
+                        return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(fallbackIcon.ToBitmap().GetHbitmap(), System.IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    }
+                } finally {
+                    if (fallbackIcon != null) {
+                        ((System.IDisposable) fallbackIcon).Dispose();
+                    }
+                }
+                return null;
+            }
+        }
+        public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture) {
+            return value;
+        }
+    }
+}

@@ -1,0 +1,181 @@
+namespace WindowsFirewallControl.Model {
+    /// <summary>
+    /// View model for the protection profile tab. It mirrors Manager.Instance.Profile as four
+    /// exclusive flags and holds the timed restore settings.
+    /// </summary>
+    public class TabProfiles : TabBase {
+        private bool m_IsHigh;
+        private bool m_IsMedium;
+        private bool m_IsLow;
+        private bool m_IsDisabled;
+        private bool m_IsRestoreActive;
+        private int m_RestoreProfile;
+        private int m_RestoreTimeout;
+
+        public TabProfiles() {
+            TabImage = 10;
+            TabName = Utils.Lang.Items["100"];
+            GetProfile();
+            IsAvailable = Manager.Instance.IsAvailable;
+            m_IsRestoreActive = Manager.Instance.IsRestoreActive;
+            m_RestoreTimeout = Manager.Instance.RestoreTimeout;
+            // The restore profile is stored as an index 0..3 in the order High, Medium, Low,
+            // Disabled. NotSet leaves the index at 0, which RestoreProfile maps to High.
+            switch (Manager.Instance.RestoreProfile) {
+            case Proxy.Profile.High:
+                m_RestoreProfile = 0;
+                break;
+            case Proxy.Profile.Medium:
+                m_RestoreProfile = 1;
+                break;
+            case Proxy.Profile.Low:
+                m_RestoreProfile = 2;
+                break;
+            case Proxy.Profile.Disabled:
+                m_RestoreProfile = 3;
+                break;
+            }
+        }
+
+        /// <summary>
+        /// Each setter writes the profile to Manager only when set to true. A false write only
+        /// clears this flag, and no change is raised here.
+        /// </summary>
+        public bool IsHigh
+        {
+            get { return m_IsHigh; }
+            set
+            {
+                m_IsHigh = value;
+                if (m_IsHigh)
+                    Manager.Instance.Profile = Proxy.Profile.High;
+            }
+        }
+
+        public bool IsMedium
+        {
+            get { return m_IsMedium; }
+            set
+            {
+                m_IsMedium = value;
+                if (m_IsMedium)
+                    Manager.Instance.Profile = Proxy.Profile.Medium;
+            }
+        }
+
+        public bool IsLow
+        {
+            get { return m_IsLow; }
+            set
+            {
+                m_IsLow = value;
+                if (m_IsLow)
+                    Manager.Instance.Profile = Proxy.Profile.Low;
+            }
+        }
+
+        public bool IsDisabled
+        {
+            get { return m_IsDisabled; }
+            set
+            {
+                m_IsDisabled = value;
+                if (m_IsDisabled)
+                    Manager.Instance.Profile = Proxy.Profile.Disabled;
+            }
+        }
+
+        public bool IsRestoreActive
+        {
+            get { return m_IsRestoreActive; }
+            set
+            {
+                // Leaving early on an unchanged value avoids a second proxy call and a second
+                // change event.
+                if (m_IsRestoreActive == value) return;
+                m_IsRestoreActive = value;
+                Manager.Instance.IsRestoreActive = m_IsRestoreActive;
+                Manager.Instance.Proxy.SetRestoreActive(m_IsRestoreActive);
+                OnPropertyChanged("IsRestoreActive");
+            }
+        }
+
+        /// <summary>
+        /// The index must use the same 0..3 order as the constructor. Any other value is stored but
+        /// leaves Manager.RestoreProfile as it was, and that unchanged value is still sent to the
+        /// proxy.
+        /// </summary>
+        public int RestoreProfile
+        {
+            get { return m_RestoreProfile; }
+            set
+            {
+                m_RestoreProfile = value;
+                switch (m_RestoreProfile) {
+                case 0:
+                    Manager.Instance.RestoreProfile = Proxy.Profile.High;
+                    break;
+                case 1:
+                    Manager.Instance.RestoreProfile = Proxy.Profile.Medium;
+                    break;
+                case 2:
+                    Manager.Instance.RestoreProfile = Proxy.Profile.Low;
+                    break;
+                case 3:
+                    Manager.Instance.RestoreProfile = Proxy.Profile.Disabled;
+                    break;
+                }
+                Manager.Instance.Proxy.SetRestoreProfile(Manager.Instance.RestoreProfile);
+                OnPropertyChanged("RestoreProfile");
+            }
+        }
+
+        public int RestoreTimeout
+        {
+            get { return m_RestoreTimeout; }
+            set
+            {
+                if (m_RestoreTimeout == value) return;
+                m_RestoreTimeout = value;
+                Manager.Instance.RestoreTimeout = m_RestoreTimeout;
+                Manager.Instance.Proxy.SetRestoreTimeout(m_RestoreTimeout);
+                OnPropertyChanged("RestoreTimeout");
+            }
+        }
+
+        /// <summary>
+        /// Sets the backing fields directly, so Manager.Profile is not written back. NotSet leaves
+        /// all four flags as they were.
+        /// </summary>
+        public void GetProfile() {
+            switch (Manager.Instance.Profile) {
+            case Proxy.Profile.High:
+                m_IsHigh = true;
+                m_IsMedium = false;
+                m_IsLow = false;
+                m_IsDisabled = false;
+                break;
+            case Proxy.Profile.Medium:
+                m_IsHigh = false;
+                m_IsMedium = true;
+                m_IsLow = false;
+                m_IsDisabled = false;
+                break;
+            case Proxy.Profile.Low:
+                m_IsHigh = false;
+                m_IsMedium = false;
+                m_IsLow = true;
+                m_IsDisabled = false;
+                break;
+            case Proxy.Profile.Disabled:
+                m_IsHigh = false;
+                m_IsMedium = false;
+                m_IsLow = false;
+                m_IsDisabled = true;
+                break;
+            }
+            // The empty name asks bindings to refresh every property at once.
+            OnPropertyChanged(string.Empty);
+        }
+    }
+}

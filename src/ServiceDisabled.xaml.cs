@@ -1,0 +1,126 @@
+using System;
+using System.Management;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
+using System.Windows.Interop;
+
+namespace WindowsFirewallControl
+{
+    /// <summary>
+    /// Interaction logic for ServiceDisabled.xaml
+    /// </summary>
+    public partial class ServiceDisabled: WindowBase
+    {
+        private string _serviceName = string.Empty;
+
+        [DllImport("user32.dll", CharSet = CharSet.Auto)]
+        public static extern IntPtr DefWindowProc(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // If adding the hook fails, the dialog still works but cannot be dragged by its
+            // borders.
+            try
+            {
+                // Window Handle #1
+                var _window1Handle = new WindowInteropHelper(this).Handle;
+                // The handle exists only once the window has been created, which is why the hook
+                // is added on Loaded.
+                var _window1Source = HwndSource.FromHwnd(_window1Handle);
+                _window1Source.AddHook(Window1WndProc);
+            }
+            catch
+            {
+                // Intentionally left blank
+            }
+
+        }
+
+        private IntPtr Window1WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if(msg == 0x84) //0x0084 = WM_NCHITTEST - Mouse Capture Test
+            {
+                // Every hit test is answered here, so WPF does not process it further; codes
+                // outside 10 to 17 are returned unchanged.
+                handled = true;
+
+                // Windows mouse hit detection near borders of a window.
+                var result = DefWindowProc(hwnd, msg, wParam, lParam).ToInt32();
+                // Border hit codes are reported as the caption, so dragging any edge or corner
+                // moves the window instead of resizing it.
+                if (10 <= result && result <= 17)     // = HTLEFT...HTBOTTOMRIGHT
+                    result = 18; // = HTCAPTION
+
+                return new IntPtr(result);
+            }
+
+            return IntPtr.Zero;
+        }
+
+        public ServiceDisabled(string serviceName)
+        {
+            InitializeComponent();
+
+            Loaded += new RoutedEventHandler(OnLoaded);
+
+            _serviceName = serviceName;
+
+            TextBox1.Text = serviceName;
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if(e.Key == Key.Return)
+            {
+                OnEnable(null, e);
+            }
+
+            if(e.Key == Key.Escape)
+            {
+                OnCancel(null, e);
+            }
+
+            base.OnKeyDown(e);
+        }
+
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            Loaded -= new RoutedEventHandler(OnLoaded);
+
+            base.OnClosing(e);
+        }
+
+        private void OnEnable(object sender, RoutedEventArgs e)
+        {
+            // Blocks a second click from starting another request while one is running.
+            Button1.IsEnabled = false;
+
+            var _worker = new BackgroundWorker();
+
+            _worker.DoWork += new DoWorkEventHandler(m_worker_DoWork);
+            _worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(m_worker_RunWorkerCompleted);
+
+            _worker.RunWorkerAsync();
+        }
+
+        private void OnCancel(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void m_worker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            Manager.Instance.Proxy.EnableService(_serviceName);
+        }
+
+        private void m_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            // Runs on the UI thread after the worker has finished or thrown, so closing the window
+            // here is allowed.
+            Close();
+        }
+    }
+}

@@ -1,0 +1,202 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.ComponentModel;
+using System.Diagnostics.CodeAnalysis;
+using System.Windows;
+using System.Windows.Automation;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Ink;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media.Animation;
+using System.Windows.Media.Effects;
+using System.Windows.Threading;
+using WindowsFirewallControl.Helpers;
+using WindowsFirewallControl.Services;
+using WindowsFirewallControl.Utils;
+
+#nullable disable
+namespace WindowsFirewallControl.Views
+{
+  public class LockDialog : DialogBase, IDataErrorInfo, IComponentConnector
+  {
+    private bool m_FirstTyped;
+    private string m_Password = string.Empty;
+    private bool m_ShowPassword;
+    internal TextBlock TextBlock1;
+    internal PasswordBox PasswordBox1;
+    internal TextBox TextBox1;
+    internal Button Button1;
+    private bool _contentLoaded;
+
+    public LockDialog()
+    {
+      this.InitializeComponent();
+      this.PasswordBox1.Focus();
+      if (!Manager.Instance.IsAvailable)
+      {
+        this.Button1.Content = (object) TranslationService.GetValue("033");
+        this.TextBlock1.Text = TranslationService.GetValue("036");
+      }
+    }
+
+    public string Password
+    {
+      get => this.m_Password;
+      set
+      {
+        this.m_FirstTyped = true;
+        this.m_Password = value;
+        this.OnPropertyChanged(nameof (Password));
+      }
+    }
+
+    public bool ShowPassword
+    {
+      get => this.m_ShowPassword;
+      set
+      {
+        this.m_ShowPassword = value;
+        if (this.m_ShowPassword)
+        {
+          this.PasswordBox1.Visibility = Visibility.Collapsed;
+          this.TextBox1.Visibility = Visibility.Visible;
+          this.TextBox1.Focus();
+          this.TextBox1.SelectionStart = this.TextBox1.Text.Length;
+        }
+        else
+        {
+          this.PasswordBox1.Visibility = Visibility.Visible;
+          this.TextBox1.Visibility = Visibility.Collapsed;
+          LockDialog.SetSelection(this.PasswordBox1, this.Password.Length, 0);
+          this.PasswordBox1.Focus();
+        }
+        this.OnPropertyChanged(nameof (ShowPassword));
+      }
+    }
+
+    private void LockClick(object sender, RoutedEventArgs e)
+    {
+      if (!string.IsNullOrWhiteSpace(this.Password))
+      {
+        if (Manager.Instance.IsAvailable)
+        {
+          if (!Manager.Instance.ProxyClient.SetLockMode(SecureStringService.HashSecureString(SecureStringService.StringToSecureString(this.Password)), true))
+            return;
+          Manager.Instance.IsAvailable = false;
+          Manager.Instance.SetCurrentIcon(Manager.Instance.Profile);
+          this.Close();
+        }
+        else
+        {
+          if (!Manager.Instance.ProxyClient.SetLockMode(SecureStringService.HashSecureString(SecureStringService.StringToSecureString(this.Password)), false))
+          {
+            this.Password = string.Empty;
+            if (this.ShowPassword)
+            {
+              this.TextBox1.Focus();
+              return;
+            }
+            this.PasswordBox1.Focus();
+            return;
+          }
+          Manager.Instance.IsAvailable = true;
+          Manager.Instance.SetCurrentIcon(Manager.Instance.Profile);
+          this.Close();
+        }
+      }
+      else
+      {
+        this.m_FirstTyped = true;
+        this.OnPropertyChanged(nameof (Password));
+        if (this.ShowPassword)
+          this.TextBox1.Focus();
+        else
+          this.PasswordBox1.Focus();
+      }
+    }
+
+    private void CancelClick(object sender, RoutedEventArgs e) => this.Close();
+
+    private static void SetSelection(PasswordBox passwordBox, int start, int length)
+    {
+      passwordBox.GetType().GetMethod("Select", BindingFlags.Instance | BindingFlags.NonPublic).Invoke((object) passwordBox, new object[2]
+      {
+        (object) start,
+        (object) length
+      });
+    }
+
+    protected override void OnKeyDown(KeyEventArgs e)
+    {
+      if (e.Key == Key.U && Keyboard.IsKeyDown(Key.RightAlt) && (Keyboard.IsKeyDown(Key.RightCtrl) && Keyboard.IsKeyDown(Key.RightShift)) && !Manager.Instance.IsAvailable)
+      {
+        Manager.Instance.ProxyClient.SetLockMode(Utils.Version.Info, true);
+        this.Close();
+      }
+      if (e.Key == Key.F1)
+        Manager.Instance.OpenHelpFile(new int?(12));
+      base.OnKeyDown(e);
+    }
+
+    public string Error => (string) null;
+
+    public string this[string propertyName]
+    {
+      get
+      {
+        return propertyName == "Password" && this.m_FirstTyped && string.IsNullOrWhiteSpace(this.Password) ? TranslationService.GetValue("037") : (string) null;
+      }
+    }
+
+    [DebuggerNonUserCode]
+    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    public void InitializeComponent()
+    {
+      if (this._contentLoaded)
+        return;
+      this._contentLoaded = true;
+      Application.LoadComponent((object) this, new Uri("/wfc;component/views/lockdialog.xaml", UriKind.Relative));
+    }
+
+    [DebuggerNonUserCode]
+    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    internal Delegate _CreateDelegate(System.Type delegateType, string handler)
+    {
+      return Delegate.CreateDelegate(delegateType, (object) this, handler);
+    }
+
+    [DebuggerNonUserCode]
+    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    void IComponentConnector.Connect(int connectionId, object target)
+    {
+      switch (connectionId)
+      {
+        case 1:
+          this.TextBlock1 = (TextBlock) target;
+          break;
+        case 2:
+          this.PasswordBox1 = (PasswordBox) target;
+          break;
+        case 3:
+          this.TextBox1 = (TextBox) target;
+          break;
+        case 4:
+          this.Button1 = (Button) target;
+          this.Button1.Click += new RoutedEventHandler(this.LockClick);
+          break;
+        case 5:
+          ((Button) target).Click += new RoutedEventHandler(this.CancelClick);
+          break;
+        default:
+          this._contentLoaded = true;
+          break;
+      }
+    }
+  }
+}
