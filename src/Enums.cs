@@ -1,14 +1,8 @@
 using System.ServiceModel;
+using WindowsFirewallControl.Data;
 
 namespace WindowsFirewallControl
 {
-    public enum DialogAction
-    {
-        Import,
-        Restore,
-        NotActivated
-    }
-
     public interface IProxyCallback
     {
         /// <summary>
@@ -17,6 +11,25 @@ namespace WindowsFirewallControl
         /// </summary>
         [OperationContract (IsOneWay = true)]
         void NotificationCallback (RuleData ruleData);        
+
+        /// <summary>
+        /// One-way. The service raises it after its rules changed (0) or its connection log
+        /// changed (1), whoever changed them; the client hands it on as ProxyClient.CallbackRefresh.
+        /// </summary>
+        [OperationContract (IsOneWay = true)]
+        void RefreshCallback (int input);
+    }
+}
+
+// The oldest version's enums. The program uses WindowsFirewallControl.Enums and .Proxy; these
+// stay for the oldest windows, whose names the newer enums lack.
+namespace WindowsFirewallControl.Legacy
+{
+    public enum DialogAction
+    {
+        Import,
+        Restore,
+        NotActivated
     }
 
     public enum Location

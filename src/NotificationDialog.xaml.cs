@@ -1,4 +1,5 @@
 using System;
+using WindowsFirewallControl.Utils;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;

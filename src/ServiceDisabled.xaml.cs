@@ -1,4 +1,5 @@
 using System;
+using WindowsFirewallControl.Utils;
 using System.Management;
 using System.Windows;
 using System.Windows.Controls;

@@ -168,6 +168,28 @@ namespace WindowsFirewallControl.Annotations {
         WithMembers = Itself | Members
     }
 
+    /// <summary>
+    /// Marks a symbol that is used implicitly (by reflection or binding), so it is not reported
+    /// as unused.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = false, Inherited = true)]
+    public sealed class UsedImplicitlyAttribute : Attribute {
+    }
+
+    /// <summary>
+    /// Marks an attribute whose targets count as used implicitly.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.GenericParameter, AllowMultiple = false, Inherited = true)]
+    public sealed class MeansImplicitUseAttribute : Attribute {
+    }
+
+    /// <summary>
+    /// Marks a parameter or member that holds a path to a file or folder.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.Method | AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
+    public class PathReferenceAttribute : Attribute {
+    }
+
     #region ASP.NET MVC attributes
 
     /// <summary>

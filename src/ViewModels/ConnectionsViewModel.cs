@@ -353,6 +353,8 @@ namespace WindowsFirewallControl.ViewModels
         }
         private DelegateCommand<object> m_ClearSearchTextCommand;
 
+        public bool AutoLoad { get; set; }
+
         public int LogConnections { get; set; }
 
         public int LogDirection { get; set; }

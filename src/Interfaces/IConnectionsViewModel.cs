@@ -7,7 +7,7 @@ namespace WindowsFirewallControl.Interfaces
     /// <summary>
     /// State and commands behind the connections panel.
     /// </summary>
-    public interface IConnectionsPanelViewModel
+    public interface IConnectionsViewModel
     {
         bool AutoLoad { get; set; }
 
@@ -30,7 +30,7 @@ namespace WindowsFirewallControl.Interfaces
         /// </summary>
         List<RuleData> SelectedItems { get; set; }
 
-        void ExecuteCustomizeRuleCommand();
+        void ExecuteCustomizeRuleCommand(string action);
 
         void Refresh();
 
@@ -43,6 +43,6 @@ namespace WindowsFirewallControl.Interfaces
         /// <summary>
         /// Lets the view model call back into its view.
         /// </summary>
-        IConnectionsPanelView View { get; set; }
+        IConnectionsView ConnectionsView { get; set; }
     }
 }

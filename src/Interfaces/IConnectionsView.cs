@@ -3,7 +3,7 @@ namespace WindowsFirewallControl.Interfaces
     /// <summary>
     /// View side of the connections panel.
     /// </summary>
-    public interface IConnectionsPanelView
+    public interface IConnectionsView
     {
         /// <summary>
         /// Copy selected cell or row to the clipboard
