@@ -1,0 +1,180 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Security.Cryptography;
+using System.Windows;
+using System.Windows.Media;
+using WindowsFirewallControl.Common;
+using WindowsFirewallControl.Enums;
+using WindowsFirewallControl.Services;
+
+namespace WindowsFirewallControl
+{
+    /// <summary>
+    /// The program's hub: the window manager, the service client, the tray icon and the settings
+    /// state. The state is read from the service once connected, and every change is saved
+    /// through the service.
+    /// </summary>
+    internal class Manager
+    {
+        private static Manager m_Instance;
+        private Profile m_Profile = Profile.NotSet;
+        private NotificationLevel m_NotificationLevel;
+        private Log m_Log;
+        private RuleDirection m_Direction;
+        private Location m_Location;
+        // Kept as text, so the class loads where WPF does not (the tests run under Mono).
+        private string m_Color = "#FF3C78B4";
+
+        internal static Manager Instance => m_Instance ?? (m_Instance = new Manager());
+
+        internal ViewManager ViewManager { get; } = new ViewManager();
+
+        internal ProxyClient ProxyClient { get; set; } = new ProxyClient();
+
+        internal System.Windows.Forms.NotifyIcon NotifyIcon { get; set; }
+
+        internal HotKeysService HotKeysService { get; set; }
+
+        /// <summary>
+        /// False while the program is locked.
+        /// </summary>
+        internal bool IsAvailable { get; set; } = true;
+
+        internal bool IsActivated { get; set; }
+
+        /// <summary>
+        /// The answer of the last properties dialog: true when it saved.
+        /// </summary>
+        internal bool Response { get; set; }
+
+        internal Profile Profile
+        {
+            get => m_Profile;
+            set { if (ProxyClient.SetProfile(value)) m_Profile = value; }
+        }
+
+        internal NotificationLevel NotificationLevel
+        {
+            get => m_NotificationLevel;
+            set { if (ProxyClient.SetNotificationLevel(value)) m_NotificationLevel = value; }
+        }
+
+        internal Log Log
+        {
+            get => m_Log;
+            set { if (ProxyClient.SetLog(value)) m_Log = value; }
+        }
+
+        internal RuleDirection Direction
+        {
+            get => m_Direction;
+            set { if (ProxyClient.SetDirection(value)) m_Direction = value; }
+        }
+
+        internal Location Location
+        {
+            get => m_Location;
+            set { if (ProxyClient.SetLocation(value)) m_Location = value; }
+        }
+
+        internal SolidColorBrush Color
+        {
+            get => (SolidColorBrush)new BrushConverter().ConvertFromString(m_Color);
+            set
+            {
+                m_Color = value.ToString();
+                RegistryServices.SetValue(RegValue.UserColor, m_Color);
+            }
+        }
+
+        internal string BackgroundColor => m_Color;
+
+        internal string ForegroundColor => "#FFFFFFFF";
+
+        /// <summary>
+        /// Reads the state the service keeps. False when the service cannot be reached.
+        /// </summary>
+        internal bool Initialize()
+        {
+            if (!ProxyClient.Connect()) return false;
+            m_Profile = ProxyClient.GetProfile();
+            m_NotificationLevel = ProxyClient.GetNotificationLevel();
+            m_Log = ProxyClient.GetLog();
+            m_Direction = ProxyClient.GetDirection();
+            m_Location = ProxyClient.GetLocation();
+            IsActivated = ProxyClient.GetActivationStatus();
+            IsAvailable = ProxyClient.GetLockMode();
+            m_Color = RegistryServices.GetValue(RegValue.UserColor) ?? m_Color;
+            return true;
+        }
+
+        /// <summary>
+        /// Shows the tray icon of the profile: /Icons/10.ico for High up to 40.ico for Disabled.
+        /// </summary>
+        internal void SetCurrentIcon(Profile profile)
+        {
+            if (NotifyIcon == null || profile == Profile.NotSet) return;
+            var uri = new Uri($"pack://application:,,,/Icons/{((int)profile + 1) * 10}.ico");
+            using (var stream = Application.GetResourceStream(uri).Stream)
+                NotifyIcon.Icon = new System.Drawing.Icon(stream);
+            NotifyIcon.Text = App.ApplicationName;
+        }
+
+        /// <summary>
+        /// Opens the help file beside the program at the page given, when the file is there.
+        /// </summary>
+        internal void OpenHelpFile(int? page)
+        {
+            var file = Path.Combine(Path.GetDirectoryName(App.ApplicationLocation) ?? string.Empty, "wfc.chm");
+            if (File.Exists(file))
+                Process.Start("hh.exe", page == null ? file : $"{file}::/{page}.htm");
+        }
+
+        internal void OpenFileLocation(string file)
+        {
+            if (File.Exists(file))
+                Process.Start("explorer.exe", $"/select,\"{file}\"");
+        }
+
+        /// <summary>
+        /// Looks the file's SHA-256 up at the checking site the user chose.
+        /// </summary>
+        internal void CheckFile(string file)
+        {
+            if (!File.Exists(file)) return;
+            string hash;
+            using (var sha = SHA256.Create())
+            using (var stream = File.OpenRead(file))
+                hash = BitConverter.ToString(sha.ComputeHash(stream)).Replace("-", string.Empty);
+            OpenUrl(UrlServices.GetUrlCheckFile(RegistryServices.GetValue(RegValue.UrlCheckFile)), hash);
+        }
+
+        internal void WhoIs(string address)
+        {
+            OpenUrl(UrlServices.GetUrlCheckWhoIs(RegistryServices.GetValue(RegValue.UrlCheckWhoIs)), address);
+        }
+
+        internal void CheckIp(string address)
+        {
+            OpenUrl(UrlServices.GetUrlCheckIp(RegistryServices.GetValue(RegValue.UrlCheckIp)), address);
+        }
+
+        private static void OpenUrl(string url, string value)
+        {
+            if (string.IsNullOrEmpty(value)) return;
+            Process.Start(string.Format(url, value));
+        }
+
+        /// <summary>
+        /// Opens the panel whose saved hot key was pressed.
+        /// </summary>
+        internal void OnHotKeyPressed(object sender, string hotKeyString)
+        {
+            if (hotKeyString == RegistryServices.GetValue(RegValue.HotKeyMainPanel))
+                ViewManager.OpenMainPanel();
+            else if (hotKeyString == RegistryServices.GetValue(RegValue.HotKeyRulesPanel))
+                ViewManager.OpenRulesPanel();
+        }
+    }
+}
