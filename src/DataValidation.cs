@@ -4,6 +4,7 @@ namespace WindowsFirewallControl {
   using System.Linq;
   using System.Net;
   using System.Text.RegularExpressions;
+  using WindowsFirewallControl.Utils;
   /// <summary>
   /// Each Validate method returns null when the input is valid, otherwise the localized message for
   /// the first problem found.

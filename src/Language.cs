@@ -1,3 +1,4 @@
+using WindowsFirewallControl.Utils;
 namespace WindowsFirewallControl {
     public class Language : System.Windows.Markup.MarkupExtension {
         private string ID { get; set; }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Input;
 using System.Windows.Interop;
+using WindowsFirewallControl.Utils;
 
 namespace WindowsFirewallControl.Services;
 

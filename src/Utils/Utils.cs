@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Media;
 using WindowsFirewallControl.Enums;
+using WindowsFirewallControl.MB;
 using WindowsFirewallControl.Services;
 using Thread = System.Threading.Thread;
 
