@@ -30,7 +30,7 @@ namespace WindowsFirewallControl.Views
   using DataGridColumn = System.Windows.Controls.DataGridColumn;
   using Image = System.Windows.Controls.Image;
   using MenuItem = System.Windows.Controls.MenuItem;
-  using MessageBox = Utils.MessageBox;
+  using MessageBox = System.Windows.MessageBox;
 
   #endregion
 
