@@ -728,7 +728,7 @@ namespace WindowsFirewallControl
                         // Disabled port boxes (Any or ICMPv4 selected) are never reported as
                         // invalid.
                         if (!LocalPortsTextBox.IsEnabled) return ret;
-                        ret = DataValidation.ValidatePorts(LocalPorts);
+                        ret = RuleValidation.ValidatePorts(LocalPorts);
                     }
                 }
 
@@ -738,7 +738,7 @@ namespace WindowsFirewallControl
                     {
                         if (string.IsNullOrEmpty(RemotePorts)) return ret;
                         if (!RemotePortsTextBox.IsEnabled) return ret;
-                        ret = DataValidation.ValidatePorts(RemotePorts);
+                        ret = RuleValidation.ValidatePorts(RemotePorts);
                     }
                 }
 
@@ -747,7 +747,7 @@ namespace WindowsFirewallControl
                     if (Expander1.IsExpanded)
                     {
                         if (string.IsNullOrEmpty(RemoteAddresses)) return ret;
-                        ret = DataValidation.ValidateRemoteAddresses(RemoteAddresses);
+                        ret = RuleValidation.ValidateRemoteAddresses(RemoteAddresses);
                     }
                 }
 

@@ -378,7 +378,7 @@ namespace WindowsFirewallControl.Data
                     if (propertyName == "EditRemoteAddresses")
                     {
                         if (String.IsNullOrEmpty(EditRemoteAddresses)) return result;
-                        result = RuleValidation.ValidateIpAddresses(EditRemoteAddresses, false);
+                        result = RuleValidation.ValidateRemoteAddresses(EditRemoteAddresses);
                     }
                 }
 

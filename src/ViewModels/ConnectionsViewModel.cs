@@ -500,7 +500,7 @@ namespace WindowsFirewallControl.ViewModels
                 Protocol = m_SelectedItems[0].Protocol
             };
 
-            Manager.Instance.ViewManager.OpenProperties(ruleData, action);
+            Manager.Instance.ViewManager.OpenProperties(ruleData, ViewPurpose.Customize);
         }
 
         public void ExecuteCustomCommand(string parameter)

@@ -857,7 +857,7 @@ namespace WindowsFirewallControl.ViewModels
                 Protocol = 0x100
             };
 
-            Manager.Instance.ViewManager.OpenProperties(rule, "Create");
+            Manager.Instance.ViewManager.OpenProperties(rule, ViewPurpose.Create);
 
             if (!Manager.Instance.Response) return;
             Manager.Instance.Response = false;
@@ -983,11 +983,11 @@ namespace WindowsFirewallControl.ViewModels
                 };
                 modifyRuleConfirmationDialog.ShowDialog();
                 if (modifyRuleConfirmationDialog.Action)
-                    Manager.Instance.ViewManager.OpenProperties(rule, "");
+                    Manager.Instance.ViewManager.OpenProperties(rule, ViewPurpose.Modify);
             }
             else
             {
-                Manager.Instance.ViewManager.OpenProperties(rule, "");
+                Manager.Instance.ViewManager.OpenProperties(rule, ViewPurpose.Modify);
             }
 
             // Update.
@@ -1098,7 +1098,7 @@ namespace WindowsFirewallControl.ViewModels
                 .Split(',').Distinct().OrderBy(x => x).ToArray();
             Array.Sort(remotePort, (x1, x2) => x1.Length.CompareTo(x2.Length));
             newRule.RemotePorts = !string.IsNullOrEmpty(remotePort.First()) ? string.Join(",", remotePort) : null;
-            Manager.Instance.ViewManager.OpenProperties(newRule, "Merge");
+            Manager.Instance.ViewManager.OpenProperties(newRule, ViewPurpose.Merge);
 
             // MergedRule must be non-null whenever the properties window leaves Response true,
             // because it is dereferenced here.

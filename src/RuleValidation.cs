@@ -9,7 +9,7 @@ namespace WindowsFirewallControl {
   /// Each Validate method returns null when the input is valid, otherwise the localized message for
   /// the first problem found.
   /// </summary>
-  public static class DataValidation {
+  public static class RuleValidation {
     private static readonly List<string> KeywordAddress =
                         new List<string> {"LocalSubnet", "DefaultGateway", "DNS", "DHCP", "WINS"};
     private static readonly List<string> KeywordPorts = new List<string> {"IPHTTPS", "RPC", "RPC-EPMap", "Teredo"};

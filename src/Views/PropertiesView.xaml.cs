@@ -8,16 +8,18 @@ using System.Windows.Input;
 using System.IO;
 using System.Collections.Generic;
 using Microsoft.Win32;
-using WindowsFirewallControl.Proxy;
+using WindowsFirewallControl.Data;
+using WindowsFirewallControl.Enums;
+using WindowsFirewallControl.Services;
 using WindowsFirewallControl.Utils;
-using WindowsFirewallControl.Validations;
+using WindowsFirewallControl.ViewModels;
 
 namespace WindowsFirewallControl.Views {
 
     /// <summary>
-    /// Interaction logic for ModifyRuleView.xaml.
+    /// Interaction logic for PropertiesView.xaml.
     /// </summary>
-    public partial class ModifyRuleView : IDataErrorInfo {
+    public partial class PropertiesView : IDataErrorInfo {
 
         private readonly Collection<string> m_Services = new Collection<string>();
 
@@ -43,7 +45,7 @@ namespace WindowsFirewallControl.Views {
 
         private string m_RemoteAddresses;
 
-        private string m_Protocol;
+        private int m_Protocol;
 
         private string m_Service;
 
@@ -51,27 +53,27 @@ namespace WindowsFirewallControl.Views {
 
         private bool m_IsOverrideRemote;
 
-        private readonly string m_Action = string.Empty;
+        private readonly ViewPurpose m_ViewPurpose;
 
-        public ModifyRuleView(RuleData ruleData, string action = "") {
-            // Set Action (either empty (MOdify Rule) or Create Rule "Allow" or "Block")
-            m_Action = action;
+        public PropertiesView(RuleData ruleData, ViewPurpose viewPurpose) {
+            // Set the purpose: Modify changes the rule; Create, Customize and Merge make a new one
+            m_ViewPurpose = viewPurpose;
 
             // The window is its own binding source. This is set before InitializeComponent so the
             // XAML bindings find it as soon as they are created.
             DataContext = this;
 
             // Set Title
-            if (string.IsNullOrEmpty(action)) {
-                Title = Lang.Items["766"];
+            if (viewPurpose == ViewPurpose.Modify) {
+                Title = TranslationService.GetValue("766");
             } else {
-                // Any non-empty action other than "Allow" gets the block title. ApplyClick copies
-                // the same string into the new rule's Action.
-                Title = action.Equals("Allow") ? Lang.Items["757"] : Lang.Items["758"];
+                // Any action other than Allow gets the block title. The new rule keeps the action
+                // its caller set.
+                Title = ruleData.Action == RuleAction.Allow ? TranslationService.GetValue("757") : TranslationService.GetValue("758");
             }
 
             // Include empty item
-            Services.Add(Lang.Items["780"]);
+            Services.Add(TranslationService.GetValue("780"));
             string predefinedServiceName = null;
             // Include rest of services
             var services = from r in ServiceController.GetServices()
@@ -101,8 +103,8 @@ namespace WindowsFirewallControl.Views {
             // ComboBox is created, so every entry shows up.
             InitializeComponent();
 
-            if (!string.IsNullOrEmpty(m_Action)) {
-                ApplyButton.Content = Lang.Items["778"];
+            if (m_ViewPurpose != ViewPurpose.Modify) {
+                ApplyButton.Content = TranslationService.GetValue("778");
             }
 
 
@@ -113,7 +115,7 @@ namespace WindowsFirewallControl.Views {
             if (predefinedServiceName == null) {
                 // Selecting the empty entry runs ComboServiceNameSelectionChanged. That entry is
                 // not in m_ServiceNames, so Service becomes null.
-                ComboServiceName.SelectedItem = Lang.Items["780"];
+                ComboServiceName.SelectedItem = TranslationService.GetValue("780");
             } else {
                 // Selecting a display name sets Service to the mapped service name through the
                 // handler. The next line and the later assignment from ruleData.ServiceName both
@@ -136,20 +138,20 @@ namespace WindowsFirewallControl.Views {
             Description = ruleData.Description;
 
             // Profiles
-            if (ruleData.Location.Contains("All")) {
-                // A location containing "All" turns on all three profiles. ComputeProfiles maps
-                // three checked boxes back to "All".
+            if (ruleData.Location == int.MaxValue) {
+                // A location of int.MaxValue (all) turns on all three profiles. ComputeProfiles maps
+                // three checked boxes back to int.MaxValue.
                 Checkbox1.IsChecked = true;
                 Checkbox2.IsChecked = true;
                 Checkbox3.IsChecked = true;
             } else {
-                Checkbox1.IsChecked = ruleData.Location.Contains("Domain");
-                Checkbox2.IsChecked = ruleData.Location.Contains("Private");
-                Checkbox3.IsChecked = ruleData.Location.Contains("Public");
+                Checkbox1.IsChecked = (ruleData.Location & 1) != 0;
+                Checkbox2.IsChecked = (ruleData.Location & 2) != 0;
+                Checkbox3.IsChecked = (ruleData.Location & 4) != 0;
             }
 
             // Direction
-            if (ruleData.Direction == "In") {
+            if (ruleData.Direction == RuleDirection.In) {
                 DirectionIn.IsChecked = true;
             } else {
                 DirectionOut.IsChecked = true;
@@ -189,33 +191,33 @@ namespace WindowsFirewallControl.Views {
             // The handler also sets Protocol from the index, overwriting the value assigned just
             // above.
             switch (Protocol) {
-                case "TCP":
+                case 6:
                     ComboProtocol.SelectedIndex = 1;
                     break;
-                case "UDP":
+                case 17:
                     ComboProtocol.SelectedIndex = 2;
                     break;
-                case "ICMPv4":
+                case 1:
                     ComboProtocol.SelectedIndex = 3;
                     ComboLocalPorts.IsEnabled = false;
                     ComboRemotePorts.IsEnabled = false;
                     break;
-                case "ICMPv6":
+                case 58:
                     ComboProtocol.SelectedIndex = 4;
                     ComboLocalPorts.IsEnabled = false;
                     ComboRemotePorts.IsEnabled = false;
                     break;
-                case "IGMP":
+                case 2:
                     ComboProtocol.SelectedIndex = 5;
                     ComboLocalPorts.IsEnabled = false;
                     ComboRemotePorts.IsEnabled = false;
                     break;
-                case "IPv6":
+                case 41:
                     ComboProtocol.SelectedIndex = 6;
                     ComboLocalPorts.IsEnabled = false;
                     ComboRemotePorts.IsEnabled = false;
                     break;
-                case "GRE":
+                case 47:
                     ComboProtocol.SelectedIndex = 7;
                     ComboLocalPorts.IsEnabled = false;
                     ComboRemotePorts.IsEnabled = false;
@@ -264,7 +266,8 @@ namespace WindowsFirewallControl.Views {
         protected override void OnClosing(CancelEventArgs e) {
             // The flag is cleared before the position is saved. Every close path ends here,
             // including Escape, Cancel and Apply.
-            Manager.Instance.IsModifyRuleOpen = false;
+            Manager.Instance.ViewManager.IsPropertiesViewOpen = false;
+            Manager.Instance.ViewManager.PropertiesView = null;
             WindowPlacement.SavePosition(this, RegValue.PlacementProperties);
             base.OnClosing(e);
         }
@@ -381,7 +384,7 @@ namespace WindowsFirewallControl.Views {
             }
         }
 
-        public string Protocol {
+        public int Protocol {
             get {
                 return m_Protocol;
             }
@@ -503,7 +506,7 @@ namespace WindowsFirewallControl.Views {
                 CheckFileExists = true,
                 CheckPathExists = true,
                 Filter = Manager.Instance.FileExtensions,
-                Title = Lang.Items["021"]
+                Title = TranslationService.GetValue("021")
             };
             // ShowDialog returns a nullable bool. Only an explicit true means a file was chosen.
             var result = dlg.ShowDialog();
@@ -530,21 +533,22 @@ namespace WindowsFirewallControl.Views {
             }
             // Direction is taken from the radio button. The constructor always checks one of the
             // two.
-            m_ModifiedRule.Direction = DirectionIn.IsChecked == true ? "In" : "Out";
+            m_ModifiedRule.Direction = DirectionIn.IsChecked == true ? RuleDirection.In : RuleDirection.Out;
             // Service holds the service name, not the display name, or null when the empty entry
             // is selected.
             m_ModifiedRule.ServiceName = Service;
             ComputeProfiles();
             ComputeInterfaceTypes();
-            // An empty action means the existing rule is modified. Otherwise a new rule is created
-            // with this action and handed to the rule list window.
-            if (string.IsNullOrEmpty(m_Action)) {
-                Manager.Instance.Proxy.ModifyRule(m_ModifiedRule);
+            // Modify changes the existing rule. Merge hands the rule to the rules list, which
+            // creates it; Create and Customize create the new rule with its caller's action.
+            if (m_ViewPurpose == ViewPurpose.Modify) {
+                Manager.Instance.ProxyClient.ModifyRule(m_ModifiedRule);
+            } else if (m_ViewPurpose == ViewPurpose.Merge) {
+                ((RulesViewModel)Manager.Instance.ViewManager.RulesPanel.ViewModel).MergedRule = m_ModifiedRule;
             } else {
-                m_ModifiedRule.Action = m_Action;
-                Manager.Instance.Proxy.CreateRule(m_ModifiedRule, false);
-                Manager.Instance.ManageRulesWindow.NewCreatedRuleData = m_ModifiedRule;
+                Manager.Instance.ProxyClient.CreateRule(m_ModifiedRule);
             }
+            Manager.Instance.Response = true;
             Close();
         }
 
@@ -553,25 +557,25 @@ namespace WindowsFirewallControl.Views {
         }
 
         /// <summary>
-        /// This encodes the checked profiles as a location string, for example Domain and Public
-        /// give "Domain, Public". With none checked, Location keeps its earlier value. The preview
+        /// This encodes the checked profiles as location bit flags, for example Domain and Public
+        /// give 5 (1 domain, 2 private, 4 public). With none checked, Location keeps its earlier value. The preview
         /// handlers below stop a click from unchecking the last profile.
         /// </summary>
         private void ComputeProfiles() {
             if (Checkbox1.IsChecked == true && Checkbox2.IsChecked == true && Checkbox3.IsChecked == true) {
-                m_ModifiedRule.Location = "All";
+                m_ModifiedRule.Location = int.MaxValue;
             } else if (Checkbox1.IsChecked == true && Checkbox2.IsChecked == true && Checkbox3.IsChecked == false) {
-                m_ModifiedRule.Location = "Domain, Private";
+                m_ModifiedRule.Location = 3;
             } else if (Checkbox1.IsChecked == true && Checkbox2.IsChecked == false && Checkbox3.IsChecked == true) {
-                m_ModifiedRule.Location = "Domain, Public";
+                m_ModifiedRule.Location = 5;
             } else if (Checkbox1.IsChecked == false && Checkbox2.IsChecked == true && Checkbox3.IsChecked == true) {
-                m_ModifiedRule.Location = "Private, Public";
+                m_ModifiedRule.Location = 6;
             } else if (Checkbox1.IsChecked == true && Checkbox2.IsChecked == false && Checkbox3.IsChecked == false) {
-                m_ModifiedRule.Location = "Domain";
+                m_ModifiedRule.Location = 1;
             } else if (Checkbox1.IsChecked == false && Checkbox2.IsChecked == true && Checkbox3.IsChecked == false) {
-                m_ModifiedRule.Location = "Private";
+                m_ModifiedRule.Location = 2;
             } else if (Checkbox1.IsChecked == false && Checkbox2.IsChecked == false && Checkbox3.IsChecked == true) {
-                m_ModifiedRule.Location = "Public";
+                m_ModifiedRule.Location = 4;
             }
         }
 
@@ -615,28 +619,28 @@ namespace WindowsFirewallControl.Views {
         private void ComboProtocolSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
             switch (ComboProtocol.SelectedIndex) {
                 case 0:
-                    Protocol = "Any";
+                    Protocol = 256;
                     break;
                 case 1:
-                    Protocol = "TCP";
+                    Protocol = 6;
                     break;
                 case 2:
-                    Protocol = "UDP";
+                    Protocol = 17;
                     break;
                 case 3:
-                    Protocol = "ICMPv4";
+                    Protocol = 1;
                     break;
                 case 4:
-                    Protocol = "ICMPv6";
+                    Protocol = 58;
                     break;
                 case 5:
-                    Protocol = "IGMP";
+                    Protocol = 2;
                     break;
                 case 6:
-                    Protocol = "IPv6";
+                    Protocol = 41;
                     break;
                 case 7:
-                    Protocol = "GRE";
+                    Protocol = 47;
                     break;
             }
             // Only TCP and UDP use ports. Any other choice forces both port combos back to "all",
@@ -757,7 +761,7 @@ namespace WindowsFirewallControl.Views {
                 // in any case, is accepted without a file check.
                 if (propertyName == "Program" && ComboApplicationName.SelectedIndex == 1) {
                     if (string.IsNullOrEmpty(Program)) {
-                        result = Lang.Items["021"];
+                        result = TranslationService.GetValue("021");
                     } else if (string.Compare(Program, "system", StringComparison.InvariantCultureIgnoreCase) != 0) {
                         string extension = Path.GetExtension(Program);
                         // A path without an extension gives an empty string, not null. It still
@@ -765,7 +769,7 @@ namespace WindowsFirewallControl.Views {
                         if (extension != null) {
                             string lowerInvariant = extension.ToLowerInvariant();
                             if (!File.Exists(Program)) {
-                                result = Lang.Items["930"];
+                                result = TranslationService.GetValue("930");
                             } else {
                                 // Only these five extensions are accepted, compared in lower case,
                                 // so ".EXE" passes.
@@ -774,30 +778,30 @@ namespace WindowsFirewallControl.Views {
                                 lowerInvariant != ".bin" &&
                                 lowerInvariant != ".setup" &&
                                 lowerInvariant != ".scr") {
-                                    result = string.Format("{0}: *.exe, *.dll, *.bin, *.setup, *.scr", Lang.Items["930"]);
+                                    result = string.Format("{0}: *.exe, *.dll, *.bin, *.setup, *.scr", TranslationService.GetValue("930"));
                                 }
                             }
                         }
                     }
                 }
                 if (propertyName == "RuleName" && string.IsNullOrEmpty(RuleName)) {
-                    result = Lang.Items["920"];
+                    result = TranslationService.GetValue("920");
                 }
                 // Port and address fields are validated only in "specific" mode. An empty value
                 // gives the required-field message, and a non-empty one uses RuleValidation's
                 // result, where null means valid.
                 if (propertyName == "LocalPorts" && ComboLocalPorts.SelectedIndex == 1) {
-                    result = string.IsNullOrEmpty(LocalPorts) ? Lang.Items["929"] : RuleValidation.ValidatePorts(LocalPorts);
+                    result = string.IsNullOrEmpty(LocalPorts) ? TranslationService.GetValue("929") : RuleValidation.ValidatePorts(LocalPorts);
                 }
                 if (propertyName == "RemotePorts" && ComboRemotePorts.SelectedIndex == 1) {
-                    result = string.IsNullOrEmpty(RemotePorts) ? Lang.Items["929"] : RuleValidation.ValidatePorts(RemotePorts);
+                    result = string.IsNullOrEmpty(RemotePorts) ? TranslationService.GetValue("929") : RuleValidation.ValidatePorts(RemotePorts);
                 }
                 // While the override flag is set, the remote addresses are not validated at all.
                 if (propertyName == "RemoteAddresses" && ComboRemoteAddresses.SelectedIndex == 1 && !m_IsOverrideRemote) {
-                    result = string.IsNullOrEmpty(RemoteAddresses) ? Lang.Items["929"] : RuleValidation.ValidateRemoteAddresses(RemoteAddresses);
+                    result = string.IsNullOrEmpty(RemoteAddresses) ? TranslationService.GetValue("929") : RuleValidation.ValidateRemoteAddresses(RemoteAddresses);
                 }
                 if (propertyName == "LocalAddresses" && ComboLocalAddresses.SelectedIndex == 1 && !m_IsOverrideLocal) {
-                    result = string.IsNullOrEmpty(LocalAddresses) ? Lang.Items["929"] : RuleValidation.ValidateRemoteAddresses(LocalAddresses);
+                    result = string.IsNullOrEmpty(LocalAddresses) ? TranslationService.GetValue("929") : RuleValidation.ValidateRemoteAddresses(LocalAddresses);
                 }
                 return result;
             }
