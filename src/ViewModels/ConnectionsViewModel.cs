@@ -82,7 +82,7 @@ namespace WindowsFirewallControl.ViewModels
                         CanExecute = true;
                         CanCustomize = true;
 
-                        if (Manager.Instance.ViewManager.RulesPanel.RulesPanelViewModel.RulesViewModel == null)
+                        if (Manager.Instance.ViewManager.RulesPanel?.ViewModel == null)
                         {
                             CanJump = false;
                         }
@@ -91,7 +91,7 @@ namespace WindowsFirewallControl.ViewModels
                             // Jumping needs an existing rule whose Program matches the selected
                             // program, compared case-insensitively; rules with a null Program are
                             // skipped.
-                            CanJump = Manager.Instance.ViewManager.RulesPanel.RulesPanelViewModel.RulesViewModel.RuleItems.Any(x => (x.Program != null && x.Program.Equals(m_SelectedItems.First().Program, StringComparison.InvariantCultureIgnoreCase)));
+                            CanJump = Manager.Instance.ViewManager.RulesPanel.ViewModel.RuleItems.Any(x => (x.Program != null && x.Program.Equals(m_SelectedItems.First().Program, StringComparison.InvariantCultureIgnoreCase)));
                         }
 
                         break;
@@ -110,13 +110,13 @@ namespace WindowsFirewallControl.ViewModels
                         }
                         else
                         {
-                            if (Manager.Instance.ViewManager.RulesPanel.RulesPanelViewModel.RulesViewModel == null)
+                            if (Manager.Instance.ViewManager.RulesPanel?.ViewModel == null)
                             {
                                 CanJump = false;
                             }
                             else
                             {
-                                CanJump = Manager.Instance.ViewManager.RulesPanel.RulesPanelViewModel.RulesViewModel.RuleItems.Any(x => (x.Program != null && x.Program.Equals(m_SelectedItems.First().Program, StringComparison.InvariantCultureIgnoreCase)));
+                                CanJump = Manager.Instance.ViewManager.RulesPanel.ViewModel.RuleItems.Any(x => (x.Program != null && x.Program.Equals(m_SelectedItems.First().Program, StringComparison.InvariantCultureIgnoreCase)));
                             }
                         }
 
@@ -256,7 +256,7 @@ namespace WindowsFirewallControl.ViewModels
                             var window = new ActionDialog(DialogAction.DisableNotifications)
                             {
                                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                                Owner = (Window)Manager.Instance.ViewManager.RulesPanel
+                                Owner = (Window)Manager.Instance.ViewManager.ConnectionsPanel
                             };
                             window.ShowDialog();
                             if (!window.Action) return;
@@ -439,7 +439,7 @@ namespace WindowsFirewallControl.ViewModels
             var window = new ActionDialog(DialogAction.ClearLog)
             {
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                Owner = (Window)Manager.Instance.ViewManager.RulesPanel
+                Owner = (Window)Manager.Instance.ViewManager.ConnectionsPanel
             };
             window.ShowDialog();
             if (!window.Action) return;
@@ -500,7 +500,7 @@ namespace WindowsFirewallControl.ViewModels
                 Protocol = m_SelectedItems[0].Protocol
             };
 
-            Manager.Instance.ViewManager.OpenProperties(ruleData, action);
+            Manager.Instance.ViewManager.OpenProperties(ruleData, (ViewPurpose)Enum.Parse(typeof(ViewPurpose), action));
         }
 
         public void ExecuteCustomCommand(string parameter)
@@ -525,10 +525,10 @@ namespace WindowsFirewallControl.ViewModels
 
         private void ExecuteJumpToRulesCommand(object obj)
         {
-            Manager.Instance.ViewManager.RulesPanel.SetActiveView(ActiveView.Rules);
+            Manager.Instance.ViewManager.OpenRulesPanel();
             // Filters the rules view by the first selected program, matching the rule that enabled
             // CanJump.
-            Manager.Instance.ViewManager.RulesPanel.RulesPanelViewModel.RulesViewModel.SearchText = m_SelectedItems.First().Program;
+            Manager.Instance.ViewManager.RulesPanel.SearchBox.Text = m_SelectedItems.First().Program;
         }
 
         private void ExecuteCopyToClipboardCommand(string id)
@@ -642,12 +642,12 @@ namespace WindowsFirewallControl.ViewModels
             // each must be non-null.
             if (logItem == null) return false;
 
-            if (logItem.Program.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase)) return true;
-            if (logItem.Name.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase)) return true;
-            if (logItem.LocalPorts.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase)) return true;
-            if (logItem.LocalAddresses.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase)) return true;
-            if (logItem.RemotePorts.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase)) return true;
-            return logItem.RemoteAddresses.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase);
+            if (logItem.Program.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0) return true;
+            if (logItem.Name.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0) return true;
+            if (logItem.LocalPorts.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0) return true;
+            if (logItem.LocalAddresses.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0) return true;
+            if (logItem.RemotePorts.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0) return true;
+            return logItem.RemoteAddresses.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         #endregion

@@ -302,7 +302,7 @@ namespace WindowsFirewallControl.ViewModels {
                 Group = ProfilesService.DefaultGroup,
                 Protocol = 256
             };
-            Manager.Instance.ViewManager.OpenProperties(rule, action);
+            Manager.Instance.ViewManager.OpenProperties(rule, (ViewPurpose)Enum.Parse(typeof(ViewPurpose), action));
         }
 
         private void SelectedItemsChanged()
