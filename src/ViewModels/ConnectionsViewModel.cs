@@ -500,11 +500,7 @@ namespace WindowsFirewallControl.ViewModels
                 Protocol = m_SelectedItems[0].Protocol
             };
 
-<<<<<<< HEAD
             Manager.Instance.ViewManager.OpenProperties(ruleData, ViewPurpose.Customize);
-=======
-            Manager.Instance.ViewManager.OpenProperties(ruleData, (ViewPurpose)Enum.Parse(typeof(ViewPurpose), action));
->>>>>>> connections
         }
 
         public void ExecuteCustomCommand(string parameter)
