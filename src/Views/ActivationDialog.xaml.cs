@@ -7,6 +7,7 @@ using System.Windows.Input;
 using WindowsFirewallControl.Common;
 using WindowsFirewallControl.Services;
 using WindowsFirewallControl.Utils;
+using WindowsFirewallControl.ViewModels.MainPanel;
 using WindowsFirewallControl.ViewModels;
 
 namespace WindowsFirewallControl.Views

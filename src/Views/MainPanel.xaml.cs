@@ -6,32 +6,26 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Microsoft.Win32;
+using WindowsFirewallControl.Common;
+using WindowsFirewallControl.Enums;
+using WindowsFirewallControl.Interfaces;
 using WindowsFirewallControl.Model;
-using WindowsFirewallControl.Proxy;
+using WindowsFirewallControl.Services;
+using WindowsFirewallControl.Update;
 using WindowsFirewallControl.Utils;
+using WindowsFirewallControl.ViewModels.MainPanel;
 
 namespace WindowsFirewallControl.Views
 {
     /// <summary>
-    /// Control Panel Window
+    /// Main Panel Window
     /// </summary>
-    public partial class ControlPanel : WindowBase
+    public partial class MainPanel : WindowBase, IMainPanelView
     {
         #region Variables
-
-        internal delegate void Callback();
-        internal static event Callback CallbackToCloseClickDialog;
-
-        private readonly List<ListItem> m_ListItems = new List<ListItem>();
-        private ListItem m_SelectedItem;
-
-        private string m_TempDirection = string.Empty;
-        private Timer m_Timer;
 
         private bool m_IsAvailable;
         private bool m_IsActivated;
@@ -41,20 +35,15 @@ namespace WindowsFirewallControl.Views
         #endregion
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="ControlPanel"/> class.
+        /// Initializes a new instance of the <see cref="MainPanel"/> class.
         /// </summary>
-        public ControlPanel()
+        public MainPanel()
         {
+            ViewModel = new MainPanelViewModel();
+
             InitializeComponent();
 
             UpdateProfileImage();
-
-            m_ListItems.Add(new ListItem { Name = Lang.Items["100"], ImageId = 10, IsSelected = true });
-            m_ListItems.Add(new ListItem { Name = Lang.Items["200"], ImageId = 11 });
-            m_ListItems.Add(new ListItem { Name = Lang.Items["300"], ImageId = 12 });
-            m_ListItems.Add(new ListItem { Name = Lang.Items["400"], ImageId = 13 });
-            m_ListItems.Add(new ListItem { Name = Lang.Items["500"], ImageId = 14 });
-            m_ListItems.Add(new ListItem { Name = Lang.Items["600"], ImageId = 15 });
 
             IsAvailable = Manager.Instance.IsAvailable;
             IsActivated = Manager.Instance.IsActivated;
@@ -65,19 +54,25 @@ namespace WindowsFirewallControl.Views
 
         #region Properties
 
-        public List<ListItem> ListItems
+        public BaseViewModel ViewModel
         {
-            get { return m_ListItems; }
+            get { return (BaseViewModel)DataContext; }
+            set { DataContext = value; }
         }
 
-        public ListItem SelectedItem
+        internal List<Model.TabItem> ListItems
         {
-            get { return m_SelectedItem; }
+            get { return ((MainPanelViewModel)ViewModel).TabItems; }
+        }
+
+        internal Model.TabItem SelectedItem
+        {
+            get { return ListItems.FirstOrDefault(x => x.IsSelected); }
             set
             {
-                if (ReferenceEquals(m_SelectedItem, value)) return;
-                m_SelectedItem = value;
-                ScrollView.ScrollToTop();
+                if (ReferenceEquals(SelectedItem, value)) return;
+                value.IsSelected = true;
+                ResetScrollViewer();
                 OnPropertyChanged("SelectedItem");
             }
         }
@@ -121,33 +116,37 @@ namespace WindowsFirewallControl.Views
 
         #region Event Handlers
 
+        public void ResetScrollViewer()
+        {
+            ScrollView.ScrollToTop();
+        }
+
         protected override void OnSourceInitialized(EventArgs e)
         {
             base.OnSourceInitialized(e);
 
-            WindowPlacement.RestorePosition(this, RegValue.PlacementMainPanel);
+            WindowPlacement.RestorePosition(this, Enums.RegValue.PlacementMainPanel);
 
             Color = Manager.Instance.Color;
         }
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            UserDialog.CallbackCanceled -= ClickCanceled;
+            Manager.Instance.ViewManager.MainPanel = null;
 
-            Manager.Instance.IsControlPanelOpen = false;
-            Manager.Instance.ControlPanel = null;
+            WindowPlacement.SavePosition(this, Enums.RegValue.PlacementMainPanel);
+            RegistryServices.SetValue(Enums.RegValue.UserColor, Color.ToString());
 
-            WindowPlacement.SavePosition(this, RegValue.PlacementMainPanel);
-            RegistrySettingsProvider.SetValue(RegValue.UserColor, Color.ToString());
-
-            var tabOptions = ListItems[2].Data as TabOptions;
+            var tabOptions = ListItems[2].Tab as TabOptionsViewModel;
             if (tabOptions != null)
             {
-                RegistrySettingsProvider.SetValue(RegValue.HotKeyMainPanel, tabOptions.MpHotKeyText);
-                RegistrySettingsProvider.SetValue(RegValue.HotKeyRulesPanel, tabOptions.RpHotKeyText);
+                RegistryServices.SetValue(Enums.RegValue.HotKeyMainPanel, tabOptions.MpHotKeyText);
+                RegistryServices.SetValue(Enums.RegValue.HotKeyRulesPanel, tabOptions.RpHotKeyText);
             }
 
-            Manager.Instance.RegisterHotkeys();
+            Manager.Instance.HotKeysService.UnregisterAll();
+            Manager.Instance.HotKeysService.Register(RegistryServices.GetValue(Enums.RegValue.HotKeyMainPanel));
+            Manager.Instance.HotKeysService.Register(RegistryServices.GetValue(Enums.RegValue.HotKeyRulesPanel));
 
             base.OnClosing(e);
         }
@@ -160,112 +159,18 @@ namespace WindowsFirewallControl.Views
 
         public void BrowseTo(object sender, RoutedEventArgs e)
         {
-            Topmost = true;
             var b = sender as Button;
             if (ReferenceEquals(b, null)) return;
 
-            var fileNames = BrowseExtension("exe", Manager.Instance.FileExtensions, Lang.Items["021"]);
-
-            if (fileNames != null)
-            {
-                var action = b.Tag.ToString();
-
-                var worker = new System.ComponentModel.BackgroundWorker();
-                worker.DoWork += (s1, args1) =>
-                {
-                    Manager.Instance.CreateRule(fileNames.ToList(), action);
-                };
-                worker.RunWorkerAsync();
-            }
-
-            Topmost = false;
-        }
-
-        private static IEnumerable<string> BrowseExtension(string myExtension, string myFilter, string myTitle)
-        {
-            var ofdFile = new OpenFileDialog
-            {
-                DefaultExt = myExtension,
-                Multiselect = myExtension == "exe",
-                CheckFileExists = true,
-                CheckPathExists = true,
-                Filter = myFilter,
-                Title = myTitle
-            };
-
-            var result = ofdFile.ShowDialog();
-
-            if (result != null && (bool)result)
-            {
-                Manager.Instance.OwnerParent = OwnerParent.ControlPanel;
-                return ofdFile.FileNames;
-            }
-            return null;
+            RuleServices.BrowseAndCreateRule(this, b.Tag.ToString() == "Allow" ? RuleAction.Allow : RuleAction.Block);
         }
 
         public void ClickTo(object sender, RoutedEventArgs e)
         {
-            Topmost = true;
             var b = sender as Button;
             if (ReferenceEquals(b, null)) return;
 
-            m_TempDirection = b.Tag.ToString();
-
-            m_Timer = new Timer { Interval = 2000 };
-            m_Timer.Elapsed += ClickExtension;
-            m_Timer.Enabled = true;
-
-            var userDialog = new UserDialog
-                (
-                    m_TempDirection == "Allow" ? UserDialog.Button.Allow : UserDialog.Button.Block
-                );
-
-            UserDialog.CallbackCanceled += ClickCanceled;
-
-            userDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            userDialog.Owner = this;
-            userDialog.ShowDialog();
-
-            Topmost = false;
-        }
-
-        private void ClickExtension(object sender, EventArgs e)
-        {
-            var hWnd = NativeMethodsWrapper.GetActiveWindow();
-            var sFile = NativeMethodsWrapper.GetProcessPath((IntPtr)hWnd).Trim();
-            if (hWnd > 0)
-            {
-                if (sFile[1].ToString(CultureInfo.InvariantCulture) == ":" &&
-                    string.Compare(sFile, App.ApplicationLocation, true, CultureInfo.InvariantCulture) != 0)
-                {
-                    m_Timer.Enabled = false;
-                    CallbackToCloseClickDialog.Invoke();
-                    if (sFile == string.Empty) return;
-
-                    Manager.Instance.OwnerParent = OwnerParent.ControlPanel;
-                    Manager.Instance.CreateRule(new List<string> { sFile }, m_TempDirection);
-
-                    m_TempDirection = string.Empty;
-
-                    if (m_Timer == null) return;
-                    m_Timer.Enabled = false;
-                    m_Timer.Elapsed -= ClickExtension;
-                    m_Timer.Dispose();
-                    m_Timer = null;
-                }
-            }
-        }
-
-        private void ClickCanceled()
-        {
-            if (m_Timer != null)
-            {
-                m_Timer.Enabled = false;
-                m_Timer.Elapsed -= ClickExtension;
-                m_Timer.Dispose();
-                m_Timer = null;
-            }
-            Topmost = false;
+            RuleServices.ClickAndCreateRule(this, b.Tag.ToString() == "Allow" ? RuleAction.Allow : RuleAction.Block);
         }
 
         private void TextBoxPreviewKeyDown(object sender, KeyEventArgs e)
@@ -287,7 +192,7 @@ namespace WindowsFirewallControl.Views
                 keyStr.Append(key);
             }
 
-            var uo = SelectedItem.Data as TabOptions;
+            var uo = SelectedItem.Tab as TabOptionsViewModel;
             if (uo == null) return;
 
             if (Convert.ToInt32(((TextBox)sender).Tag) == 1)
@@ -302,7 +207,7 @@ namespace WindowsFirewallControl.Views
 
         private void TextBoxPreviewKeyUp(object sender, KeyEventArgs e)
         {
-            var uo = SelectedItem.Data as TabOptions;
+            var uo = SelectedItem.Tab as TabOptionsViewModel;
             if (uo == null) return;
 
             if (Convert.ToInt32(((TextBox)sender).Tag) == 1)
@@ -339,19 +244,18 @@ namespace WindowsFirewallControl.Views
 
         private void LockClick(object sender, RoutedEventArgs e)
         {
-            var lockDialog = new LockDialog
-                {
-                    WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                    Owner = this
-                };
-            lockDialog.ShowDialog();
-            Manager.Instance.LockStatusUpdate();
+            Manager.Instance.ViewManager.OpenLockDialog();
+            IsAvailable = Manager.Instance.IsAvailable;
+            foreach (BaseViewModel bvm in ListItems.Select(x => x.Tab).Cast<BaseViewModel>())
+            {
+                bvm.IsAvailable = IsAvailable;
+            }
         }
 
         private void OpenManageRulesClick(object sender, RoutedEventArgs e)
         {
             GC.GetTotalMemory(true);
-            Application.Current.Dispatcher.Invoke(new System.Action(() => Manager.Instance.OpenRulesPanel(ManageView.ManageRules)));
+            Application.Current.Dispatcher.Invoke(new System.Action(() => Manager.Instance.ViewManager.OpenRulesPanel()));
         }
 
         private void VisitWebsiteClick(object sender, RoutedEventArgs e)
@@ -395,22 +299,22 @@ namespace WindowsFirewallControl.Views
         {
             switch (Manager.Instance.Profile)
             {
-                case Profile.High:
+                case Enums.Profile.High:
                     ProfileImage = "/Icons/10.ico";
                     break;
-                case Profile.Medium:
+                case Enums.Profile.Medium:
                     ProfileImage = "/Icons/20.ico";
                     break;
-                case Profile.Low:
+                case Enums.Profile.Low:
                     ProfileImage = "/Icons/30.ico";
                     break;
-                case Profile.Disabled:
+                case Enums.Profile.Disabled:
                     ProfileImage = "/Icons/40.ico";
                     break;
             }
             if (ListItems.Any())
             {
-                ((TabProfiles)ListItems[0].Data).GetProfile();
+                ((TabProfilesViewModel)ListItems[0].Tab).GetProfile();
             }
         }
 
@@ -420,13 +324,13 @@ namespace WindowsFirewallControl.Views
         private void CheckForUpdates(object sender, RoutedEventArgs e)
         {
             if (!IsAvailable) return;
-            UiServices.SetBusyState();
 
             var newVersion = string.Empty;
             var url = string.Empty;
             var error = string.Empty;
             try
             {
+                using (new WaitCursor())
                 using (var reader = new System.Xml.XmlTextReader("http://www.vendor.example/update.xml"))
                 {
                     reader.XmlResolver = null;
@@ -465,17 +369,15 @@ namespace WindowsFirewallControl.Views
 
             if (!string.IsNullOrEmpty(error))
             {
-                ShowUpdateDialogResult(error.Contains("407") ? Updates.WrongCredentials : Updates.NoInternet);
+                ShowUpdateDialogResult(new UpdateConfig { HasError = true, Exception = error });
                 return;
             }
 
             var compareResult = string.Compare(App.ApplicationVersion, newVersion, true, CultureInfo.InvariantCulture);
             if (compareResult == -1)
             {
-                ShowUpdateDialogResult(Updates.NewVersion, newVersion);
-                if (Manager.Instance.Response)
+                if (ShowUpdateDialogResult(new UpdateConfig { IsNewVersion = true, Version = newVersion, Url = url }))
                 {
-                    Manager.Instance.Response = false;
                     var worker = new System.ComponentModel.BackgroundWorker();
                     worker.DoWork += (s1, args1) =>
                     {
@@ -487,37 +389,28 @@ namespace WindowsFirewallControl.Views
                             myWebClient.DownloadFile(new Uri(url), fullName);
                         }
                     };
-                    worker.RunWorkerCompleted += (s1, args1) =>
-                    {
-                        ShowUpdateDialogResult(Updates.DownloadCompleted);
-                    };
                     worker.RunWorkerAsync();
                 }
             }
             else
             {
-                ShowUpdateDialogResult(Updates.NoNewVersion);
+                ShowUpdateDialogResult(new UpdateConfig());
             }
         }
 
-        private static void ShowUpdateDialogResult(Updates result, string parameter = null)
+        private static bool ShowUpdateDialogResult(UpdateConfig updateConfig)
         {
-            if (!Manager.Instance.IsControlPanelOpen) return;
+            if (Manager.Instance.ViewManager.MainPanel == null) return false;
 
-            var updateDialog = new UpdateDialog(result, parameter) 
-            {
-                WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                Owner = (Window)Manager.Instance.ControlPanel
-            };
-            updateDialog.ShowDialog();
+            return Manager.Instance.ViewManager.OpenUpdateDialogResult(updateConfig);
         }
         #endregion  
 
         private void ClickToActivate(object sender, RoutedEventArgs e)
         {
-            if (SelectedItem.Data is TabNotifications)
+            if (SelectedItem.Tab is TabNotificationsViewModel)
             {
-                SelectedItem = ListItems[5];
+                SelectedItem = ListItems[6];
             }
             var activationDialog = new ActivationDialog
                 {
@@ -531,7 +424,7 @@ namespace WindowsFirewallControl.Views
         {
             var button = sender as Button;
             if (button != null)
-                Manager.Instance.Proxy.ExecuteExternalApplication(Convert.ToInt32(button.Tag));
+                Manager.Instance.ProxyClient.ExecuteExternalApplication(Convert.ToInt32(button.Tag));
         }
     }
 }
