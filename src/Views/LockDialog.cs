@@ -15,27 +15,22 @@ using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using WindowsFirewallControl.Helpers;
 using WindowsFirewallControl.Services;
 using WindowsFirewallControl.Utils;
 
 #nullable disable
 namespace WindowsFirewallControl.Views
 {
-  public class LockDialog : DialogBase, IDataErrorInfo, IComponentConnector
+  public partial class LockDialog : DialogBase, IDataErrorInfo, IComponentConnector
   {
     private bool m_FirstTyped;
     private string m_Password = string.Empty;
     private bool m_ShowPassword;
-    internal TextBlock TextBlock1;
-    internal PasswordBox PasswordBox1;
-    internal TextBox TextBox1;
-    internal Button Button1;
-    private bool _contentLoaded;
 
     public LockDialog()
     {
       this.InitializeComponent();
+      this.PasswordBox1.PasswordChanged += (sender, e) => this.Password = this.PasswordBox1.Password;
       this.PasswordBox1.Focus();
       if (!Manager.Instance.IsAvailable)
       {
@@ -72,6 +67,7 @@ namespace WindowsFirewallControl.Views
         {
           this.PasswordBox1.Visibility = Visibility.Visible;
           this.TextBox1.Visibility = Visibility.Collapsed;
+          this.PasswordBox1.Password = this.Password;
           LockDialog.SetSelection(this.PasswordBox1, this.Password.Length, 0);
           this.PasswordBox1.Focus();
         }
@@ -150,52 +146,6 @@ namespace WindowsFirewallControl.Views
       get
       {
         return propertyName == "Password" && this.m_FirstTyped && string.IsNullOrWhiteSpace(this.Password) ? TranslationService.GetValue("037") : (string) null;
-      }
-    }
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public void InitializeComponent()
-    {
-      if (this._contentLoaded)
-        return;
-      this._contentLoaded = true;
-      Application.LoadComponent((object) this, new Uri("/wfc;component/views/lockdialog.xaml", UriKind.Relative));
-    }
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    internal Delegate _CreateDelegate(System.Type delegateType, string handler)
-    {
-      return Delegate.CreateDelegate(delegateType, (object) this, handler);
-    }
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    [EditorBrowsable(EditorBrowsableState.Never)]
-    void IComponentConnector.Connect(int connectionId, object target)
-    {
-      switch (connectionId)
-      {
-        case 1:
-          this.TextBlock1 = (TextBlock) target;
-          break;
-        case 2:
-          this.PasswordBox1 = (PasswordBox) target;
-          break;
-        case 3:
-          this.TextBox1 = (TextBox) target;
-          break;
-        case 4:
-          this.Button1 = (Button) target;
-          this.Button1.Click += new RoutedEventHandler(this.LockClick);
-          break;
-        case 5:
-          ((Button) target).Click += new RoutedEventHandler(this.CancelClick);
-          break;
-        default:
-          this._contentLoaded = true;
-          break;
       }
     }
   }
