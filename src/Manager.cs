@@ -93,6 +93,13 @@ namespace WindowsFirewallControl
         internal string ForegroundColor => "#FFFFFFFF";
 
         /// <summary>
+        /// The filter of the dialogs that pick a program.
+        /// </summary>
+        internal string FileExtensions => "Programs (*.exe)|*.exe|All files (*.*)|*.*";
+
+        private const string PolicyFilter = "Policy (*.xml)|*.xml";
+
+        /// <summary>
         /// Reads the state the service keeps. False when the service cannot be reached.
         /// </summary>
         internal bool Initialize()
@@ -164,6 +171,34 @@ namespace WindowsFirewallControl
         {
             if (string.IsNullOrEmpty(value)) return;
             Process.Start(string.Format(url, value));
+        }
+
+        internal void ImportPolicy(Window owner)
+        {
+            var dialog = new Microsoft.Win32.OpenFileDialog { Filter = PolicyFilter };
+            if (dialog.ShowDialog(owner) != true) return;
+            var result = ProxyClient.ImportPolicy(dialog.FileName) ? ResultType.PolicyCompleteImported : ResultType.PolicyImportFailed;
+            new Views.ResultDialog(result, owner, dialog.FileName).ShowDialog();
+        }
+
+        internal void ExportPolicy(Window owner)
+        {
+            var dialog = new Microsoft.Win32.SaveFileDialog { Filter = PolicyFilter };
+            if (dialog.ShowDialog(owner) != true) return;
+            var result = ProxyClient.ExportPolicy(dialog.FileName) ? ResultType.PolicyCompleteExported : ResultType.PolicyExportFailed;
+            new Views.ResultDialog(result, owner, dialog.FileName).ShowDialog();
+        }
+
+        internal void RestorePolicy(Window owner)
+        {
+            var result = ProxyClient.RestorePolicy() ? ResultType.PolicyRestored : ResultType.PolicyError;
+            new Views.ResultDialog(result, owner).ShowDialog();
+        }
+
+        internal void RestoreRecommendedRules(Window owner)
+        {
+            var result = ProxyClient.RestoreRecommendedRules() ? ResultType.RecommendedRules : ResultType.PolicyError;
+            new Views.ResultDialog(result, owner).ShowDialog();
         }
 
         /// <summary>
