@@ -1,0 +1,470 @@
+// The stand-in for the product's background service. It does the work for real on its own
+// files: rules and settings in a JSON file, the connection log in a text file. Activation always
+// refuses: GetActivationStatus, CheckActivationCode and SetActivationCode answer false. It cannot
+// start Windows services or programs here: EnableService and ExecuteExternalApplication record
+// the request and answer false.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using WindowsFirewallControl.Data;
+using WindowsFirewallControl.Enums;
+
+namespace WindowsFirewallControl.ServiceStub
+{
+    /// <summary>
+    /// One instance serves every client. Changes are saved to the JSON file at once; rule changes
+    /// raise RefreshCallback(0) to the subscribers, and blocked entries appended to the log file
+    /// are pushed as NotificationCallback while notifications are on and no rule has the program.
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    public class ProxyService : IProxyService, IDisposable
+    {
+        #region Fields
+
+        private readonly object m_Lock = new object();
+        private readonly string m_DataFile;
+        private readonly StubStore m_Store;
+        private readonly ConnectionLog m_Log;
+        private readonly List<IProxyCallback> m_Subscribers = new List<IProxyCallback>();
+        private readonly Timer m_LogTimer;
+
+        #endregion
+
+        /// <summary>
+        /// Keeps its state in dataFile and reads connections from logFile, which it polls every
+        /// second.
+        /// </summary>
+        public ProxyService(string dataFile, string logFile)
+        {
+            m_DataFile = dataFile;
+            m_Store = StubStore.Load(dataFile);
+            m_Log = new ConnectionLog(logFile);
+            m_LogTimer = new Timer(x => PollLog(), null, 1000, 1000);
+        }
+
+        public void Dispose()
+        {
+            m_LogTimer.Dispose();
+        }
+
+        #region Subscription
+
+        public bool Subscribe()
+        {
+            IProxyCallback callback = OperationContext.Current.GetCallbackChannel<IProxyCallback>();
+            lock (m_Subscribers)
+            {
+                if (!m_Subscribers.Contains(callback))
+                    m_Subscribers.Add(callback);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Sends to every subscriber off the caller's thread; a subscriber that cannot be reached
+        /// is dropped.
+        /// </summary>
+        private void Broadcast(Action<IProxyCallback> send)
+        {
+            IProxyCallback[] subscribers;
+            lock (m_Subscribers)
+            {
+                subscribers = m_Subscribers.ToArray();
+            }
+
+            foreach (IProxyCallback subscriber in subscribers)
+            {
+                Task.Run(() =>
+                {
+                    try
+                    {
+                        if (((ICommunicationObject)subscriber).State != CommunicationState.Opened)
+                            throw new CommunicationObjectAbortedException();
+                        send(subscriber);
+                    }
+                    catch (Exception e) when (e is CommunicationException || e is TimeoutException || e is ObjectDisposedException)
+                    {
+                        lock (m_Subscribers)
+                        {
+                            m_Subscribers.Remove(subscriber);
+                        }
+                    }
+                });
+            }
+        }
+
+        #endregion
+
+        #region Rules
+
+        public List<RuleData> GetRules()
+        {
+            lock (m_Lock)
+            {
+                return m_Store.Rules.ToList();
+            }
+        }
+
+        /// <summary>
+        /// Gives the rule a Guid when it has none; refuses a Guid already used.
+        /// </summary>
+        public bool CreateRule(RuleData ruleData)
+        {
+            if (ruleData == null)
+                return false;
+            if (ruleData.Guid == Guid.Empty)
+                ruleData.Guid = Guid.NewGuid();
+            return ChangeRules(rules =>
+            {
+                if (rules.Any(x => x.Guid == ruleData.Guid))
+                    return false;
+                rules.Add(ruleData);
+                return true;
+            });
+        }
+
+        public bool ModifyRule(RuleData ruleData)
+        {
+            return ruleData != null && ChangeRules(rules =>
+            {
+                int index = rules.FindIndex(x => x.Guid == ruleData.Guid);
+                if (index < 0)
+                    return false;
+                rules[index] = ruleData;
+                return true;
+            });
+        }
+
+        public bool DeleteRule(RuleData ruleData)
+        {
+            return ruleData != null && ChangeRules(rules => rules.RemoveAll(x => x.Guid == ruleData.Guid) > 0);
+        }
+
+        public bool ToggleRule(RuleData ruleData)
+        {
+            return ruleData != null && ChangeRules(rules =>
+            {
+                RuleData rule = rules.FirstOrDefault(x => x.Guid == ruleData.Guid);
+                if (rule == null)
+                    return false;
+                rule.Action = ruleData.Action;
+                rule.Enabled = ruleData.Enabled;
+                return true;
+            });
+        }
+
+        #endregion
+
+        #region Connection log
+
+        public List<RuleData> GetLogConnections(int entries, int direction, int eventId)
+        {
+            return m_Log.GetConnections(entries, direction, eventId);
+        }
+
+        public bool ClearSecurityEventLog()
+        {
+            return m_Log.Clear();
+        }
+
+        /// <summary>
+        /// Pushes each new blocked entry whose program no rule has, while notifications are on.
+        /// </summary>
+        private void PollLog()
+        {
+            List<RuleData> entries;
+            try
+            {
+                entries = m_Log.ReadNew();
+            }
+            catch (IOException)
+            {
+                return;
+            }
+
+            foreach (RuleData entry in entries.Where(x => x.Action == RuleAction.Block))
+            {
+                lock (m_Lock)
+                {
+                    if (m_Store.Settings.NotificationLevel == NotificationLevel.Disabled
+                        || m_Store.Rules.Any(x => string.Equals(x.Program, entry.Program, StringComparison.OrdinalIgnoreCase)))
+                        continue;
+                }
+                Broadcast(x => x.NotificationCallback(entry));
+            }
+        }
+
+        #endregion
+
+        #region Policy
+
+        /// <summary>
+        /// Replaces the rules with those of the file, a JSON list of rules as ExportPolicy writes.
+        /// </summary>
+        public bool ImportPolicy(string file)
+        {
+            List<RuleData> imported;
+            try
+            {
+                imported = StubStore.ReadRules(file);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is JsonException || e is ArgumentException)
+            {
+                return false;
+            }
+            if (imported == null)
+                return false;
+
+            foreach (RuleData rule in imported.Where(x => x.Guid == Guid.Empty))
+                rule.Guid = Guid.NewGuid();
+            return ChangeRules(rules =>
+            {
+                rules.Clear();
+                rules.AddRange(imported);
+                return true;
+            });
+        }
+
+        public bool ExportPolicy(string file)
+        {
+            return ExportPartialPolicy(GetRules(), file);
+        }
+
+        public bool ExportPartialPolicy(List<RuleData> rules, string file)
+        {
+            try
+            {
+                StubStore.WriteJson(file, rules ?? new List<RuleData>());
+                return true;
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The stand-in's original policy has no rules of the program, so restoring removes them.
+        /// </summary>
+        public bool RestorePolicy()
+        {
+            return ChangeRules(rules =>
+            {
+                rules.Clear();
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// Replaces the rules with the small recommended set: Windows update and name resolution
+        /// allowed out.
+        /// </summary>
+        public bool RestoreRecommendedRules()
+        {
+            return ChangeRules(rules =>
+            {
+                rules.Clear();
+                rules.Add(Recommended("Windows Update", @"%SystemRoot%\System32\svchost.exe", "wuauserv", 6, "80,443"));
+                rules.Add(Recommended("DNS Client", @"%SystemRoot%\System32\svchost.exe", "dnscache", 17, "53"));
+                return true;
+            });
+        }
+
+        private static RuleData Recommended(string name, string program, string serviceName, int protocol, string remotePorts)
+        {
+            return new RuleData
+            {
+                Guid = Guid.NewGuid(),
+                Name = name,
+                Program = program,
+                ServiceName = serviceName,
+                Direction = RuleDirection.Out,
+                Action = RuleAction.Allow,
+                Enabled = RuleEnabled.Yes,
+                Protocol = protocol,
+                LocalPorts = "*",
+                RemotePorts = remotePorts,
+                LocalAddresses = "*",
+                RemoteAddresses = "*",
+                InterfaceTypes = "All",
+                Location = int.MaxValue,
+                Group = "Recommended"
+            };
+        }
+
+        #endregion
+
+        #region Settings
+
+        public Profile GetProfile() => Read(x => x.Settings.Profile);
+
+        public bool SetProfile(Profile profile) => Change(x => x.Settings.Profile = profile);
+
+        public NotificationLevel GetNotificationLevel() => Read(x => x.Settings.NotificationLevel);
+
+        public bool SetNotificationLevel(NotificationLevel notificationLevel) => Change(x => x.Settings.NotificationLevel = notificationLevel);
+
+        public int GetNotificationTimeout() => Read(x => x.Settings.NotificationTimeout);
+
+        public bool SetNotificationTimeout(int timeout) => Change(x => x.Settings.NotificationTimeout = timeout);
+
+        public bool GetNotificationSound() => Read(x => x.Settings.NotificationSound);
+
+        public bool SetNotificationSound(bool isNotificationSound) => Change(x => x.Settings.NotificationSound = isNotificationSound);
+
+        public string GetNotificationSoundFile() => Read(x => x.Settings.NotificationSoundFile);
+
+        public bool SetNotificationSoundFile(string file) => Change(x => x.Settings.NotificationSoundFile = file ?? string.Empty);
+
+        public Log GetLog() => Read(x => x.Settings.Log);
+
+        public bool SetLog(Log log) => Change(x => x.Settings.Log = log);
+
+        public RuleDirection GetDirection() => Read(x => x.Settings.Direction);
+
+        public bool SetDirection(RuleDirection direction) => Change(x => x.Settings.Direction = direction);
+
+        public Location GetLocation() => Read(x => x.Settings.Location);
+
+        public bool SetLocation(Location location) => Change(x => x.Settings.Location = location);
+
+        public int GetFirewallLocation() => Read(x => x.Settings.FirewallLocation);
+
+        public InboundMode GetInboundMode() => Read(x => x.Settings.InboundMode);
+
+        public bool GetShellIntegration(string applicationLocation) => Read(x => x.Settings.ShellIntegration);
+
+        public bool SetShellIntegration(string applicationLocation, bool value) => Change(x => x.Settings.ShellIntegration = value);
+
+        public bool GetStartWithWindows() => Read(x => x.Settings.StartWithWindows);
+
+        public bool SetStartWithWindows(string applicationLocation, bool value) => Change(x => x.Settings.StartWithWindows = value);
+
+        public bool GetSecureRules() => Read(x => x.Settings.SecureRules);
+
+        public bool SetSecureRules(bool value) => Change(x => x.Settings.SecureRules = value);
+
+        public bool GetSecureBoot() => Read(x => x.Settings.SecureBoot);
+
+        public bool SetSecureBoot(bool value) => Change(x => x.Settings.SecureBoot = value);
+
+        #endregion
+
+        #region Activation and lock
+
+        public string GetInstallationId() => Read(x => x.InstallationId);
+
+        public bool GetActivationStatus() => false;
+
+        public bool CheckActivationCode(string hashedActivationCode) => false;
+
+        public bool SetActivationCode(string hashedActivationCode) => false;
+
+        public bool GetLockMode() => Read(x => x.LockHash == null);
+
+        /// <summary>
+        /// Locking needs a hash and an unlocked program; unlocking needs the hash kept.
+        /// </summary>
+        public bool SetLockMode(string hash, bool lockMode)
+        {
+            if (string.IsNullOrEmpty(hash))
+                return false;
+            lock (m_Lock)
+            {
+                if (lockMode)
+                {
+                    if (m_Store.LockHash != null)
+                        return false;
+                    m_Store.LockHash = hash;
+                }
+                else
+                {
+                    if (m_Store.LockHash == null)
+                        return true;
+                    if (m_Store.LockHash != hash)
+                        return false;
+                    m_Store.LockHash = null;
+                }
+                return Save();
+            }
+        }
+
+        #endregion
+
+        #region Requests it cannot carry out
+
+        public bool EnableService(string serviceName)
+        {
+            Record("EnableService " + serviceName);
+            return false;
+        }
+
+        public bool ExecuteExternalApplication(int index)
+        {
+            Record("ExecuteExternalApplication " + index);
+            return false;
+        }
+
+        private void Record(string request)
+        {
+            string line = DateTime.Now.ToString("s") + " " + request;
+            Console.WriteLine("Not carried out here: " + line);
+            Change(x => x.Requests.Add(line));
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        private T Read<T>(Func<StubStore, T> read)
+        {
+            lock (m_Lock)
+            {
+                return read(m_Store);
+            }
+        }
+
+        private bool Change(Action<StubStore> change)
+        {
+            lock (m_Lock)
+            {
+                change(m_Store);
+                return Save();
+            }
+        }
+
+        /// <summary>
+        /// Applies the change to the rules; when it reports true, saves and tells the subscribers.
+        /// </summary>
+        private bool ChangeRules(Func<List<RuleData>, bool> change)
+        {
+            lock (m_Lock)
+            {
+                if (!change(m_Store.Rules) || !Save())
+                    return false;
+            }
+            Broadcast(x => x.RefreshCallback(0));
+            return true;
+        }
+
+        private bool Save()
+        {
+            try
+            {
+                m_Store.Save(m_DataFile);
+                return true;
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
+
+        #endregion
+    }
+}

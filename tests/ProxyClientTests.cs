@@ -1,0 +1,136 @@
+extern alias stub;
+
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using WindowsFirewallControl.Data;
+using WindowsFirewallControl.Enums;
+using WindowsFirewallControl.Services;
+using Xunit;
+using StubHost = stub::WindowsFirewallControl.ServiceStub.StubHost;
+
+namespace WindowsFirewallControl.Tests
+{
+    /// <summary>
+    /// ProxyClient against the service's stand-in, hosted in this process on a free loopback port
+    /// with its files in a temporary folder.
+    /// </summary>
+    public sealed class ProxyClientTests : IDisposable
+    {
+        private readonly string m_Folder;
+        private readonly string m_LogFile;
+        private readonly StubHost m_Host;
+        private readonly ProxyClient m_Client;
+
+        public ProxyClientTests()
+        {
+            m_Folder = Path.Combine(Path.GetTempPath(), "wfc-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(m_Folder);
+            m_LogFile = Path.Combine(m_Folder, "connections.log");
+            string address = "net.tcp://127.0.0.1:" + FreePort() + "/wfc";
+            m_Host = new StubHost(address, Path.Combine(m_Folder, "service.json"), m_LogFile);
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            m_Client = new ProxyClient(address);
+            Assert.True(m_Client.Connect());
+            File.AppendAllText("/tmp/timing.txt", "connect " + sw.ElapsedMilliseconds + "\n");
+        }
+
+        public void Dispose()
+        {
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            m_Client.Dispose();
+            File.AppendAllText("/tmp/timing.txt", "client " + sw.ElapsedMilliseconds + "\n");
+            sw.Restart();
+            m_Host.Dispose();
+            File.AppendAllText("/tmp/timing.txt", "host " + sw.ElapsedMilliseconds + "\n");
+            Directory.Delete(m_Folder, true);
+        }
+
+        [Fact]
+        public void CreatedRuleIsReadBackToggledAndDeleted()
+        {
+            var rule = new RuleData { Name = "Editor", Program = @"C:\Apps\editor.exe", Direction = RuleDirection.Out, Protocol = 6 };
+
+            Assert.True(m_Client.CreateRule(rule));
+            RuleData stored = m_Client.GetRules().Single();
+            Assert.NotEqual(Guid.Empty, stored.Guid);
+            Assert.Equal(rule.Program, stored.Program);
+            Assert.Equal(RuleAction.Allow, stored.Action);
+
+            stored.Action = RuleAction.Block;
+            stored.Enabled = RuleEnabled.No;
+            Assert.True(m_Client.ToggleRule(stored));
+            RuleData toggled = m_Client.GetRules().Single();
+            Assert.Equal(RuleAction.Block, toggled.Action);
+            Assert.Equal(RuleEnabled.No, toggled.Enabled);
+
+            Assert.True(m_Client.DeleteRule(toggled));
+            Assert.Empty(m_Client.GetRules());
+            Assert.False(m_Client.DeleteRule(toggled));
+        }
+
+        [Fact]
+        public void UnreachableServiceGivesFalseAndEmptyAnswers()
+        {
+            using (var client = new ProxyClient("net.tcp://127.0.0.1:" + FreePort() + "/wfc"))
+            {
+                Assert.False(client.Connect());
+                Assert.False(client.IsConnected);
+                Assert.False(client.CreateRule(new RuleData()));
+                Assert.Empty(client.GetRules());
+                Assert.Equal(Profile.NotSet, client.GetProfile());
+            }
+        }
+
+        [Fact]
+        public void BlockedEntryAppendedToTheLogIsPushed()
+        {
+            RuleData pushed = null;
+            var received = new ManualResetEventSlim();
+            Action<RuleData> handler = x =>
+            {
+                pushed = x;
+                received.Set();
+            };
+            ProxyClient.CallbackNotification += handler;
+            try
+            {
+                File.AppendAllText(m_LogFile, "2026-12-13T15:30:00|5157|out|C:\\Apps\\game.exe|4321|192.168.1.2|50000|93.184.216.34|443|6\n");
+
+                Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Equal(@"C:\Apps\game.exe", pushed.Program);
+                Assert.Equal(RuleAction.Block, pushed.Action);
+                Assert.Equal("443", pushed.RemotePorts);
+            }
+            finally
+            {
+                ProxyClient.CallbackNotification -= handler;
+            }
+        }
+
+        [Fact]
+        public void LockKeepsTheHashAndOnlyItUnlocks()
+        {
+            Assert.True(m_Client.SetLockMode("right-hash", true));
+            Assert.False(m_Client.GetLockMode());
+
+            Assert.False(m_Client.SetLockMode("wrong-hash", false));
+            Assert.False(m_Client.GetLockMode());
+
+            Assert.True(m_Client.SetLockMode("right-hash", false));
+            Assert.True(m_Client.GetLockMode());
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
