@@ -32,20 +32,14 @@ namespace WindowsFirewallControl.Tests
             m_LogFile = Path.Combine(m_Folder, "connections.log");
             string address = "net.tcp://127.0.0.1:" + FreePort() + "/wfc";
             m_Host = new StubHost(address, Path.Combine(m_Folder, "service.json"), m_LogFile);
-            var sw = System.Diagnostics.Stopwatch.StartNew();
             m_Client = new ProxyClient(address);
             Assert.True(m_Client.Connect());
-            File.AppendAllText("/tmp/timing.txt", "connect " + sw.ElapsedMilliseconds + "\n");
         }
 
         public void Dispose()
         {
-            var sw = System.Diagnostics.Stopwatch.StartNew();
             m_Client.Dispose();
-            File.AppendAllText("/tmp/timing.txt", "client " + sw.ElapsedMilliseconds + "\n");
-            sw.Restart();
             m_Host.Dispose();
-            File.AppendAllText("/tmp/timing.txt", "host " + sw.ElapsedMilliseconds + "\n");
             Directory.Delete(m_Folder, true);
         }
 

@@ -24,6 +24,7 @@ namespace WindowsFirewallControl.Services
         #region Fields
 
         private const string DefaultAddress = "net.tcp://localhost:8733/wfc";
+        private static readonly TimeSpan CloseTimeout = TimeSpan.FromSeconds(1);
 
         private readonly string m_Address;
         private readonly object m_Lock = new object();
@@ -119,10 +120,12 @@ namespace WindowsFirewallControl.Services
             {
                 try
                 {
+                    // Short, as the client is leaving anyway; under Mono the close waits out its
+                    // whole timeout, and Abort below then drops the channel.
                     if (IsConnected)
                     {
-                        ((ICommunicationObject)m_Channel).Close();
-                        m_Factory.Close();
+                        ((ICommunicationObject)m_Channel).Close(CloseTimeout);
+                        m_Factory.Close(CloseTimeout);
                     }
                 }
                 catch (CommunicationException)
@@ -259,10 +262,11 @@ namespace WindowsFirewallControl.Services
         /// </summary>
         private T Call<T>(Func<IProxyService, T> operation, T fallback)
         {
-            IProxyService channel = m_Channel;
-            if (!IsConnected)
+            IProxyService channel;
+            lock (m_Lock)
             {
-                if (!Connect())
+                // Checked under the lock, so threads that find the channel closed connect once.
+                if (!IsConnected && !Connect())
                     return fallback;
                 channel = m_Channel;
             }

@@ -44,7 +44,7 @@ namespace WindowsFirewallControl.ServiceStub
             m_DataFile = dataFile;
             m_Store = StubStore.Load(dataFile);
             m_Log = new ConnectionLog(logFile);
-            m_LogTimer = new Timer(x => PollLog(), null, 1000, 1000);
+            m_LogTimer = new Timer(x => PollLog(), null, 1000, Timeout.Infinite);
         }
 
         public void Dispose()
@@ -66,8 +66,7 @@ namespace WindowsFirewallControl.ServiceStub
         }
 
         /// <summary>
-        /// Sends to every subscriber off the caller's thread; a subscriber that cannot be reached
-        /// is dropped.
+        /// Sends to every subscriber in turn; a subscriber that cannot be reached is dropped.
         /// </summary>
         private void Broadcast(Action<IProxyCallback> send)
         {
@@ -79,22 +78,19 @@ namespace WindowsFirewallControl.ServiceStub
 
             foreach (IProxyCallback subscriber in subscribers)
             {
-                Task.Run(() =>
+                try
                 {
-                    try
+                    if (((ICommunicationObject)subscriber).State != CommunicationState.Opened)
+                        throw new CommunicationObjectAbortedException();
+                    send(subscriber);
+                }
+                catch (Exception e) when (e is CommunicationException || e is TimeoutException || e is ObjectDisposedException)
+                {
+                    lock (m_Subscribers)
                     {
-                        if (((ICommunicationObject)subscriber).State != CommunicationState.Opened)
-                            throw new CommunicationObjectAbortedException();
-                        send(subscriber);
+                        m_Subscribers.Remove(subscriber);
                     }
-                    catch (Exception e) when (e is CommunicationException || e is TimeoutException || e is ObjectDisposedException)
-                    {
-                        lock (m_Subscribers)
-                        {
-                            m_Subscribers.Remove(subscriber);
-                        }
-                    }
-                });
+                }
             }
         }
 
@@ -173,20 +169,33 @@ namespace WindowsFirewallControl.ServiceStub
         }
 
         /// <summary>
-        /// Pushes each new blocked entry whose program no rule has, while notifications are on.
+        /// Pushes each new blocked entry whose program no rule has, in the log's order, while
+        /// notifications are on; then waits a second for the next poll.
         /// </summary>
         private void PollLog()
         {
-            List<RuleData> entries;
             try
             {
-                entries = m_Log.ReadNew();
+                Notify(m_Log.ReadNew());
             }
             catch (IOException)
             {
-                return;
+            }
+            catch (UnauthorizedAccessException)
+            {
             }
 
+            try
+            {
+                m_LogTimer.Change(1000, Timeout.Infinite);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
+
+        private void Notify(List<RuleData> entries)
+        {
             foreach (RuleData entry in entries.Where(x => x.Action == RuleAction.Block))
             {
                 lock (m_Lock)
@@ -448,7 +457,8 @@ namespace WindowsFirewallControl.ServiceStub
                 if (!change(m_Store.Rules) || !Save())
                     return false;
             }
-            Broadcast(x => x.RefreshCallback(0));
+            // Sent off the caller's thread, so its answer does not wait for the subscribers.
+            Task.Run(() => Broadcast(x => x.RefreshCallback(0)));
             return true;
         }
 
