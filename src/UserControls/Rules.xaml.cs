@@ -8,7 +8,6 @@ using System.Windows.Media;
 using WindowsFirewallControl.Data;
 using WindowsFirewallControl.Interfaces;
 using WindowsFirewallControl.Proxy;
-using WindowsFirewallControl.RuleTypes;
 using WindowsFirewallControl.Services;
 using WindowsFirewallControl.Utils;
 

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using WindowsFirewallControl.Interfaces;
-using WindowsFirewallControl.Offline;
 using WindowsFirewallControl.Services;
 
 namespace WindowsFirewallControl.UserControls
