@@ -179,5 +179,12 @@ namespace WindowsFirewallControl
 
         [OperationContract]
         bool ExecuteExternalApplication(int index);
+
+        /// <summary>
+        /// Uninstalls: 0 resets the firewall to the Windows defaults, 1 restores the rules found at
+        /// installation, 2 keeps the current rules.
+        /// </summary>
+        [OperationContract]
+        bool Uninstall(int option);
     }
 }

@@ -114,7 +114,7 @@ namespace WindowsFirewallControl
 
         private void m_worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            Manager.Instance.Proxy.EnableService(_serviceName);
+            Manager.Instance.ProxyClient.EnableService(_serviceName);
         }
 
         private void m_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

@@ -251,6 +251,8 @@ namespace WindowsFirewallControl.Services
 
         public bool ExecuteExternalApplication(int index) => Call(x => x.ExecuteExternalApplication(index), false);
 
+        public bool Uninstall(int option) => Call(x => x.Uninstall(option), false);
+
         #endregion
 
         #region Private Methods

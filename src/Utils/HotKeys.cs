@@ -110,7 +110,7 @@ namespace WindowsFirewallControl.Utils
          int id = (int)msg.wParam;
          var ushk = m_RegisteredHotKeys.FirstOrDefault(x => x.Id == id);
          if (ushk != null)
-            Manager.Instance.OnHotKeyPressed(ushk);
+            Manager.Instance.OnHotKeyPressed(ushk, null);
 
          // Every WM_HOTKEY is marked as handled, even when its id matches no registered hotkey.
          handled = true;

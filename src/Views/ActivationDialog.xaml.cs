@@ -128,7 +128,7 @@ namespace WindowsFirewallControl.Views
             if (e.Key == Key.Escape)
                 Close();
             if (e.Key == Key.F1)
-                Manager.Instance.OpenHelpFile("41");
+                Manager.Instance.OpenHelpFile(41);
 
             base.OnKeyDown(e);
         }

@@ -403,6 +403,17 @@ namespace WindowsFirewallControl.ServiceStub
             }
         }
 
+        /// <summary>
+        /// Resetting or restoring removes the program's rules, as RestorePolicy does; keeping leaves
+        /// them. Refused while locked.
+        /// </summary>
+        public bool Uninstall(int option)
+        {
+            if (!GetLockMode())
+                return false;
+            return option == 2 || RestorePolicy();
+        }
+
         #endregion
 
         #region Requests it cannot carry out
