@@ -118,6 +118,42 @@ namespace WindowsFirewallControl.Tests
             Assert.True(m_Client.GetLockMode());
         }
 
+        [Fact]
+        public void LogIsFilteredByDirectionKindAndEntriesAndCleared()
+        {
+            File.WriteAllLines(m_LogFile, new[]
+            {
+                "2026-12-13T15:00:00|5157|out|C:\\Apps\\a.exe|1|10.0.0.2|50000|1.1.1.1|443|6",
+                "2026-12-13T15:01:00|5157|out|C:\\Apps\\b.exe|2|10.0.0.2|50001|1.1.1.1|443|6",
+                "2026-12-13T15:02:00|5157|out|C:\\Apps\\b.exe|2|10.0.0.2|50002|1.1.1.1|80|6",
+                "2026-12-13T15:03:00|5156|out|C:\\Apps\\c.exe|3|10.0.0.2|50003|1.1.1.1|443|6",
+                "2026-12-13T15:04:00|5157|in|C:\\Apps\\d.exe|4|10.0.0.2|3389|1.1.1.2|50004|6",
+            });
+
+            var blockedOut = m_Client.GetLogConnections(0, 0, 5157);
+            Assert.Equal(new[] { @"C:\Apps\b.exe", @"C:\Apps\a.exe" }, blockedOut.Select(x => x.Program));
+            Assert.Equal("80", blockedOut[0].RemotePorts);
+            Assert.Equal(@"C:\Apps\b.exe", m_Client.GetLogConnections(1, 0, 5157).Single().Program);
+            Assert.Equal(@"C:\Apps\c.exe", m_Client.GetLogConnections(0, 0, 5156).Single().Program);
+            Assert.Equal(@"C:\Apps\d.exe", m_Client.GetLogConnections(0, 1, 5157).Single().Program);
+
+            Assert.True(m_Client.ClearSecurityEventLog());
+            Assert.Empty(m_Client.GetLogConnections(0, 0, 5157));
+        }
+
+        [Fact]
+        public void UninstallIsRefusedWhileLocked()
+        {
+            Assert.True(m_Client.CreateRule(new RuleData { Name = "Editor", Program = @"C:\Apps\editor.exe" }));
+            Assert.True(m_Client.SetLockMode("hash", true));
+            Assert.False(m_Client.Uninstall(0));
+            Assert.Single(m_Client.GetRules());
+
+            Assert.True(m_Client.SetLockMode("hash", false));
+            Assert.True(m_Client.Uninstall(0));
+            Assert.Empty(m_Client.GetRules());
+        }
+
         private static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
