@@ -5,11 +5,11 @@ namespace WindowsFirewallControl {
             return m_ImageExtractor ?? (m_ImageExtractor = new ImageExtractor());
         }
         public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture) {
-            RuleData ruleData = value as RuleData;
+            Data.RuleData ruleData = value as Data.RuleData;
             if (ruleData != null) {
                 try {
-                    if (ruleData.ApplicationName != null && ruleData.ApplicationName.ToLower() != "system") {
-                        using (System.Drawing.Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(ruleData.ApplicationName)) {
+                    if (ruleData.Program != null && ruleData.Program.ToLower() != "system") {
+                        using (System.Drawing.Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(ruleData.Program)) {
                             if (icon != null) {
                                 return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(icon.ToBitmap().GetHbitmap(), System.IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
                             }
