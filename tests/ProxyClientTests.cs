@@ -119,6 +119,32 @@ namespace WindowsFirewallControl.Tests
         }
 
         [Fact]
+        public void SettingsAndRulesAreKeptForTheNextStart()
+        {
+            Assert.True(m_Client.CreateRule(new RuleData { Name = "Editor", Program = @"C:\Apps\editor.exe" }));
+            Assert.True(m_Client.SetProfile(Profile.Low));
+            Assert.True(m_Client.SetNotificationLevel(NotificationLevel.Low));
+            Assert.True(m_Client.SetShellIntegration(@"C:\wfc\wfc.exe", true));
+            Assert.True(m_Client.SetStartWithWindows(@"C:\wfc\wfc.exe", true));
+            Assert.True(m_Client.SetSecureRules(true));
+            m_Client.Dispose();
+            m_Host.Dispose();
+
+            string address = "net.tcp://127.0.0.1:" + FreePort() + "/wfc";
+            using (new StubHost(address, Path.Combine(m_Folder, "service.json"), m_LogFile))
+            using (var client = new ProxyClient(address))
+            {
+                Assert.Equal("Editor", client.GetRules().Single().Name);
+                Assert.Equal(Profile.Low, client.GetProfile());
+                Assert.Equal(NotificationLevel.Low, client.GetNotificationLevel());
+                Assert.True(client.GetShellIntegration(@"C:\wfc\wfc.exe"));
+                Assert.True(client.GetStartWithWindows());
+                Assert.True(client.GetSecureRules());
+                Assert.False(client.GetSecureBoot());
+            }
+        }
+
+        [Fact]
         public void LogIsFilteredByDirectionKindAndEntriesAndCleared()
         {
             File.WriteAllLines(m_LogFile, new[]
