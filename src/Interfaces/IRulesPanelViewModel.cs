@@ -13,6 +13,7 @@ namespace WindowsFirewallControl.Interfaces
         IRulesPanelView View { get; set; }
         ObservableCollection<RuleData> RuleItems { get; }
         List<RuleData> SelectedItems { get; set; }
+        int ItemsCount { get; set; }
         int Display { get; set; }
         int Filter { get; set; }
         DeferredAction DeferredAction { get; set; }

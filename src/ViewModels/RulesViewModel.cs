@@ -25,7 +25,7 @@ namespace WindowsFirewallControl.ViewModels
     /// shows them filtered by Display and Filter, and drives the rule actions for the current
     /// selection.
     /// </summary>
-    internal class RulesViewModel : BaseViewModel, IRulesViewModel
+    internal class RulesViewModel : BaseViewModel, IRulesViewModel, IRulesPanelViewModel
     {
         #region Variables
 
@@ -357,6 +357,7 @@ namespace WindowsFirewallControl.ViewModels
         public Action<int> UpdateView { get; set; }
         public ObservableCollection<string> Groups => m_Groups;
         public DeferredAction DeferredAction { get; set; }
+        public IRulesPanelView View { get; set; }
 
         #endregion
 
@@ -384,6 +385,13 @@ namespace WindowsFirewallControl.ViewModels
         public void DeleteRule()
         {
             ExecuteDeleteRuleCommand(null);
+        }
+
+        /// <summary>
+        /// The panel disposes DeferredAction itself; nothing else is held here.
+        /// </summary>
+        public void OnClosing()
+        {
         }
 
         /// <summary>

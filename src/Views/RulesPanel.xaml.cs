@@ -10,7 +10,6 @@ using System.Windows.Media;
 using WindowsFirewallControl.Data;
 using WindowsFirewallControl.Enums;
 using WindowsFirewallControl.Interfaces;
-using WindowsFirewallControl.Proxy;
 using WindowsFirewallControl.Services;
 using WindowsFirewallControl.Utils;
 using WindowsFirewallControl.ViewModels;
@@ -27,7 +26,7 @@ namespace WindowsFirewallControl.Views
             // The view model and DataContext are set before InitializeComponent so the bindings in
             // the markup, such as ItemsSource on RuleItems, find their source when they are first
             // created.
-            ViewModel = new RulesPanelViewModel {View = this};
+            ViewModel = new RulesViewModel {View = this, UpdateView = UpdateView};
             DataContext = ViewModel;
 
             // This subscription is removed in OnClosing. Without that, the proxy would keep this
@@ -171,7 +170,8 @@ namespace WindowsFirewallControl.Views
         }
 
         /// <summary>
-        /// Parameter 0 selects all rows and 1 scrolls to the top. Any other value does nothing.
+        /// Parameter 0 selects all rows, 1 sets the count of rows shown and 2 scrolls to the top.
+        /// Any other value does nothing.
         /// </summary>
         public void UpdateView(Int32 parameter)
         {
@@ -182,6 +182,10 @@ namespace WindowsFirewallControl.Views
                     break;
 
                 case 1:
+                    ViewModel.ItemsCount = DataGrid.Items.Count;
+                    break;
+
+                case 2:
                     // Scrolling is skipped when there are no rows. It also does nothing if no
                     // ScrollViewer is found in the grid's visual tree.
                     if (ViewModel.RuleItems.Any())
