@@ -596,19 +596,19 @@ namespace WindowsFirewallControl.ViewModels
             if (!(item is RuleData rule))
                 return false;
 
-            if (rule.Program.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase))
+            if (rule.Program?.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0)
                 return true;
-            if (rule.Name.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase))
+            if (rule.Name?.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0)
                 return true;
-            if (rule.Group.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase))
+            if (rule.Group?.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0)
                 return true;
-            if (rule.LocalPorts.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase))
+            if (rule.LocalPorts?.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0)
                 return true;
-            if (rule.LocalAddresses.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase))
+            if (rule.LocalAddresses?.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0)
                 return true;
-            if (rule.RemotePorts.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase))
+            if (rule.RemotePorts?.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0)
                 return true;
-            return rule.RemoteAddresses.Contains(m_SearchText, StringComparison.OrdinalIgnoreCase);
+            return rule.RemoteAddresses?.IndexOf(m_SearchText, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         private void WorkerDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
@@ -858,6 +858,7 @@ namespace WindowsFirewallControl.ViewModels
             var rule = new RuleData
             {
                 Program = string.Empty,
+                Action = (RuleAction) Enum.Parse(typeof(RuleAction), action),
                 Location = RuleServices.GetLocation(),
                 Direction = RuleDirection.Out,
                 Group = ProfilesService.DefaultGroup,
