@@ -25,6 +25,8 @@ namespace WindowsFirewallControl.Common
 
         public UninstallDialog UninstallDialog { get; set; }
 
+        public ResultDialog ResultDialog { get; set; }
+
         public bool IsPropertiesViewOpen { get; set; }
 
         public void OpenMainPanel()
