@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using WindowsFirewallControl.Data;
 using WindowsFirewallControl.Interfaces;
-using WindowsFirewallControl.Proxy;
 using WindowsFirewallControl.Services;
 using WindowsFirewallControl.Utils;
 
