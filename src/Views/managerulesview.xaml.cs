@@ -19,9 +19,13 @@ namespace WindowsFirewallControl.Views
   using System.Windows.Input;
   using System.Windows.Media;
   using Microsoft.Win32;
+  using Enums;
   using Model;
-  using Proxy;
+  using Newtonsoft.Json;
+  using Newtonsoft.Json.Converters;
+  using Services;
   using Utils;
+  using ViewModels.MainPanel;
   using Button = System.Windows.Controls.Button;
   using ComboBox = System.Windows.Controls.ComboBox;
   using ContextMenu = System.Windows.Controls.ContextMenu;
@@ -29,8 +33,10 @@ namespace WindowsFirewallControl.Views
   using DataGridCell = System.Windows.Controls.DataGridCell;
   using DataGridColumn = System.Windows.Controls.DataGridColumn;
   using Image = System.Windows.Controls.Image;
+  using ManageView = Proxy.ManageView;
   using MenuItem = System.Windows.Controls.MenuItem;
   using MessageBox = System.Windows.MessageBox;
+  using RuleData = Proxy.RuleData;
 
   #endregion
 
@@ -73,18 +79,18 @@ namespace WindowsFirewallControl.Views
         SetActiveView(manageView);
 
         RestoreColumnsVisibility();
-        RestoreColumnsOrder(DataGrid1, RegistrySettingsProvider.GetValue(RegValue.RulesColumnsOrder));
-        RestoreColumnsOrder(DataGrid2, RegistrySettingsProvider.GetValue(RegValue.LogColumnsOrder));
-        RestoreColumnsSize(DataGrid1, RegistrySettingsProvider.GetValue(RegValue.RulesColumnsSize));
-        RestoreColumnsSize(DataGrid2, RegistrySettingsProvider.GetValue(RegValue.LogColumnsSize));
+        RestoreColumnsOrder(DataGrid1, RegistryServices.GetValue(RegValue.RulesColumnsOrder));
+        RestoreColumnsOrder(DataGrid2, RegistryServices.GetValue(RegValue.LogColumnsOrder));
+        RestoreColumnsSize(DataGrid1, RegistryServices.GetValue(RegValue.RulesColumnsSize));
+        RestoreColumnsSize(DataGrid2, RegistryServices.GetValue(RegValue.LogColumnsSize));
         // ComboBox0 gets its index here, before its handler is attached. The view itself was
         // already applied by SetActiveView above.
         SetActiveDataGrid(manageView);
 
         // The stored values are combo indices that OnClosing wrote with the invariant culture.
-        ComboBox1.SelectedIndex = Convert.ToInt32(RegistrySettingsProvider.GetValue(RegValue.RulesDisplay));
-        ComboBox2.SelectedIndex = Convert.ToInt32(RegistrySettingsProvider.GetValue(RegValue.RulesFilter));
-        ComboBox3.SelectedIndex = Convert.ToInt32(RegistrySettingsProvider.GetValue(RegValue.LogConnections));
+        ComboBox1.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.RulesDisplay));
+        ComboBox2.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.RulesFilter));
+        ComboBox3.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogConnections));
 
         // The event id passed to the log query depends on the combo index. Any other index keeps
         // the field's initial 5157.
@@ -98,7 +104,7 @@ namespace WindowsFirewallControl.Views
             break;
         }
 
-        ComboBox4.SelectedIndex = Convert.ToInt32(RegistrySettingsProvider.GetValue(RegValue.LogDirection));
+        ComboBox4.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogDirection));
 
         // Index 0 maps to direction 0 and index 1 to direction 1. Any other index keeps the
         // current value.
@@ -112,7 +118,7 @@ namespace WindowsFirewallControl.Views
             break;
         }
 
-        ComboBox5.SelectedIndex = Convert.ToInt32(RegistrySettingsProvider.GetValue(RegValue.LogTimeFrame));
+        ComboBox5.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogTimeFrame));
 
         // The time frame is a negative day count handed to the log query: index 0 gives -1, index
         // 1 gives -3 and index 2 gives -7.
@@ -546,7 +552,7 @@ namespace WindowsFirewallControl.Views
           ActionDialog actionDialog = new ActionDialog(DialogAction.DisableNotifications) { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = this };
           actionDialog.ShowDialog();
       
-          if (Manager.Instance.Response)
+          if (actionDialog.Action)
           {
             Manager.Instance.Response = false;
           }
@@ -612,25 +618,24 @@ namespace WindowsFirewallControl.Views
       RuleItems.Clear();
       LogItems.Clear();
       FoundItems.Clear();
-      Manager.Instance.IsManageRulesWindowOpen = false;
 
       WindowPlacement.SavePosition(this, RegValue.PlacementRulesPanel);
-      RegistrySettingsProvider.SetValue(RegValue.RulesDisplay, ComboBox1.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-      RegistrySettingsProvider.SetValue(RegValue.RulesFilter, ComboBox2.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-      RegistrySettingsProvider.SetValue(RegValue.LogConnections, ComboBox3.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-      RegistrySettingsProvider.SetValue(RegValue.LogDirection, ComboBox4.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-      RegistrySettingsProvider.SetValue(RegValue.LogTimeFrame, ComboBox5.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-      RegistrySettingsProvider.SetValue(RegValue.RulesColumnsVisibility, SaveColumnsVisibility(m_ContextMenu1));
-      RegistrySettingsProvider.SetValue(RegValue.RulesColumnsOrder, SaveColumnsOrder(DataGrid1));
-      RegistrySettingsProvider.SetValue(RegValue.RulesColumnsSize, SaveColumnsSize(DataGrid1));
-      RegistrySettingsProvider.SetValue(RegValue.LogColumnsVisibility, SaveColumnsVisibility(m_ContextMenu2));
+      RegistryServices.SetValue(RegValue.RulesDisplay, ComboBox1.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+      RegistryServices.SetValue(RegValue.RulesFilter, ComboBox2.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+      RegistryServices.SetValue(RegValue.LogConnections, ComboBox3.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+      RegistryServices.SetValue(RegValue.LogDirection, ComboBox4.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+      RegistryServices.SetValue(RegValue.LogTimeFrame, ComboBox5.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+      RegistryServices.SetValue(RegValue.RulesColumnsVisibility, SaveColumnsVisibility(m_ContextMenu1));
+      RegistryServices.SetValue(RegValue.RulesColumnsOrder, SaveColumnsOrder(DataGrid1));
+      RegistryServices.SetValue(RegValue.RulesColumnsSize, SaveColumnsSize(DataGrid1));
+      RegistryServices.SetValue(RegValue.LogColumnsVisibility, SaveColumnsVisibility(m_ContextMenu2));
       // The log column order and sizes are saved only when every column has a display index.
       string columns = SaveColumnsOrder(DataGrid2);
 
       if (SaveColumnsOrder(DataGrid2) != null)
       {
-        RegistrySettingsProvider.SetValue(RegValue.LogColumnsOrder, columns);
-        RegistrySettingsProvider.SetValue(RegValue.LogColumnsSize, SaveColumnsSize(DataGrid2));
+        RegistryServices.SetValue(RegValue.LogColumnsOrder, columns);
+        RegistryServices.SetValue(RegValue.LogColumnsSize, SaveColumnsSize(DataGrid2));
       }
 
       base.OnClosing(e);
@@ -678,13 +683,13 @@ namespace WindowsFirewallControl.Views
       // runs off the UI thread and only fills fields that the completed handler reads.
       if (e.Argument.Equals(BackgroundWorkerTask.GetRules))
       {
-        m_RulesFromService = Manager.Instance.Proxy.GetRules();
+        m_RulesFromService = CopyRule<List<RuleData>>(Manager.Instance.ProxyClient.GetRules());
         e.Result = TaskResult.RulesLoaded;
       }
 
       if (e.Argument.Equals(BackgroundWorkerTask.GetLog))
       {
-        m_LogItemsFromService = Manager.Instance.Proxy.GetLogConnections(m_Days, m_Direction, m_EventId);
+        m_LogItemsFromService = CopyRule<List<RuleData>>(Manager.Instance.ProxyClient.GetLogConnections(m_Days, m_Direction, m_EventId));
         e.Result = TaskResult.LogLoaded;
       }
 
@@ -694,7 +699,7 @@ namespace WindowsFirewallControl.Views
         // in the completed handler.
         foreach (string file in Search(FolderPath, "*.exe"))
         {
-          m_FilesInFolder.Add(new RuleData { Name = GetFileName(file), Program = file });
+          m_FilesInFolder.Add(new RuleData { Name = GetFileName(file), Program = file, Protocol = "256" });
         }
 
         e.Result = TaskResult.FilesLoaded;
@@ -1030,7 +1035,7 @@ namespace WindowsFirewallControl.Views
 
             // If the service rejects a change, the list is reloaded so the grid shows the real
             // state again. The loop still goes on with the remaining rules.
-            if (!Manager.Instance.Proxy.ToggleRule(rule))
+            if (!Manager.Instance.ProxyClient.ToggleRule(CopyRule<Data.RuleData>(rule)))
             {
               RefreshRulesList();
             }
@@ -1039,7 +1044,7 @@ namespace WindowsFirewallControl.Views
           case 2:
             rule.Action = "Block";
 
-            if (!Manager.Instance.Proxy.ToggleRule(rule))
+            if (!Manager.Instance.ProxyClient.ToggleRule(CopyRule<Data.RuleData>(rule)))
             {
               RefreshRulesList();
             }
@@ -1048,7 +1053,7 @@ namespace WindowsFirewallControl.Views
           case 3:
             rule.Enabled = "Yes";
 
-            if (!Manager.Instance.Proxy.ToggleRule(rule))
+            if (!Manager.Instance.ProxyClient.ToggleRule(CopyRule<Data.RuleData>(rule)))
             {
               RefreshRulesList();
             }
@@ -1057,7 +1062,7 @@ namespace WindowsFirewallControl.Views
           case 4:
             rule.Enabled = "No";
 
-            if (!Manager.Instance.Proxy.ToggleRule(rule))
+            if (!Manager.Instance.ProxyClient.ToggleRule(CopyRule<Data.RuleData>(rule)))
             {
               RefreshRulesList();
             }
@@ -1083,7 +1088,7 @@ namespace WindowsFirewallControl.Views
         return;
       }
 
-      Manager.Instance.OpenProperties(ruleData, "");
+      Manager.Instance.ViewManager.OpenProperties(CopyRule<Data.RuleData>(ruleData), ViewPurpose.Modify);
     }
 
     /// <summary>
@@ -1097,7 +1102,7 @@ namespace WindowsFirewallControl.Views
 
       foreach (RuleData rule in rules)
       {
-        if (Manager.Instance.Proxy.DeleteRule(rule))
+        if (Manager.Instance.ProxyClient.DeleteRule(CopyRule<Data.RuleData>(rule)))
         {
           RuleItems.Remove(rule);
         }
@@ -1126,7 +1131,9 @@ namespace WindowsFirewallControl.Views
         {
           foreach (RuleData rule in rulesToDuplicate)
           {
-            Manager.Instance.Proxy.CreateRule(rule, true);
+            var duplicate = CopyRule<Data.RuleData>(rule);
+            duplicate.IsDuplicate = true;
+            Manager.Instance.ProxyClient.CreateRule(duplicate);
           }
         };
       worker.RunWorkerCompleted += (s1, args1) => RefreshRulesList();
@@ -1141,7 +1148,7 @@ namespace WindowsFirewallControl.Views
       try
       {
         string fileToExport = string.Empty;
-        string partialPath = RegistrySettingsProvider.GetValue(RegValue.UserLastPolicyPath);
+        string partialPath = RegistryServices.GetValue(RegValue.UserLastPolicyPath);
 
         // Falls back to the drive root when no usable last path is stored.
         partialPath = !string.IsNullOrWhiteSpace(partialPath) && Directory.Exists(partialPath) ? partialPath : @"C:\";
@@ -1168,12 +1175,12 @@ namespace WindowsFirewallControl.Views
           var worker = new BackgroundWorker();
           // The flag is written on the worker thread and read in the completed handler after the
           // work has finished.
-          worker.DoWork += (s, args) => operationSucceded = Manager.Instance.Proxy.ExportPartialPolicy(selectedRules, fileToExport);
+          worker.DoWork += (s, args) => operationSucceded = Manager.Instance.ProxyClient.ExportPartialPolicy(CopyRule<List<Data.RuleData>>(selectedRules), fileToExport);
           worker.RunWorkerCompleted += delegate {
                                          if (operationSucceded)
                                          {
                                            Application.Current.Dispatcher.Invoke(new Action(() => {
-                                                                                   var resultDialog = new ResultDialog(fileToExport, MessageType.PolicyPartialExported, OwnerWindow.Current) { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = this };
+                                                                                   var resultDialog = new ResultDialog(ResultType.PolicyPartialExported, this, fileToExport);
                                                                                    resultDialog.ShowDialog();
                                                                                  }));
                                          }
@@ -1684,10 +1691,10 @@ namespace WindowsFirewallControl.Views
     /// </summary>
     private void DisableNotifications()
     {
-      if (Manager.Instance.IsControlPanelOpen)
+      if (Manager.Instance.ViewManager.MainPanel != null)
       {
-        // Assumes that the notifications tab is at index 1 of the open control panel.
-        var tabNotifications = (TabNotifications)Manager.Instance.ControlPanel.ListItems[1].Data;
+        // Assumes that the notifications tab is at index 1 of the open main panel.
+        var tabNotifications = (TabNotificationsViewModel)Manager.Instance.ViewManager.MainPanel.ListItems[1].Tab;
         tabNotifications.IsDisabled = true;
       }
       else
@@ -1728,8 +1735,6 @@ namespace WindowsFirewallControl.Views
       // Process open file dialog box results
       if (userClickedOk == true)
       {
-        Manager.Instance.OwnerParent = OwnerParent.ManageRulesView;
-
         // Get file name
         fileNames = openFileDialog.FileNames;
       }
@@ -1743,7 +1748,7 @@ namespace WindowsFirewallControl.Views
         return;
       }
 
-      Manager.Instance.CreateRule(fileNames.ToList(), m_TempAction);
+      CreateRule(fileNames.ToList(), m_TempAction);
       m_TempAction = string.Empty;
       Topmost = false;
     }
@@ -1813,8 +1818,7 @@ namespace WindowsFirewallControl.Views
 
           if (path != string.Empty)
           {
-            Manager.Instance.OwnerParent = OwnerParent.ManageRulesView;
-            Manager.Instance.CreateRule(new List<string> { path }, m_TempAction);
+            CreateRule(new List<string> { path }, m_TempAction);
             m_TempAction = string.Empty;
 
             if (m_Timer != null)
@@ -1995,7 +1999,7 @@ namespace WindowsFirewallControl.Views
     private void RestoreColumnsVisibility()
     {
       // Rules Columns
-      string columns = RegistrySettingsProvider.GetValue(RegValue.RulesColumnsVisibility) ?? "111011110111110";
+      string columns = RegistryServices.GetValue(RegValue.RulesColumnsVisibility) ?? "111011110111110";
 
       // A stored string of any other length falls back to the default. This keeps every columns[i]
       // below within range, and the default hides the fourth and tenth entries and the last one.
@@ -2038,7 +2042,7 @@ namespace WindowsFirewallControl.Views
       }
 
       // Log Columns
-      columns = RegistrySettingsProvider.GetValue(RegValue.LogColumnsVisibility) ?? "1111110111";
+      columns = RegistryServices.GetValue(RegValue.LogColumnsVisibility) ?? "1111110111";
 
       // DataGrid2 has 10 columns, so the log flags string must have exactly 10 characters;
       // otherwise the default is used.
@@ -2218,11 +2222,11 @@ namespace WindowsFirewallControl.Views
       var actionDialog = new ActionDialog(DialogAction.ClearLog) { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = this };
       actionDialog.ShowDialog();
 
-      if (Manager.Instance.Response)
+      if (actionDialog.Action)
       {
         Manager.Instance.Response = false;
 
-        if (Manager.Instance.Proxy.ClearSecurityEventLog())
+        if (Manager.Instance.ProxyClient.ClearSecurityEventLog())
         {
           RefreshLogList();
         }
@@ -2353,8 +2357,6 @@ namespace WindowsFirewallControl.Views
         return;
       }
 
-      Manager.Instance.OwnerParent = OwnerParent.ManageRulesView;
-      
       var selectedItems = new List<string>();
       
       if (SelectedDataGrid.SelectedItems.Count > 0)
@@ -2362,7 +2364,7 @@ namespace WindowsFirewallControl.Views
         // Every selected row must hold a RuleData. Its program path is what the new rule is
         // created for.
         selectedItems.AddRange(from object selectedItem in SelectedDataGrid.SelectedItems select ((RuleData) selectedItem).Program);
-        Manager.Instance.CreateRule(selectedItems, "Allow");
+        CreateRule(selectedItems, "Allow");
       }
     
       CanRequest = true;
@@ -2378,14 +2380,12 @@ namespace WindowsFirewallControl.Views
         return;
       }
 
-      Manager.Instance.OwnerParent = OwnerParent.ManageRulesView;
-      
       var selectedItems = new List<string>();
       
       if (SelectedDataGrid.SelectedItems.Count > 0)
       {
         selectedItems.AddRange(from object selectedItem in SelectedDataGrid.SelectedItems select ((RuleData) selectedItem).Program);
-        Manager.Instance.CreateRule(selectedItems, "Block");
+        CreateRule(selectedItems, "Block");
       }
     
       CanRequest = true;
@@ -2418,18 +2418,21 @@ namespace WindowsFirewallControl.Views
         value = button.Tag.ToString();
       }
 
-      Manager.Instance.SetLocation(ruleData);
-      Manager.Instance.OpenProperties(ruleData, value);
+      // The new rule takes the tag's action and the current location.
+      var rule = CopyRule<Data.RuleData>(ruleData);
+      rule.Action = (RuleAction)Enum.Parse(typeof(RuleAction), value);
+      rule.Location = RuleServices.GetLocation();
+      Manager.Instance.Response = false;
+      Manager.Instance.ViewManager.OpenProperties(rule, ViewPurpose.Customize);
 
-      // NewCreatedRuleData is set while the properties window is open. A value left here means a
-      // rule was created, and it is cleared after the result is shown.
-      if (NewCreatedRuleData != null)
+      // The properties window sets Response when it created the rule.
+      if (Manager.Instance.Response)
       {
         // The allow result message has value 0, and any other tag gives 1.
-        var message = (MessageType)(value.Equals("Allow") ? 0 : 1);
-        var resultDialog = new ResultDialog(NewCreatedRuleData.Program, message, OwnerWindow.Current) { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = this };
+        var message = (ResultType)(value.Equals("Allow") ? 0 : 1);
+        var resultDialog = new ResultDialog(message, this, rule.Program);
         resultDialog.ShowDialog();
-        NewCreatedRuleData = null;
+        Manager.Instance.Response = false;
       }
 
       CanRequest = true;
@@ -2598,6 +2601,24 @@ namespace WindowsFirewallControl.Views
           RefreshFilesList();
         }
       }
+    }
+
+    /// <summary>
+    /// Copies rules between this window's Proxy.RuleData, whose members are texts, and the
+    /// service's Data.RuleData by member name: enums by name, numbers and times as text.
+    /// </summary>
+    private static T CopyRule<T>(object rule)
+    {
+      var settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, Converters = { new StringEnumConverter() } };
+      return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(rule, settings));
+    }
+
+    /// <summary>
+    /// Creates one rule per program with the given action ("Allow" or "Block"), as RuleServices does.
+    /// </summary>
+    private static void CreateRule(IEnumerable<string> programs, string action)
+    {
+      RuleServices.CreateRule(programs.Select(x => new Data.RuleData { Program = x, Protocol = 256, Action = (RuleAction)Enum.Parse(typeof(RuleAction), action), Direction = RuleServices.GetDirection() }).ToList());
     }
     #endregion
   }
