@@ -7,7 +7,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
-using WindowsFirewallControl.Proxy;
+using WindowsFirewallControl.Legacy;
+using WindowsFirewallControl.Services;
 using WindowsFirewallControl.Utils;
 using System;
 
@@ -46,17 +47,17 @@ namespace WindowsFirewallControl.Views {
             m_Timeouts.Add(Lang.Items["219"]);
             m_Timeouts.Add(Lang.Items["220"]);
             Initialize();
-            ComboBoxTimeout.SelectedIndex = Manager.Instance.NotificationTimeout;
+            ComboBoxTimeout.SelectedIndex = Manager.Instance.Timeout;
             ComboBoxTimeout.SelectionChanged += ComboBoxTimeoutSelectionChanged;
             Left = SystemParameters.WorkArea.Width - Width - 6;
             Top = SystemParameters.WorkArea.Height - Height - 6;
         }
 
         private void Initialize() {
-            IsActivated = Manager.Instance.Proxy.GetActivationStatus();
-            IsActivated = Manager.Instance.Proxy.GetActivationStatus();
-            IsAvailable = Manager.Instance.Proxy.GetLockMode();
-            m_CurrentProfile = Manager.Instance.CurrentProfile;
+            IsActivated = Manager.Instance.ProxyClient.GetActivationStatus();
+            IsActivated = Manager.Instance.ProxyClient.GetActivationStatus();
+            IsAvailable = Manager.Instance.ProxyClient.GetLockMode();
+            m_CurrentProfile = (Profile)Manager.Instance.Profile;
             switch (m_CurrentProfile) {
                 case Profile.High:
                     ProfileSlider = 4;
@@ -76,7 +77,7 @@ namespace WindowsFirewallControl.Views {
             }
             if (IsActivated) {
                 ActivationStatus.Text = Lang.Items["961"];
-                m_CurrentNotificationLevel = Manager.Instance.Proxy.GetNotificationLevel();
+                m_CurrentNotificationLevel = (NotificationLevel)Enum.Parse(typeof(NotificationLevel), Manager.Instance.ProxyClient.GetNotificationLevel().ToString());
                 switch (m_CurrentNotificationLevel) {
                     case NotificationLevel.High:
                         NotificationSlider = 4;
@@ -96,13 +97,13 @@ namespace WindowsFirewallControl.Views {
                 ActivationStatus.Text = Lang.Items["962"];
                 NotificationSlider = 1;
 
-                InstallationId = Manager.Instance.Proxy.GetInstallationId();
+                InstallationId = Manager.Instance.ProxyClient.GetInstallationId();
             }
-            CheckBoxShell.IsChecked = Manager.Instance.Proxy.GetShellIntegration(App.ApplicationLocation);
-            CheckBoxStart.IsChecked = Manager.Instance.Proxy.GetStartWithWindows();
-            CheckBoxAlert.IsChecked = Manager.Instance.Proxy.GetNotificationAlert();
-            CheckBoxSecureRules.IsChecked = Manager.Instance.Proxy.GetSecureRules();
-            m_RuleTypes = Manager.Instance.Proxy.GetRuleTypes();
+            CheckBoxShell.IsChecked = Manager.Instance.ProxyClient.GetShellIntegration(App.ApplicationLocation);
+            CheckBoxStart.IsChecked = Manager.Instance.ProxyClient.GetStartWithWindows();
+            CheckBoxAlert.IsChecked = Manager.Instance.ProxyClient.GetNotificationSound();
+            CheckBoxSecureRules.IsChecked = Manager.Instance.ProxyClient.GetSecureRules();
+            m_RuleTypes = (RuleType)Manager.Instance.ProxyClient.GetDirection();
             switch (m_RuleTypes) {
                 case RuleType.Outbound:
                     CheckBoxOut.IsChecked = true;
@@ -309,25 +310,25 @@ namespace WindowsFirewallControl.Views {
 
         protected override void OnSourceInitialized(EventArgs e) {
             base.OnSourceInitialized(e);
-            WindowPlacement.RestorePosition(this, RegValue.PlacementControlPanel);
-            var cpHotKeyValue = RegistrySettingsProvider.GetValue(RegValue.HotKeyControlPanel);
+            WindowPlacement.RestorePosition(this, Enums.RegValue.PlacementMainPanel);
+            var cpHotKeyValue = RegistryServices.GetValue(Enums.RegValue.HotKeyMainPanel);
             CpHotKeyText = cpHotKeyValue ?? "None";
 
-            var mrHotKeyValue = RegistrySettingsProvider.GetValue(RegValue.HotKeyManageRules);
+            var mrHotKeyValue = RegistryServices.GetValue(Enums.RegValue.HotKeyRulesPanel);
             MrHotKeyText = mrHotKeyValue ?? "None";
         }
 
         protected override void OnClosing(CancelEventArgs e) {
             ComboBoxTimeout.SelectionChanged -= ComboBoxTimeoutSelectionChanged;
             UserDialog.CallbackCanceled -= ClickCanceled;
-            Manager.Instance.IsMainWindowOpen = false;
-            Manager.Instance.MainWindowView = null;
-            WindowPlacement.SavePosition(this, RegValue.PlacementControlPanel);
+            WindowPlacement.SavePosition(this, Enums.RegValue.PlacementMainPanel);
 
-            RegistrySettingsProvider.SetValue(RegValue.HotKeyControlPanel, CpHotKeyText);
-            RegistrySettingsProvider.SetValue(RegValue.HotKeyManageRules, MrHotKeyText);
+            RegistryServices.SetValue(Enums.RegValue.HotKeyMainPanel, CpHotKeyText);
+            RegistryServices.SetValue(Enums.RegValue.HotKeyRulesPanel, MrHotKeyText);
 
-            Manager.Instance.RegisterHotkeys();
+            Manager.Instance.HotKeysService.UnregisterAll();
+            Manager.Instance.HotKeysService.Register(CpHotKeyText);
+            Manager.Instance.HotKeysService.Register(MrHotKeyText);
             base.OnClosing(e);
         }
         
@@ -401,7 +402,7 @@ namespace WindowsFirewallControl.Views {
             string[] fileToExecute = BrowseExtension("exe", Manager.Instance.FileExtensions,  Lang.Items["021"]);
             if (fileToExecute != null) {
                 foreach (string file in fileToExecute) {
-                    Manager.Instance.CreateNewRule(button.Tag.ToString(), file);
+                    RuleServices.CreateRule(new[] { new Data.RuleData { Program = file, Protocol = 256, Action = button.Tag.ToString() == "Allow" ? Enums.RuleAction.Allow : Enums.RuleAction.Block, Direction = RuleServices.GetDirection() } });
                 }
             }
             GrayScaleEffectIsEnabled = false;
@@ -419,8 +420,6 @@ namespace WindowsFirewallControl.Views {
             bool? result = browseDialog.ShowDialog();
 
             if (result == true && result != null) {
-                Manager.Instance.OwnerWindow = OwnerParent.MainWindowView;
-                Manager.Instance.RulesToBeCreated = browseDialog.FileNames.Length;
                 return browseDialog.FileNames;
             }
             return null;
@@ -432,13 +431,13 @@ namespace WindowsFirewallControl.Views {
                 return;
             }
             GrayScaleEffectIsEnabled = true;
-            Manager.Instance.RulesToBeCreated = 1;
             m_TempDirection = button.Tag.ToString();
             m_Timer = new System.Timers.Timer { Interval = 2000 };
             m_Timer.Elapsed += ClickExtension;
             m_Timer.Enabled = true;
             var userDialog = new UserDialog((m_TempDirection == "Allow") ? 0 : 1);
             UserDialog.CallbackCanceled += ClickCanceled;
+            CallbackToCloseClickDialog = () => userDialog.Dispatcher.Invoke(userDialog.Close);
             userDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             userDialog.Owner = this;
             userDialog.ShowDialog();
@@ -454,8 +453,7 @@ namespace WindowsFirewallControl.Views {
                     CallbackToCloseClickDialog.Invoke();
                     if (fileToExecute != string.Empty) {
                         GrayScaleEffectIsEnabled = false;
-                        Manager.Instance.OwnerWindow = OwnerParent.MainWindowView;
-                        Manager.Instance.CreateNewRule(m_TempDirection, fileToExecute);
+                        RuleServices.CreateRule(new[] { new Data.RuleData { Program = fileToExecute, Protocol = 256, Action = m_TempDirection == "Allow" ? Enums.RuleAction.Allow : Enums.RuleAction.Block, Direction = RuleServices.GetDirection() } });
                         m_TempDirection = string.Empty;
                         if (m_Timer != null) {
                             m_Timer.Enabled = false;
@@ -482,7 +480,7 @@ namespace WindowsFirewallControl.Views {
             if (!CheckBoxShell.IsChecked.HasValue) {
                 return;
             }
-            if (Manager.Instance.Proxy.SetShellIntegration(App.ApplicationLocation, CheckBoxShell.IsChecked.Value)) {
+            if (Manager.Instance.ProxyClient.SetShellIntegration(App.ApplicationLocation, CheckBoxShell.IsChecked.Value)) {
                 return;
             }
             Initialize();
@@ -492,7 +490,7 @@ namespace WindowsFirewallControl.Views {
             if (!CheckBoxStart.IsChecked.HasValue) {
                 return;
             }
-            if (Manager.Instance.Proxy.SetStartWithWindows(App.ApplicationLocation, CheckBoxStart.IsChecked.Value)) {
+            if (Manager.Instance.ProxyClient.SetStartWithWindows(App.ApplicationLocation, CheckBoxStart.IsChecked.Value)) {
                 return;
             }
             Initialize();
@@ -500,8 +498,8 @@ namespace WindowsFirewallControl.Views {
 
         private void NotificationAlertClick(object sender, RoutedEventArgs e) {
             bool isChecked = CheckBoxAlert.IsChecked != null && CheckBoxAlert.IsChecked.Value;
-            if (Manager.Instance.Proxy.SetNotificationAlert(isChecked)) {
-                Manager.Instance.IsNotificationAlertEnabled = isChecked;
+            if (Manager.Instance.ProxyClient.SetNotificationSound(isChecked)) {
+                Manager.Instance.IsNotificationSound = isChecked;
                 return;
             }
             Initialize();
@@ -511,7 +509,7 @@ namespace WindowsFirewallControl.Views {
             if (!CheckBoxSecureRules.IsChecked.HasValue) {
                 return;
             }
-            if (Manager.Instance.Proxy.SetSecureRules(CheckBoxSecureRules.IsChecked.Value)) {
+            if (Manager.Instance.ProxyClient.SetSecureRules(CheckBoxSecureRules.IsChecked.Value)) {
                 return;
             }
             Initialize();
@@ -524,16 +522,16 @@ namespace WindowsFirewallControl.Views {
             }
             switch (Convert.ToInt32(button.Tag)) {
                 case 0:
-                    Manager.Instance.RuleTypes = RuleType.Outbound;
+                    Manager.Instance.Direction = Enums.RuleDirection.Out;
                     break;
                 case 1:
-                    Manager.Instance.RuleTypes = RuleType.Inbound;
+                    Manager.Instance.Direction = Enums.RuleDirection.In;
                     break;
                 case 2:
-                    Manager.Instance.RuleTypes = RuleType.BothWays;
+                    Manager.Instance.Direction = Enums.RuleDirection.BothWays;
                     break;
             }
-            if (Manager.Instance.Proxy.SetRuleTypes(Manager.Instance.RuleTypes)) {
+            if (Manager.Instance.ProxyClient.SetDirection(Manager.Instance.Direction)) {
                 return;
             }
             Initialize();
@@ -543,27 +541,26 @@ namespace WindowsFirewallControl.Views {
             try {
                 GrayScaleEffectIsEnabled = true;
 
-                var actionDialog = new ActionDialog(DialogAction.Import);
+                var actionDialog = new ActionDialog(Enums.DialogAction.ImportComplete);
                 actionDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 actionDialog.Owner = this;
                 actionDialog.ShowDialog();
 
-                if (Manager.Instance.Response) {
-                    Manager.Instance.Response = false;
+                if (actionDialog.Action) {
                     string[] fileToImport = BrowseExtension("wfw", "Policy files (*.wfw)|*.wfw",  Lang.Items["509"]);
                     if (fileToImport != null) {
                         bool operationSucceded = false;
                         m_Worker = new BackgroundWorker();
-                        m_Worker.DoWork += (s, args) => operationSucceded = Manager.Instance.Proxy.ImportPolicy(fileToImport[0]);
+                        m_Worker.DoWork += (s, args) => operationSucceded = Manager.Instance.ProxyClient.ImportPolicy(fileToImport[0]);
                         m_Worker.RunWorkerCompleted += (s, args) => {
                             if (operationSucceded) {
                                 ProfileSlider = 2;
                                 NotificationSlider = 1;
-                                Manager.Instance.Proxy.SetNotificationLevel(NotificationLevel.Disabled);
-                                Manager.Instance.Proxy.SetProfile(Profile.Low);
-                                Manager.Instance.SetCurrentIcon(Profile.Low);
+                                Manager.Instance.NotificationLevel = Enums.NotificationLevel.Disabled;
+                                Manager.Instance.Profile = Enums.Profile.Low;
+                                Manager.Instance.SetCurrentIcon(Enums.Profile.Low);
                                 Application.Current.Dispatcher.Invoke(new Action(() => {
-                                    var resultDialog = new ResultDialog(fileToImport[0], MessageType.PolicyImported, Location.OwnerWindow);
+                                    var resultDialog = new ResultDialog(Enums.ResultType.PolicyCompleteImported, this, fileToImport[0]);
                                     resultDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                                     resultDialog.Owner = this;
                                     resultDialog.ShowDialog();
@@ -598,11 +595,11 @@ namespace WindowsFirewallControl.Views {
                 if (fileToExport != string.Empty) {
                     bool operationSucceded = false;
                     m_Worker = new BackgroundWorker();
-                    m_Worker.DoWork += (s, args) => operationSucceded = Manager.Instance.Proxy.ExportPolicy(fileToExport);
+                    m_Worker.DoWork += (s, args) => operationSucceded = Manager.Instance.ProxyClient.ExportPolicy(fileToExport);
                     m_Worker.RunWorkerCompleted += (s, args) => {
                         if (operationSucceded) {
                             Application.Current.Dispatcher.Invoke(new Action(() => {
-                                var resultDialog = new ResultDialog(fileToExport, MessageType.PolicyExported, Location.OwnerWindow);
+                                var resultDialog = new ResultDialog(Enums.ResultType.PolicyCompleteExported, this, fileToExport);
                                 resultDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                                 resultDialog.Owner = this;
                                 resultDialog.ShowDialog();
@@ -620,18 +617,16 @@ namespace WindowsFirewallControl.Views {
 
         private void RestorePolicy(object sender, RoutedEventArgs e) {
             GrayScaleEffectIsEnabled = true;
-            Manager.Instance.Response = false;
-            var actionDialog = new ActionDialog(DialogAction.Restore);
+            var actionDialog = new ActionDialog(Enums.DialogAction.RestoreOriginal);
             actionDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             actionDialog.Owner = this;
             actionDialog.ShowDialog();
-            if (Manager.Instance.Response) {
-                Manager.Instance.Response = false;
-                if (Manager.Instance.Proxy.RestorePolicy()) {
+            if (actionDialog.Action) {
+                if (Manager.Instance.ProxyClient.RestorePolicy()) {
                     ProfileSlider = 2;
                     NotificationSlider = 1;
-                    Manager.Instance.SetCurrentIcon(Profile.Low);
-                    var resultDialog = new ResultDialog(null, MessageType.PolicyRestored, Location.OwnerWindow);
+                    Manager.Instance.SetCurrentIcon(Enums.Profile.Low);
+                    var resultDialog = new ResultDialog(Enums.ResultType.PolicyRestored, this);
                     resultDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     resultDialog.Owner = this;
                     resultDialog.ShowDialog();
@@ -645,7 +640,7 @@ namespace WindowsFirewallControl.Views {
         private void ExecuteExternalApplication(object sender, RoutedEventArgs e) {
             var button = sender as Button;
             if (!ReferenceEquals(button, null)) {
-                Manager.Instance.Proxy.ExecuteExternalApplication(Convert.ToInt32(button.Tag));
+                Manager.Instance.ProxyClient.ExecuteExternalApplication(Convert.ToInt32(button.Tag));
             }
         }
 
@@ -654,8 +649,7 @@ namespace WindowsFirewallControl.Views {
         }
 
         private void CreateRecommendedRules(object sender, RoutedEventArgs e) {
-            var defaultRules = new DefaultRules();
-            defaultRules.CreateRecommendedRules(Manager.Instance.Proxy, App.ApplicationLocation);
+            Manager.Instance.ProxyClient.RestoreRecommendedRules();
         }
 
         private void LockClick(object sender, RoutedEventArgs e) {
@@ -665,8 +659,8 @@ namespace WindowsFirewallControl.Views {
             lockDialog.Owner = this;
             lockDialog.ShowDialog();
             IsAvailable = Manager.Instance.IsAvailable;
-            if (Manager.Instance.IsManageRulesWindowOpen) {
-                Manager.Instance.ManageRulesWindow.Close();
+            if (Manager.Instance.ViewManager.RulesPanel != null) {
+                Manager.Instance.ViewManager.RulesPanel.Close();
             }
             GrayScaleEffectIsEnabled = false;
         }
@@ -674,7 +668,7 @@ namespace WindowsFirewallControl.Views {
         private void ManageRulesClick(object sender, RoutedEventArgs e) {
             GC.GetTotalMemory(true);
             Application.Current.Dispatcher.Invoke((Action) (() => {
-                Manager.Instance.OpenManageRulesWindow();
+                Manager.Instance.ViewManager.OpenRulesPanel();
             }), null);
         }
 
@@ -719,9 +713,7 @@ namespace WindowsFirewallControl.Views {
             if (connected) {
                 int updateResult = String.Compare(App.ApplicationVersion, serverVersion, StringComparison.InvariantCultureIgnoreCase);
                 if (updateResult == -1) {
-                    ShowUpdateDialogResult(Updates.NewVersion, serverVersion);
-                    if (Manager.Instance.Response) {
-                        Manager.Instance.Response = false;
+                    if (ShowUpdateDialogResult(Updates.NewVersion, serverVersion)) {
                         m_Worker = new BackgroundWorker();
                         m_Worker.DoWork += (s, args) => {
                             string desktopPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "wfc.exe");
@@ -730,7 +722,6 @@ namespace WindowsFirewallControl.Views {
                             }
 
                         };
-                        m_Worker.RunWorkerCompleted += (s, args) => ShowUpdateDialogResult(Updates.DownloadCompleted); ;
                         m_Worker.RunWorkerAsync();
                     }
                 } else {
@@ -740,14 +731,12 @@ namespace WindowsFirewallControl.Views {
             GrayScaleEffectIsEnabled = false;
         }
 
-        private static void ShowUpdateDialogResult(Updates result, string parameter = null) {
-            if (!Manager.Instance.IsMainWindowOpen) {
-                return;
-            }
-            var updateDialog = new UpdateDialog(result, parameter);
+        private static bool ShowUpdateDialogResult(Updates result, string parameter = null) {
+            var updateDialog = new UpdateDialog(new Update.UpdateConfig { IsNewVersion = result == Updates.NewVersion, Version = parameter, HasError = result == Updates.CantConnect });
             updateDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             updateDialog.Owner = Application.Current.MainWindow;
             updateDialog.ShowDialog();
+            return updateDialog.Action;
         }
 
         private void ClickHereToActivateClick(object sender, RoutedEventArgs e) {
@@ -783,7 +772,7 @@ namespace WindowsFirewallControl.Views {
         }
 
         private void ActivateClick(object sender, RoutedEventArgs e) {
-            if (!Manager.Instance.Proxy.SetActivationCode(Scramble.HashSecureString(Scramble.StringToSecureString(TextBox1.Text)))) {
+            if (!Manager.Instance.ProxyClient.SetActivationCode(SecureStringService.HashSecureString(SecureStringService.StringToSecureString(TextBox1.Text)))) {
                 return;
             }
             IsActivated = true;
@@ -798,7 +787,7 @@ namespace WindowsFirewallControl.Views {
 
         private void TextBox1TextChanged(object sender, TextChangedEventArgs e) {
             if (TextBox1.Text.Length == 16) {
-                if (Manager.Instance.Proxy.CheckActivationCode(Scramble.HashSecureString(Scramble.StringToSecureString(TextBox1.Text)))) {
+                if (Manager.Instance.ProxyClient.CheckActivationCode(SecureStringService.HashSecureString(SecureStringService.StringToSecureString(TextBox1.Text)))) {
                     Button1.IsEnabled = true;
                     return;
                 }
@@ -835,40 +824,40 @@ namespace WindowsFirewallControl.Views {
                 return;
             }
             bool result = false;
-            if (Manager.Instance.Proxy == null) {
+            if (Manager.Instance.ProxyClient == null) {
                 return;
             }
             switch (ProfileSlider) {
                 case 1:
-                    result = Manager.Instance.Proxy.SetProfile(Profile.Disabled);
+                    result = Manager.Instance.ProxyClient.SetProfile(Enums.Profile.Disabled);
                     break;
                 case 2:
-                    result = Manager.Instance.Proxy.SetProfile(Profile.Low);
+                    result = Manager.Instance.ProxyClient.SetProfile(Enums.Profile.Low);
                     break;
                 case 3:
-                    result = Manager.Instance.Proxy.SetProfile(Profile.Medium);
+                    result = Manager.Instance.ProxyClient.SetProfile(Enums.Profile.Medium);
                     break;
                 case 4:
-                    result = Manager.Instance.Proxy.SetProfile(Profile.High);
+                    result = Manager.Instance.ProxyClient.SetProfile(Enums.Profile.High);
                     break;
             }
             if (result) {
                 switch (ProfileSlider) {
                     case 1:
                         m_CurrentProfile = Profile.Disabled;
-                        Manager.Instance.SetCurrentIcon(Profile.Disabled);
+                        Manager.Instance.SetCurrentIcon(Manager.Instance.Profile = Enums.Profile.Disabled);
                         break;
                     case 2:
                         m_CurrentProfile = Profile.Low;
-                        Manager.Instance.SetCurrentIcon(Profile.Low);
+                        Manager.Instance.SetCurrentIcon(Manager.Instance.Profile = Enums.Profile.Low);
                         break;
                     case 3:
                         m_CurrentProfile = Profile.Medium;
-                        Manager.Instance.SetCurrentIcon(Profile.Medium);
+                        Manager.Instance.SetCurrentIcon(Manager.Instance.Profile = Enums.Profile.Medium);
                         break;
                     case 4:
                         m_CurrentProfile = Profile.High;
-                        Manager.Instance.SetCurrentIcon(Profile.High);
+                        Manager.Instance.SetCurrentIcon(Manager.Instance.Profile = Enums.Profile.High);
                         break;
                 }
                 return;
@@ -890,19 +879,19 @@ namespace WindowsFirewallControl.Views {
                 return;
             }
             bool result = false;
-            if (Manager.Instance.Proxy != null) {
+            if (Manager.Instance.ProxyClient != null) {
                 switch (NotificationSlider) {
                     case 1:
-                        result = Manager.Instance.Proxy.SetNotificationLevel(NotificationLevel.Disabled);
+                        result = Manager.Instance.ProxyClient.SetNotificationLevel(Enums.NotificationLevel.Disabled);
                         break;
                     case 2:
-                        result = Manager.Instance.Proxy.SetNotificationLevel(NotificationLevel.Low);
+                        result = Manager.Instance.ProxyClient.SetNotificationLevel(Enums.NotificationLevel.Low);
                         break;
                     case 3:
-                        result = Manager.Instance.Proxy.SetNotificationLevel(NotificationLevel.Medium);
+                        result = Manager.Instance.ProxyClient.SetNotificationLevel(Enums.NotificationLevel.Medium);
                         break;
                     case 4:
-                        result = Manager.Instance.Proxy.SetNotificationLevel(NotificationLevel.High);
+                        result = Manager.Instance.ProxyClient.SetNotificationLevel(Enums.NotificationLevel.High);
                         break;
                 }
             }
@@ -910,19 +899,19 @@ namespace WindowsFirewallControl.Views {
                 switch (NotificationSlider) {
                     case 1:
                         m_CurrentNotificationLevel = NotificationLevel.Disabled;
-                        Manager.Instance.CurrentNotificationLevel = NotificationLevel.Disabled;
+                        Manager.Instance.NotificationLevel = Enums.NotificationLevel.Disabled;
                         break;
                     case 2:
                         m_CurrentNotificationLevel = NotificationLevel.Low;
-                        Manager.Instance.CurrentNotificationLevel = NotificationLevel.Low;
+                        Manager.Instance.NotificationLevel = Enums.NotificationLevel.Low;
                         break;
                     case 3:
                         m_CurrentNotificationLevel = NotificationLevel.Medium;
-                        Manager.Instance.CurrentNotificationLevel = NotificationLevel.Medium;
+                        Manager.Instance.NotificationLevel = Enums.NotificationLevel.Medium;
                         break;
                     case 4:
                         m_CurrentNotificationLevel = NotificationLevel.High;
-                        Manager.Instance.CurrentNotificationLevel = NotificationLevel.High;
+                        Manager.Instance.NotificationLevel = Enums.NotificationLevel.High;
                         break;
                 }
                 return;
@@ -951,12 +940,11 @@ namespace WindowsFirewallControl.Views {
 
         private void NotActivatedNotification() {
             GrayScaleEffectIsEnabled = true;
-            var dialog = new ActionDialog(DialogAction.NotActivated);
+            var dialog = new ActionDialog(Enums.DialogAction.NotActivated);
             dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             dialog.Owner = Application.Current.MainWindow;
             dialog.ShowDialog();
-            if (Manager.Instance.Response) {
-                Manager.Instance.Response = false;
+            if (dialog.Action) {
                 TabAbout.Visibility = Visibility.Collapsed;
                 TabActivation.Visibility = Visibility.Visible;
                 TabActivation.Focus();
@@ -999,7 +987,7 @@ namespace WindowsFirewallControl.Views {
                 e.Handled = true;
                 return;
             }
-            Manager.Instance.Proxy.SetProfileType(GetCurrentProfileType(!Checkbox1.IsChecked, Checkbox2.IsChecked, Checkbox3.IsChecked));
+            Manager.Instance.Location = GetCurrentProfileType(!Checkbox1.IsChecked, Checkbox2.IsChecked, Checkbox3.IsChecked);
         }
 
         private void Checkbox2PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
@@ -1007,7 +995,7 @@ namespace WindowsFirewallControl.Views {
                 e.Handled = true;
                 return;
             }
-            Manager.Instance.Proxy.SetProfileType(GetCurrentProfileType(Checkbox1.IsChecked, !Checkbox2.IsChecked, Checkbox3.IsChecked));
+            Manager.Instance.Location = GetCurrentProfileType(Checkbox1.IsChecked, !Checkbox2.IsChecked, Checkbox3.IsChecked);
         }
 
         private void Checkbox3PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
@@ -1015,10 +1003,10 @@ namespace WindowsFirewallControl.Views {
                 e.Handled = true;
                 return;
             }
-            Manager.Instance.Proxy.SetProfileType(GetCurrentProfileType(Checkbox1.IsChecked, Checkbox2.IsChecked, !Checkbox3.IsChecked));
+            Manager.Instance.Location = GetCurrentProfileType(Checkbox1.IsChecked, Checkbox2.IsChecked, !Checkbox3.IsChecked);
         }
 
-        private static ProfileType GetCurrentProfileType(bool? domainCheckBox, bool? privateCheckBox, bool? publicCheckBox) {
+        private static Enums.Location GetCurrentProfileType(bool? domainCheckBox, bool? privateCheckBox, bool? publicCheckBox) {
             var result = ProfileType.All;
             if ((domainCheckBox == true) && (privateCheckBox == true) && (publicCheckBox == true)) {
                 result = ProfileType.All;
@@ -1047,7 +1035,7 @@ namespace WindowsFirewallControl.Views {
                     }
                 }
             }
-            return result;
+            return (Enums.Location)Enum.Parse(typeof(Enums.Location), result.ToString());
         }
 
         private void AdvancedNotificationsClick(object sender, RoutedEventArgs e) {
@@ -1079,7 +1067,7 @@ namespace WindowsFirewallControl.Views {
                 BasicRulesGrid.Visibility = Visibility.Hidden;
                 AdvancedRulesGrid.Visibility = Visibility.Visible;
                 IsAdvancedRulesEnabled = true;
-                switch (Manager.Instance.Proxy.GetProfileType()) {
+                switch ((ProfileType)Enum.Parse(typeof(ProfileType), Manager.Instance.ProxyClient.GetLocation().ToString())) {
                     case ProfileType.All:
                         Checkbox1.IsChecked = true;
                         Checkbox2.IsChecked = true;
@@ -1131,7 +1119,7 @@ namespace WindowsFirewallControl.Views {
             switch (Convert.ToInt32(rb.Tag)) {
                 case 0:
                     Manager.Instance.NotificationSoundFile = null;
-                    Manager.Instance.Proxy.SetNotificationSound(string.Empty);
+                    Manager.Instance.ProxyClient.SetNotificationSoundFile(string.Empty);
                     TextBoxSoundFile = string.Empty;
                     break;
                 case 1:
@@ -1148,7 +1136,7 @@ namespace WindowsFirewallControl.Views {
 
                         TextBoxSoundFile = soundDialog.FileName;
                         Manager.Instance.NotificationSoundFile = soundDialog.FileName;
-                        Manager.Instance.Proxy.SetNotificationSound(soundDialog.FileName);
+                        Manager.Instance.ProxyClient.SetNotificationSoundFile(soundDialog.FileName);
                     } else {
                         RadioDefaultSound.IsChecked = true;
                     }
@@ -1158,8 +1146,8 @@ namespace WindowsFirewallControl.Views {
 
         private void ComboBoxTimeoutSelectionChanged(object sender, SelectionChangedEventArgs e) {
             m_IsComboTimeoutChanged = true;
-            if (Manager.Instance.Proxy.SetNotificationTimeout(ComboBoxTimeout.SelectedIndex)) {
-                Manager.Instance.NotificationTimeout = ComboBoxTimeout.SelectedIndex;
+            if (Manager.Instance.ProxyClient.SetNotificationTimeout(ComboBoxTimeout.SelectedIndex)) {
+                Manager.Instance.Timeout = ComboBoxTimeout.SelectedIndex;
                 return;
             }
             Initialize();
