@@ -107,14 +107,18 @@ namespace WindowsFirewallControl.ServiceStub
         }
 
         /// <summary>
-        /// Gives the rule a Guid when it has none; refuses a Guid already used.
+        /// Gives the rule a Guid when it has none or is a duplicate of another; refuses a Guid
+        /// already used.
         /// </summary>
         public bool CreateRule(RuleData ruleData)
         {
             if (ruleData == null)
                 return false;
-            if (ruleData.Guid == Guid.Empty)
+            if (ruleData.Guid == Guid.Empty || ruleData.IsDuplicate)
+            {
                 ruleData.Guid = Guid.NewGuid();
+                ruleData.IsDuplicate = false;
+            }
             return ChangeRules(rules =>
             {
                 if (rules.Any(x => x.Guid == ruleData.Guid))
