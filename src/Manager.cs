@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Media;
 using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Media;
@@ -113,6 +116,7 @@ namespace WindowsFirewallControl
             IsActivated = ProxyClient.GetActivationStatus();
             IsAvailable = ProxyClient.GetLockMode();
             m_Color = RegistryServices.GetValue(RegValue.UserColor) ?? m_Color;
+            InitializeNotifications();
             return true;
         }
 
@@ -211,5 +215,122 @@ namespace WindowsFirewallControl
             else if (hotKeyString == RegistryServices.GetValue(RegValue.HotKeyRulesPanel))
                 ViewManager.OpenRulesPanel();
         }
+
+        #region Notifications
+
+        private int m_Timeout;
+        private bool m_IsNotificationSound;
+        private string m_NotificationSoundFile;
+
+        /// <summary>
+        /// The protocols the notification's customize list offers, by index: any, TCP, UDP, ICMPv4.
+        /// </summary>
+        internal Dictionary<int, int> Protocols { get; } = new Dictionary<int, int> { { 0, 256 }, { 1, 6 }, { 2, 17 }, { 3, 1 } };
+
+        /// <summary>
+        /// Seconds before a notification closes by itself; 0 keeps it open.
+        /// </summary>
+        internal int Timeout
+        {
+            get => m_Timeout;
+            set { if (ProxyClient.SetNotificationTimeout(value)) m_Timeout = value; }
+        }
+
+        internal bool IsNotificationSound
+        {
+            get => m_IsNotificationSound;
+            set { if (ProxyClient.SetNotificationSound(value)) m_IsNotificationSound = value; }
+        }
+
+        /// <summary>
+        /// The sound file the user chose; empty for the program's own sound.
+        /// </summary>
+        internal string NotificationSoundFile
+        {
+            get => m_NotificationSoundFile;
+            set { if (ProxyClient.SetNotificationSoundFile(value)) m_NotificationSoundFile = value; }
+        }
+
+        internal bool IsNotificationOpen { get; set; }
+
+        /// <summary>
+        /// Raised to stop the countdown of the open NotificationDialogs (the oldest window).
+        /// </summary>
+        internal static event Action DisableNotificationTimer;
+
+        internal void DisableTimer() => DisableNotificationTimer?.Invoke();
+
+        internal void PlayNotificationSound()
+        {
+            try
+            {
+                using (var player = new SoundPlayer())
+                {
+                    if (string.IsNullOrEmpty(NotificationSoundFile))
+                    {
+                        //set a default sound
+                        var si = Application.GetResourceStream(new Uri("pack://application:,,,/Resources/Sounds/notify.wav"));
+
+                        if (si != null)
+                        {
+                            player.Stream = si.Stream;
+                        }
+                    }
+                    else
+                    {
+                        //set custom sound
+                        player.SoundLocation = NotificationSoundFile;
+                    }
+
+                    // Play is asynchronous, so the stream or file may still be read after the
+                    // player is disposed.
+                    player.Play();
+                }
+            }
+            catch (Exception ex)
+            {
+                // Failures are only logged as a warning, so a missing or bad sound file never
+                // blocks the notification.
+                EventLog.WriteEntry("WFC", string.Format("Could not play custom notification sound.\n{0}", ex), EventLogEntryType.Warning, 170);
+            }
+        }
+
+        private void InitializeNotifications()
+        {
+            m_Timeout = ProxyClient.GetNotificationTimeout();
+            m_IsNotificationSound = ProxyClient.GetNotificationSound();
+            m_NotificationSoundFile = ProxyClient.GetNotificationSoundFile();
+            ProxyClient.CallbackNotification += OnCallbackNotification;
+        }
+
+        /// <summary>
+        /// Comes off the UI thread; none is shown while notifications are disabled.
+        /// </summary>
+        private void OnCallbackNotification(Data.RuleData ruleData)
+        {
+            if (NotificationLevel != NotificationLevel.Disabled)
+                ShowNotification(ruleData);
+        }
+
+        /// <summary>
+        /// On the UI thread, opens the notification window or queues the notice in the one open.
+        /// </summary>
+        private void ShowNotification(Data.RuleData ruleData)
+        {
+            Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                var notificationData = new Data.NotificationData(ruleData);
+                if (IsNotificationOpen)
+                {
+                    Application.Current.Windows.OfType<Views.Notification>().First().Waiting.Add(notificationData);
+                    return;
+                }
+
+                IsNotificationOpen = true;
+                new Views.Notification(notificationData).Show();
+            }));
+        }
+
+        #endregion
     }
 }
