@@ -97,6 +97,11 @@ namespace WindowsFirewallControl.Data
             get { return m_RuleData.RemoteAddresses + " : " + m_RuleData.RemotePorts; }
         }
 
+        public string Protocol
+        {
+            get { return RuleServices.GetProtocol(m_RuleData.Protocol); }
+        }
+
         public string Signed
         {
             get { return m_Signed; }
@@ -115,13 +120,15 @@ namespace WindowsFirewallControl.Data
                 if (m_IsEditing == value) return;
                 m_IsEditing = value;
 
-                // Port and address edits are seeded from the rule each time editing starts, so
-                // earlier unsaved edits are overwritten.
+                // Port, address and protocol edits are seeded from the rule each time editing
+                // starts, so earlier unsaved edits are overwritten; a protocol not in the list
+                // becomes any.
                 if(m_IsEditing)
                 {
                     m_EditLocalPorts = RuleData.LocalPorts;
                     m_EditRemotePorts = RuleData.RemotePorts;
                     m_EditRemoteAddresses = RuleData.RemoteAddresses;
+                    ProtocolIndex = Protocols.FirstOrDefault(x => x.Value == RuleData.Protocol).Key;
                 }
 
                 OnPropertyChanged();

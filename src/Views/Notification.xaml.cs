@@ -9,7 +9,9 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using WindowsFirewallControl.Proxy;
+using WindowsFirewallControl.Data;
+using WindowsFirewallControl.Enums;
+using WindowsFirewallControl.Services;
 using WindowsFirewallControl.Utils;
 using MessageBox = System.Windows.MessageBox;
 using Timer = System.Timers.Timer;
@@ -53,7 +55,7 @@ namespace WindowsFirewallControl.Views
 
       if (Manager.Instance.IsNotificationSound)
       {
-        PlayNotificationSound();
+        Manager.Instance.PlayNotificationSound();
       }
 
       // Places the window in the bottom-right corner of the work area with a 6 pixel gap, e.g. a
@@ -87,7 +89,7 @@ namespace WindowsFirewallControl.Views
     {
       if (e.Action == NotifyCollectionChangedAction.Add && Manager.Instance.IsNotificationSound)
       {
-        PlayNotificationSound();
+        Manager.Instance.PlayNotificationSound();
       }
 
       OnPropertyChanged("CanGoBack");
@@ -243,16 +245,16 @@ namespace WindowsFirewallControl.Views
 
     private void ProgramPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-      if (SelectedRuleData.RuleData.ApplicationName != null)
+      if (SelectedRuleData.RuleData.Program != null)
       {
         // Copies only the file name, not the full path, e.g. "C:\Tools\app.exe" becomes "app.exe".
-        Clipboard.SetText(System.IO.Path.GetFileName(SelectedRuleData.RuleData.ApplicationName));
+        Clipboard.SetText(System.IO.Path.GetFileName(SelectedRuleData.RuleData.Program));
       }
     }
 
     private void ProgramPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
     {
-      Manager.Instance.CheckFile(SelectedRuleData.RuleData.ApplicationName);
+      Manager.Instance.CheckFile(SelectedRuleData.RuleData.Program);
     }
 
     private void Remote_OnPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
@@ -281,18 +283,18 @@ namespace WindowsFirewallControl.Views
       switch (button.Tag.ToString())
       {
         case "Allow":
-          SelectedRuleData.RuleData.Action = "Allow";
+          SelectedRuleData.RuleData.Action = RuleAction.Allow;
           break;
         case "Block":
-          SelectedRuleData.RuleData.Action = "Block";
+          SelectedRuleData.RuleData.Action = RuleAction.Block;
           break;
         case "TempAllow":
           m_IsTempRule = true;
-          SelectedRuleData.RuleData.Action = "Allow";
+          SelectedRuleData.RuleData.Action = RuleAction.Allow;
           break;
         case "TempBlock":
           m_IsTempRule = true;
-          SelectedRuleData.RuleData.Action = "Block";
+          SelectedRuleData.RuleData.Action = RuleAction.Block;
           break;
       }
 
@@ -302,7 +304,7 @@ namespace WindowsFirewallControl.Views
 
         // The rule is created from the fields written by CreateRuleExtension, which must run
         // first.
-        Manager.Instance.Proxy.CreateNewRule(SelectedRuleData.RuleData);
+        Manager.Instance.ProxyClient.CreateRule(SelectedRuleData.RuleData);
 
         if (Waiting.Count > 1)
         {
@@ -325,21 +327,7 @@ namespace WindowsFirewallControl.Views
 
     private void CreateRuleExtension()
     {
-      switch (Manager.Instance.RuleTypes)
-      {
-        case RuleType.Outbound:
-          SelectedRuleData.RuleData.Direction = "Out";
-          break;
-        case RuleType.Inbound:
-          SelectedRuleData.RuleData.Direction = "In";
-          break;
-        case RuleType.BothWays:
-          // Both directions are sent as "Max"; NotSet leaves Direction unchanged.
-          SelectedRuleData.RuleData.Direction = "Max";
-          break;
-        default:
-          break;
-      }
+      SelectedRuleData.RuleData.Direction = Manager.Instance.Direction;
 
       if (SelectedRuleData.IsEditing)
       {
@@ -349,25 +337,11 @@ namespace WindowsFirewallControl.Views
         SelectedRuleData.RuleData.LocalPorts = SelectedRuleData.EditLocalPorts.Trim();
         SelectedRuleData.RuleData.RemotePorts = SelectedRuleData.EditRemotePorts.Trim();
         SelectedRuleData.RuleData.RemoteAddresses = SelectedRuleData.EditRemoteAddresses.Trim();
+        SelectedRuleData.RuleData.Protocol = SelectedRuleData.EditProtocol;
 
-        if (SelectedRuleData.ProtocolAny)
+        if (!SelectedRuleData.IsPortEnabled)
         {
-          // With protocol "Any" ports are cleared and Protocol keeps its earlier value.
-          SelectedRuleData.RuleData.LocalPorts = null;
-          SelectedRuleData.RuleData.RemotePorts = null;
-        }
-        else if (SelectedRuleData.ProtocolTcp)
-        {
-          SelectedRuleData.RuleData.Protocol = "TCP";
-        }
-        else if (SelectedRuleData.ProtocolUdp)
-        {
-          SelectedRuleData.RuleData.Protocol = "UDP";
-        }
-        else if (SelectedRuleData.ProtocolIcmp)
-        {
-          // ICMP rules carry no ports, so both port lists are cleared.
-          SelectedRuleData.RuleData.Protocol = "ICMPv4";
+          // Any and ICMP rules carry no ports, so both port lists are cleared.
           SelectedRuleData.RuleData.LocalPorts = null;
           SelectedRuleData.RuleData.RemotePorts = null;
         }
@@ -379,12 +353,12 @@ namespace WindowsFirewallControl.Views
         SelectedRuleData.RuleData.RemoteAddresses = null;
         SelectedRuleData.RuleData.Name = null;
         // Without customizing, the rule covers the whole program: ports, addresses and name are
-        // cleared, and only ICMPv4 is kept as a protocol.
-        SelectedRuleData.RuleData.Protocol = SelectedRuleData.RuleData.Protocol == "ICMPv4" ? "ICMPv4" : "Any";
+        // cleared, and only ICMPv4 (1) is kept as a protocol, any other becomes any (256).
+        SelectedRuleData.RuleData.Protocol = SelectedRuleData.RuleData.Protocol == 1 ? 1 : 256;
       }
 
       // Temporary rules go into a separate group from permanent ones.
-      SelectedRuleData.RuleData.Group = !m_IsTempRule ? "Windows Firewall Control" : "Temporary Rules";
+      SelectedRuleData.RuleData.Group = !m_IsTempRule ? ProfilesService.DefaultGroup : ProfilesService.TemporaryGroup;
     }
 
     private void AskMeLater(object sender, RoutedEventArgs e)
@@ -498,44 +472,7 @@ namespace WindowsFirewallControl.Views
 
     private void IconClick(object sender, RoutedEventArgs e)
     {
-      Manager.Instance.OpenFileLocation(SelectedRuleData.RuleData.ApplicationName);
-    }
-
-    //--------------------------------------------------------------------------
-
-    private void PlayNotificationSound()
-    {
-      try
-      {
-        using (var player = new SoundPlayer())
-        {
-          if (string.IsNullOrEmpty(Manager.Instance.NotificationSoundFile))
-          {
-            //set a default sound
-            var si = Application.GetResourceStream(new Uri("pack://application:,,,../Sounds/notify.wav"));
-
-            if (si != null)
-            {
-              player.Stream = si.Stream;
-            }
-          }
-          else
-          {
-            //set custom sound
-            player.SoundLocation = Manager.Instance.NotificationSoundFile;
-          }
-
-          // Play is asynchronous, so the stream or file may still be read after the player is
-          // disposed.
-          player.Play();
-        }
-      }
-      catch (Exception ex)
-      {
-        // Failures are only logged as a warning, so a missing or bad sound file never blocks the
-        // notification.
-        EventLog.WriteEntry("WFC", string.Format("Could not play custom notification sound.\n{0}", ex), EventLogEntryType.Warning, 170);
-      }
+      Manager.Instance.OpenFileLocation(SelectedRuleData.RuleData.Program);
     }
   }
 }
