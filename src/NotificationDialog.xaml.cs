@@ -1,4 +1,5 @@
 using System;
+using WindowsFirewallControl.Enums;
 using WindowsFirewallControl.Utils;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -36,8 +37,8 @@ namespace WindowsFirewallControl
         /// The rule built from the user's choice and sent to the proxy. m_RuleDataExtIn holds the
         /// connection that raised the popup.
         /// </summary>
-        private readonly RuleDataExt m_RuleDataExtOut;
-        private readonly RuleDataExt m_RuleDataExtIn;
+        private readonly Data.RuleData m_RuleDataExtOut;
+        private readonly Proxy.RuleData m_RuleDataExtIn;
 
         /// <summary>
         /// Set after the first expansion has filled the editable fields.
@@ -54,19 +55,19 @@ namespace WindowsFirewallControl
         /// <summary>
         ///     Initialization
         /// </summary>
-        public NotificationDialog(RuleDataExt ruleDataExt)
+        public NotificationDialog(Proxy.RuleData ruleDataExt)
         {
             // Manager.DisableNotificationTimer is static, so it holds a reference to this window.
             // OnClosed removes the handler again.
             Manager.DisableNotificationTimer += ManagerDisableNotificationTimer;
             m_RuleDataExtIn = ruleDataExt;
-            m_RuleDataExtOut = new RuleDataExt();
+            m_RuleDataExtOut = new Data.RuleData();
 
             InitializeComponent();
 
             // Sound problems are only logged as a warning with event id 170. They never stop the
             // dialog from opening.
-            if (Manager.Instance.IsNotificationAlertEnabled)
+            if (Manager.Instance.IsNotificationSound)
             {
                 try
                 {
@@ -94,7 +95,7 @@ namespace WindowsFirewallControl
 
             Title = string.Format("{0} - {1}", Lang.Items["900"], m_RuleDataExtIn.TimeGenerated);
 
-            Program.Content = Path.GetFileName(m_RuleDataExtIn.ApplicationName);
+            Program.Content = Path.GetFileName(m_RuleDataExtIn.Program);
             ApplicationNameToolTip = string.Format("{0} ({1})", m_RuleDataExtIn.Name, m_RuleDataExtIn.ProcessId);
             // Names longer than 34 characters are cut to 34 and get "...", giving 37 characters
             // shown. The full path is kept in ApplicationName for the click handlers.
@@ -103,7 +104,7 @@ namespace WindowsFirewallControl
                 Program.Content = Program.Content.ToString().Substring(0, 34) + "...";
             }
 
-            ApplicationName = m_RuleDataExtIn.ApplicationName;
+            ApplicationName = m_RuleDataExtIn.Program;
 
             Source.Text = m_RuleDataExtIn.LocalAddresses + " : " + m_RuleDataExtIn.LocalPorts;
             Remote.Content = m_RuleDataExtIn.RemoteAddresses + " : " + m_RuleDataExtIn.RemotePorts;
@@ -114,9 +115,9 @@ namespace WindowsFirewallControl
             {
                 // "system" is matched case-insensitively. It is not a file path, so the svchost
                 // icon stands in for it. The same icon is used if extraction fails.
-                if (string.Compare(m_RuleDataExtIn.ApplicationName, "system", StringComparison.OrdinalIgnoreCase) != 0)
+                if (string.Compare(m_RuleDataExtIn.Program, "system", StringComparison.OrdinalIgnoreCase) != 0)
                 {
-                    using (Icon bitmap = Icon.ExtractAssociatedIcon(m_RuleDataExtIn.ApplicationName))
+                    using (Icon bitmap = System.Drawing.Icon.ExtractAssociatedIcon(m_RuleDataExtIn.Program))
                     {
                         if (bitmap != null)
                             AppIcon = BmpToBmpSource(bitmap.ToBitmap());
@@ -124,7 +125,7 @@ namespace WindowsFirewallControl
                 }
                 else
                 {
-                    using (Icon bitmap = Icon.ExtractAssociatedIcon(@"C:\Windows\System32\svchost.exe"))
+                    using (Icon bitmap = System.Drawing.Icon.ExtractAssociatedIcon(@"C:\Windows\System32\svchost.exe"))
                     {
                         if (bitmap != null)
                             AppIcon = BmpToBmpSource(bitmap.ToBitmap());
@@ -133,7 +134,7 @@ namespace WindowsFirewallControl
             }
             catch
             {
-                using (Icon bitmap = Icon.ExtractAssociatedIcon( @"C:\Windows\System32\svchost.exe"))
+                using (Icon bitmap = System.Drawing.Icon.ExtractAssociatedIcon( @"C:\Windows\System32\svchost.exe"))
                 {
                     if (bitmap != null)
                         AppIcon = BmpToBmpSource(bitmap.ToBitmap());
@@ -147,7 +148,7 @@ namespace WindowsFirewallControl
 
             // Maps the timeout setting index to seconds: 0→15, 1→30, 2→60, 3→300, 4→1000. Any
             // other value keeps the field default of 30.
-            switch (Manager.Instance.NotificationTimeout)
+            switch (Manager.Instance.Timeout)
             {
                 case 0:
                     m_Counter = 15;
@@ -193,7 +194,7 @@ namespace WindowsFirewallControl
         /// </summary>
         private void SearchDoWork(object sender, DoWorkEventArgs e)
         {
-            e.Result = AuthenticodeTools.CheckIfSigned(m_RuleDataExtIn.ApplicationName);
+            e.Result = AuthenticodeTools.CheckIfSigned(m_RuleDataExtIn.Program);
         }
 
         private void SearchRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -538,25 +539,25 @@ namespace WindowsFirewallControl
                 switch (o.Tag.ToString())
                 {
                     case "Allow":
-                        m_RuleDataExtOut.Action = "Allow";
+                        m_RuleDataExtOut.Action = RuleAction.Allow;
                         break;
                     case "Block":
-                        m_RuleDataExtOut.Action = "Block";
+                        m_RuleDataExtOut.Action = RuleAction.Block;
                         break;
                     case "TempAllow":
                         m_IsTempRule = true;
-                        m_RuleDataExtOut.Action = "Allow";
+                        m_RuleDataExtOut.Action = RuleAction.Allow;
                         break;
                     case "TempBlock":
                         m_IsTempRule = true;
-                        m_RuleDataExtOut.Action = "Block";
+                        m_RuleDataExtOut.Action = RuleAction.Block;
                         break;
                 }
 
             try
             {
                 CreateRuleExtension();
-                Manager.Instance.Proxy.CreateNewRule(m_RuleDataExtOut);
+                Manager.Instance.ProxyClient.CreateRule(m_RuleDataExtOut);
                 Close();
             }
             catch
@@ -566,26 +567,15 @@ namespace WindowsFirewallControl
         }
 
         /// <summary>
-        /// Fills the outgoing rule from the dialog state. BothWays maps to the direction "Max".
+        /// Fills the outgoing rule from the dialog state.
         /// </summary>
         private void CreateRuleExtension()
         {
-            switch (Manager.Instance.RuleTypes)
-            {
-                case RuleType.Outbound:
-                    m_RuleDataExtOut.Direction = "Out";
-                    break;
-                case RuleType.Inbound:
-                    m_RuleDataExtOut.Direction = "In";
-                    break;
-                case RuleType.BothWays:
-                    m_RuleDataExtOut.Direction = "Max";
-                    break;
-            }
+            m_RuleDataExtOut.Direction = Manager.Instance.Direction;
 
             if (Expander1.IsExpanded)
             {
-                m_RuleDataExtOut.ApplicationName = m_RuleDataExtIn.ApplicationName;
+                m_RuleDataExtOut.Program = m_RuleDataExtIn.Program;
                 m_RuleDataExtOut.LocalPorts = LocalPorts.Trim();
                 m_RuleDataExtOut.RemotePorts = RemotePorts.Trim();
                 m_RuleDataExtOut.RemoteAddresses = RemoteAddresses.Trim();
@@ -596,18 +586,18 @@ namespace WindowsFirewallControl
                 switch (SelectedRadioItem)
                 {
                     case 1:
-                        m_RuleDataExtOut.Protocol = "Any";
+                        m_RuleDataExtOut.Protocol = 256;
                         m_RuleDataExtOut.LocalPorts = null;
                         m_RuleDataExtOut.RemotePorts = null;
                         break;
                     case 2:
-                        m_RuleDataExtOut.Protocol = "TCP";
+                        m_RuleDataExtOut.Protocol = 6;
                         break;
                     case 3:
-                        m_RuleDataExtOut.Protocol = "UDP";
+                        m_RuleDataExtOut.Protocol = 17;
                         break;
                     case 4:
-                        m_RuleDataExtOut.Protocol = "ICMPv4";
+                        m_RuleDataExtOut.Protocol = 1;
                         m_RuleDataExtOut.LocalPorts = null;
                         m_RuleDataExtOut.RemotePorts = null;
                         break;
@@ -615,12 +605,12 @@ namespace WindowsFirewallControl
             }
             else
             {
-                m_RuleDataExtOut.ApplicationName = m_RuleDataExtIn.ApplicationName;
+                m_RuleDataExtOut.Program = m_RuleDataExtIn.Program;
                 m_RuleDataExtOut.LocalPorts = null;
                 m_RuleDataExtOut.RemotePorts = null;
                 m_RuleDataExtOut.RemoteAddresses = null;
                 m_RuleDataExtOut.Name = null;
-                m_RuleDataExtOut.Protocol = m_RuleDataExtIn.Protocol == "ICMPv4" ? "ICMPv4" : "Any";
+                m_RuleDataExtOut.Protocol = m_RuleDataExtIn.Protocol == "ICMPv4" ? 1 : 256;
             }
 
             m_RuleDataExtOut.Group = !m_IsTempRule ? "Windows Firewall Control" : "Temporary Rules";
