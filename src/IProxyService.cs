@@ -186,5 +186,36 @@ namespace WindowsFirewallControl
         /// </summary>
         [OperationContract]
         bool Uninstall(int option);
+
+        /// <summary>
+        /// Whether notifications open on top of other windows.
+        /// </summary>
+        [OperationContract]
+        bool GetNotificationTopMost();
+
+        [OperationContract]
+        bool SetNotificationTopMost(bool value);
+
+        /// <summary>
+        /// The timed restore: when active, the service goes back to the restore profile after the
+        /// timeout (minutes) once the profile was changed.
+        /// </summary>
+        [OperationContract]
+        bool GetRestoreActive();
+
+        [OperationContract]
+        bool SetRestoreActive(bool value);
+
+        [OperationContract]
+        Profile GetRestoreProfile();
+
+        [OperationContract]
+        bool SetRestoreProfile(Profile profile);
+
+        [OperationContract]
+        int GetRestoreTimeout();
+
+        [OperationContract]
+        bool SetRestoreTimeout(int timeout);
     }
 }

@@ -253,6 +253,22 @@ namespace WindowsFirewallControl.Services
 
         public bool Uninstall(int option) => Call(x => x.Uninstall(option), false);
 
+        public bool GetNotificationTopMost() => Call(x => x.GetNotificationTopMost(), false);
+
+        public bool SetNotificationTopMost(bool value) => Call(x => x.SetNotificationTopMost(value), false);
+
+        public bool GetRestoreActive() => Call(x => x.GetRestoreActive(), false);
+
+        public bool SetRestoreActive(bool value) => Call(x => x.SetRestoreActive(value), false);
+
+        public Profile GetRestoreProfile() => Call(x => x.GetRestoreProfile(), Profile.NotSet);
+
+        public bool SetRestoreProfile(Profile profile) => Call(x => x.SetRestoreProfile(profile), false);
+
+        public int GetRestoreTimeout() => Call(x => x.GetRestoreTimeout(), 0);
+
+        public bool SetRestoreTimeout(int timeout) => Call(x => x.SetRestoreTimeout(timeout), false);
+
         #endregion
 
         #region Private Methods

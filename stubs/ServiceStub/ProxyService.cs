@@ -366,6 +366,22 @@ namespace WindowsFirewallControl.ServiceStub
 
         public bool SetSecureBoot(bool value) => Change(x => x.Settings.SecureBoot = value);
 
+        public bool GetNotificationTopMost() => Read(x => x.Settings.NotificationTopMost);
+
+        public bool SetNotificationTopMost(bool value) => Change(x => x.Settings.NotificationTopMost = value);
+
+        public bool GetRestoreActive() => Read(x => x.Settings.RestoreActive);
+
+        public bool SetRestoreActive(bool value) => Change(x => x.Settings.RestoreActive = value);
+
+        public Profile GetRestoreProfile() => Read(x => x.Settings.RestoreProfile);
+
+        public bool SetRestoreProfile(Profile profile) => Change(x => x.Settings.RestoreProfile = profile);
+
+        public int GetRestoreTimeout() => Read(x => x.Settings.RestoreTimeout);
+
+        public bool SetRestoreTimeout(int timeout) => Change(x => x.Settings.RestoreTimeout = timeout);
+
         #endregion
 
         #region Activation and lock

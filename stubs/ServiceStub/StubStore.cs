@@ -30,6 +30,10 @@ namespace WindowsFirewallControl.ServiceStub
         public bool StartWithWindows { get; set; }
         public bool SecureRules { get; set; }
         public bool SecureBoot { get; set; }
+        public bool NotificationTopMost { get; set; }
+        public bool RestoreActive { get; set; }
+        public Profile RestoreProfile { get; set; }
+        public int RestoreTimeout { get; set; } = 10;
     }
 
     /// <summary>
