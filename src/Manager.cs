@@ -211,5 +211,69 @@ namespace WindowsFirewallControl
             else if (hotKeyString == RegistryServices.GetValue(RegValue.HotKeyRulesPanel))
                 ViewManager.OpenRulesPanel();
         }
+
+        #region tabs
+
+        // Settings of the main panel's tabs: each is read from the service (the URL choices from
+        // the registry) until a tab sets it. Timeout saves through the service; the tabs save the
+        // others themselves.
+        private int? m_Timeout;
+        private bool? m_IsNotificationSound;
+        private string m_NotificationSoundFile;
+        private bool? m_NotificationOnTop;
+        private bool? m_IsRestoreActive;
+        private int? m_RestoreTimeout;
+        private Profile? m_RestoreProfile;
+        private int? m_UrlCheckIp;
+        private int? m_UrlCheckWhoIs;
+
+        internal int Timeout
+        {
+            get => m_Timeout ?? ProxyClient.GetNotificationTimeout();
+            set { if (ProxyClient.SetNotificationTimeout(value)) m_Timeout = value; }
+        }
+
+        internal bool IsNotificationSound { get => m_IsNotificationSound ?? ProxyClient.GetNotificationSound(); set => m_IsNotificationSound = value; }
+
+        /// <summary>
+        /// Null or empty means the default sound.
+        /// </summary>
+        internal string NotificationSoundFile { get => m_NotificationSoundFile ?? ProxyClient.GetNotificationSoundFile(); set => m_NotificationSoundFile = value; }
+
+        internal bool NotificationOnTop { get => m_NotificationOnTop ?? ProxyClient.GetNotificationTopMost(); set => m_NotificationOnTop = value; }
+
+        internal bool IsRestoreActive { get => m_IsRestoreActive ?? ProxyClient.GetRestoreActive(); set => m_IsRestoreActive = value; }
+
+        internal int RestoreTimeout { get => m_RestoreTimeout ?? ProxyClient.GetRestoreTimeout(); set => m_RestoreTimeout = value; }
+
+        internal Profile RestoreProfile { get => m_RestoreProfile ?? ProxyClient.GetRestoreProfile(); set => m_RestoreProfile = value; }
+
+        internal int UrlCheckIp { get => m_UrlCheckIp ?? UrlServices.GetIndex(RegistryServices.GetValue(RegValue.UrlCheckIp)); set => m_UrlCheckIp = value; }
+
+        internal int UrlCheckWhoIs { get => m_UrlCheckWhoIs ?? UrlServices.GetIndex(RegistryServices.GetValue(RegValue.UrlCheckWhoIs)); set => m_UrlCheckWhoIs = value; }
+
+        /// <summary>
+        /// Plays the chosen sound file, else the program's own; a sound that cannot be played is
+        /// left out.
+        /// </summary>
+        internal void PlayNotificationSound()
+        {
+            try
+            {
+                using (var player = new System.Media.SoundPlayer())
+                {
+                    if (string.IsNullOrEmpty(NotificationSoundFile))
+                        player.Stream = Application.GetResourceStream(new Uri("pack://application:,,,/Resources/Sounds/notify.wav")).Stream;
+                    else
+                        player.SoundLocation = NotificationSoundFile;
+                    player.Play();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        #endregion
     }
 }

@@ -29,7 +29,7 @@ namespace WindowsFirewallControl.Common
             set { m_IsAvailable = value; OnPropertyChanged(); }
         }
 
-        public bool IsActivated
+        public virtual bool IsActivated
         {
             get => m_IsActivated;
             set { m_IsActivated = value; OnPropertyChanged(); }

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using WindowsFirewallControl.Common;
-using WindowsFirewallControl.Proxy;
+using WindowsFirewallControl.Enums;
 using WindowsFirewallControl.Utils;
 
 namespace WindowsFirewallControl.Model
@@ -16,24 +16,24 @@ namespace WindowsFirewallControl.Model
             TabImage = 13;
             TabName = Lang.Items["400"];
 
-            Direction direction = Manager.Instance.Direction;
+            RuleDirection direction = Manager.Instance.Direction;
 
             // Only one of the three direction flags is ever set true here; any other Direction
             // value leaves all three false.
             switch (direction)
             {
-                case Direction.Outbound:
+                case RuleDirection.Out:
                     m_IsOutbound = true;
                     break;
-                case Direction.Inbound:
+                case RuleDirection.In:
                     m_IsInbound = true;
                     break;
-                case Direction.BothWays:
+                case RuleDirection.BothWays:
                     m_IsBothWays = true;
                     break;
             }
 
-            Location location = Manager.Instance.Proxy.GetLocation();
+            Location location = Manager.Instance.ProxyClient.GetLocation();
 
             // Profile flags go through their setters, so each line here also writes
             // Manager.Instance.Location. For DomainPrivate, the first line briefly pushes Domain
@@ -85,7 +85,7 @@ namespace WindowsFirewallControl.Model
                 {
                     m_IsOutbound=value;
                     if(m_IsOutbound)
-                        Manager.Instance.Direction = Direction.Outbound;
+                        Manager.Instance.Direction = RuleDirection.Out;
                 }
             }
         }
@@ -99,7 +99,7 @@ namespace WindowsFirewallControl.Model
                 {
                     m_IsInbound = value;
                     if (m_IsInbound)
-                        Manager.Instance.Direction = Direction.Inbound;
+                        Manager.Instance.Direction = RuleDirection.In;
                 }
             }
         }
@@ -112,7 +112,7 @@ namespace WindowsFirewallControl.Model
                 {
                     m_IsBothWays = value;
                     if (m_IsBothWays)
-                        Manager.Instance.Direction = Direction.BothWays;
+                        Manager.Instance.Direction = RuleDirection.BothWays;
                 }
             }
         }

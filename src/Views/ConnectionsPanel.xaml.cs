@@ -41,6 +41,8 @@ namespace WindowsFirewallControl.Views
 
         internal ActiveView ActiveView { get; private set; }
 
+        internal ConnectionsViewModel ConnectionsViewModel => m_ConnectionsViewModel;
+
         /// <summary>
         /// Shows the view and its toolbox; Rules opens the rules panel.
         /// </summary>

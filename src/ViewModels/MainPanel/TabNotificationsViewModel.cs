@@ -1,11 +1,14 @@
 using System.Windows;
+using WindowsFirewallControl.Common;
+using WindowsFirewallControl.Enums;
+using WindowsFirewallControl.Interfaces;
 
-namespace WindowsFirewallControl.Model {
+namespace WindowsFirewallControl.ViewModels.MainPanel {
     /// <summary>
     /// View model for the notifications tab. It covers the level, the sound, the on-top mode and
     /// dimming while not activated.
     /// </summary>
-    public class TabNotifications : TabBase {
+    public class TabNotificationsViewModel : BaseViewModel, ITabViewModel {
         private bool m_IsHigh;
         private bool m_IsMedium;
         private bool m_IsLow;
@@ -15,26 +18,23 @@ namespace WindowsFirewallControl.Model {
         private bool m_IsDefaultSound;
         private bool m_IsCustomSound;
         private string m_NotificationSoundFile;
-        private bool m_IsActivated;
         private bool m_NotificationOnTop;
         private double m_Opacity = 1.0;
 
-        public TabNotifications() {
-            TabImage = 11;
-            TabName = Utils.Lang.Items["200"];
+        public TabNotificationsViewModel() {
             // Only the flag matching the stored level is set. The other three keep their default
             // false.
             switch (Manager.Instance.NotificationLevel) {
-            case Proxy.NotificationLevel.High:
+            case NotificationLevel.High:
                 m_IsHigh = true;
                 break;
-            case Proxy.NotificationLevel.Medium:
+            case NotificationLevel.Medium:
                 m_IsMedium = true;
                 break;
-            case Proxy.NotificationLevel.Low:
+            case NotificationLevel.Low:
                 m_IsLow = true;
                 break;
-            case Proxy.NotificationLevel.Disabled:
+            case NotificationLevel.Disabled:
                 m_IsDisabled = true;
                 break;
             }
@@ -61,7 +61,7 @@ namespace WindowsFirewallControl.Model {
             {
                 m_IsHigh = value;
                 if (m_IsHigh)
-                    Manager.Instance.NotificationLevel = Proxy.NotificationLevel.High;
+                    Manager.Instance.NotificationLevel = NotificationLevel.High;
                 OnPropertyChanged("IsHigh");
                 // Logging is adjusted after the flag is stored, because EnableLogging reads the
                 // fields.
@@ -76,7 +76,7 @@ namespace WindowsFirewallControl.Model {
             {
                 m_IsMedium = value;
                 if (m_IsMedium)
-                    Manager.Instance.NotificationLevel = Proxy.NotificationLevel.Medium;
+                    Manager.Instance.NotificationLevel = NotificationLevel.Medium;
                 OnPropertyChanged("IsMedium");
                 EnableLogging();
             }
@@ -89,7 +89,7 @@ namespace WindowsFirewallControl.Model {
             {
                 m_IsLow = value;
                 if (m_IsLow)
-                    Manager.Instance.NotificationLevel = Proxy.NotificationLevel.Low;
+                    Manager.Instance.NotificationLevel = NotificationLevel.Low;
                 OnPropertyChanged("IsLow");
                 EnableLogging();
             }
@@ -102,7 +102,7 @@ namespace WindowsFirewallControl.Model {
             {
                 m_IsDisabled = value;
                 if (m_IsDisabled)
-                    Manager.Instance.NotificationLevel = Proxy.NotificationLevel.Disabled;
+                    Manager.Instance.NotificationLevel = NotificationLevel.Disabled;
                 // Disabled does not call EnableLogging, so turning notifications off never changes
                 // the log setting.
                 OnPropertyChanged("IsDisabled");
@@ -128,7 +128,7 @@ namespace WindowsFirewallControl.Model {
             {
                 m_IsNotificationSound = value;
                 Manager.Instance.IsNotificationSound = value;
-                Manager.Instance.Proxy.SetNotificationSound(m_IsNotificationSound);
+                Manager.Instance.ProxyClient.SetNotificationSound(m_IsNotificationSound);
             }
         }
 
@@ -152,7 +152,7 @@ namespace WindowsFirewallControl.Model {
                 // file is cleared as null in Manager and as an empty string in the proxy.
                 if (m_IsDefaultSound) {
                     Manager.Instance.NotificationSoundFile = null;
-                    Manager.Instance.Proxy.SetNotificationSoundFile(string.Empty);
+                    Manager.Instance.ProxyClient.SetNotificationSoundFile(string.Empty);
                     NotificationSoundFile = string.Empty;
                     IsCustomSound = false;
                     Manager.Instance.PlayNotificationSound();
@@ -190,7 +190,7 @@ namespace WindowsFirewallControl.Model {
                     if (result.GetValueOrDefault() && result.HasValue) {
                         NotificationSoundFile = openFileDialog.FileName;
                         Manager.Instance.NotificationSoundFile = openFileDialog.FileName;
-                        Manager.Instance.Proxy.SetNotificationSoundFile(openFileDialog.FileName);
+                        Manager.Instance.ProxyClient.SetNotificationSoundFile(openFileDialog.FileName);
                         // m_IsCustomSound is already true here, so the guard in IsDefaultSound
                         // lets default be cleared.
                         IsDefaultSound = false;
@@ -226,13 +226,13 @@ namespace WindowsFirewallControl.Model {
             }
         }
 
-        public bool IsActivated
+        public override bool IsActivated
         {
-            get { return m_IsActivated; }
+            get { return base.IsActivated; }
             set
             {
-                m_IsActivated = value;
-                if (m_IsActivated) {
+                base.IsActivated = value;
+                if (value) {
                     // An inactive tab is dimmed to 0.15 opacity and made unavailable whatever
                     // Manager reports.
                     Opacity = 1.0;
@@ -241,7 +241,6 @@ namespace WindowsFirewallControl.Model {
                     Opacity = 0.15;
                     IsAvailable = false;
                 }
-                OnPropertyChanged("IsActivated");
             }
         }
 
@@ -252,7 +251,7 @@ namespace WindowsFirewallControl.Model {
             {
                 m_NotificationOnTop = value;
                 Manager.Instance.NotificationOnTop = m_NotificationOnTop;
-                Manager.Instance.Proxy.SetNotificationTopMost(m_NotificationOnTop);
+                Manager.Instance.ProxyClient.SetNotificationTopMost(m_NotificationOnTop);
                 OnPropertyChanged("NotificationOnTop");
             }
         }
@@ -260,26 +259,26 @@ namespace WindowsFirewallControl.Model {
         /// <summary>
         /// While any notification level other than Disabled is on, blocked connections must be
         /// logged. Allowed is raised to All, and None to Blocked. Blocked and All already include
-        /// blocked connections and stay as they are. When the rules panel is open, the change goes
-        /// through its connections view model instead.
+        /// blocked connections and stay as they are. When the connections panel is open, the change
+        /// goes through its connections view model instead.
         /// </summary>
         private void EnableLogging() {
             switch (Manager.Instance.Log) {
-            case Proxy.Log.Allowed:
+            case Log.Allowed:
                 if (m_IsHigh || m_IsMedium || m_IsLow) {
-                    if (Manager.Instance.IsRulesPanelOpen) {
-                        Manager.Instance.RulesPanel.RulesPanelViewModel.ConnectionsViewModel.BlockedConnections = true;
+                    if (Manager.Instance.ViewManager.ConnectionsPanel != null) {
+                        Manager.Instance.ViewManager.ConnectionsPanel.ConnectionsViewModel.BlockedConnections = true;
                     } else {
-                        Manager.Instance.Log = Proxy.Log.All;
+                        Manager.Instance.Log = Log.All;
                     }
                 }
                 break;
-            case Proxy.Log.None:
+            case Log.None:
                 if (m_IsHigh || m_IsMedium || m_IsLow) {
-                    if (Manager.Instance.IsRulesPanelOpen) {
-                        Manager.Instance.RulesPanel.RulesPanelViewModel.ConnectionsViewModel.BlockedConnections = true;
+                    if (Manager.Instance.ViewManager.ConnectionsPanel != null) {
+                        Manager.Instance.ViewManager.ConnectionsPanel.ConnectionsViewModel.BlockedConnections = true;
                     } else {
-                        Manager.Instance.Log = Proxy.Log.Blocked;
+                        Manager.Instance.Log = Log.Blocked;
                     }
                 }
                 break;

@@ -3,28 +3,27 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Windows.Media;
 using WindowsFirewallControl.Common;
-using WindowsFirewallControl.Proxy;
+using WindowsFirewallControl.Enums;
+using WindowsFirewallControl.Interfaces;
 using WindowsFirewallControl.Services;
 using WindowsFirewallControl.Utils;
 
-namespace WindowsFirewallControl.Model
+namespace WindowsFirewallControl.ViewModels.MainPanel
 {
-    public class TabOptions : TabBase
+    public class TabOptionsViewModel : BaseViewModel, ITabViewModel
     {
         /// <summary>
         /// Reads every option once at construction. Hotkeys missing from the registry show as
         /// "None". The colour fields come straight from Manager.Instance.Color, so setting them
         /// here does not write a new brush back.
         /// </summary>
-        public TabOptions()
+        public TabOptionsViewModel()
         {
-            TabImage = 12;
-            TabName = Lang.Items["300"];
-            m_IsShellIntegration = Manager.Instance.Proxy.GetShellIntegration(App.ApplicationLocation);
+            m_IsShellIntegration = Manager.Instance.ProxyClient.GetShellIntegration(App.ApplicationLocation);
 
-            m_IsStartWithWindows = Manager.Instance.Proxy.GetStartWithWindows();
-            m_IsSecureRules = Manager.Instance.Proxy.GetSecureRules();
-            m_IsSecureBoot = Manager.Instance.Proxy.GetSecureBoot();
+            m_IsStartWithWindows = Manager.Instance.ProxyClient.GetStartWithWindows();
+            m_IsSecureRules = Manager.Instance.ProxyClient.GetSecureRules();
+            m_IsSecureBoot = Manager.Instance.ProxyClient.GetSecureBoot();
             MpHotKeyText = RegistryServices.GetValue(RegValue.HotKeyMainPanel) ?? "None";
             RpHotKeyText = RegistryServices.GetValue(RegValue.HotKeyRulesPanel) ?? "None";
             IsAvailable = Manager.Instance.IsAvailable;
@@ -48,7 +47,7 @@ namespace WindowsFirewallControl.Model
                 if(m_IsShellIntegration==value)
                     return;
 
-                if (Manager.Instance.Proxy.SetShellIntegration(App.ApplicationLocation, value))
+                if (Manager.Instance.ProxyClient.SetShellIntegration(App.ApplicationLocation, value))
                 {
                     m_IsShellIntegration = value;
                 }
@@ -64,7 +63,7 @@ namespace WindowsFirewallControl.Model
                 if(m_IsStartWithWindows==value)
                     return;
 
-                if (Manager.Instance.Proxy.SetStartWithWindows(App.ApplicationLocation, value))
+                if (Manager.Instance.ProxyClient.SetStartWithWindows(App.ApplicationLocation, value))
                 {
                     m_IsStartWithWindows = value;
                 }
@@ -80,7 +79,7 @@ namespace WindowsFirewallControl.Model
                 if(m_IsSecureRules==value)
                     return;
 
-                if (Manager.Instance.Proxy.SetSecureRules(value))
+                if (Manager.Instance.ProxyClient.SetSecureRules(value))
                 {
                     m_IsSecureRules = value;
                 }
@@ -96,7 +95,7 @@ namespace WindowsFirewallControl.Model
                 if(m_IsSecureBoot==value)
                     return;
 
-                if (Manager.Instance.Proxy.SetSecureBoot(value))
+                if (Manager.Instance.ProxyClient.SetSecureBoot(value))
                 {
                     m_IsSecureBoot = value;
                 }
@@ -134,13 +133,13 @@ namespace WindowsFirewallControl.Model
         }
 
         /// <summary>
-        /// This property reads the brush from MainPanel but writes to Manager.Instance.Color. The
-        /// read shows whatever the main panel holds, not always the last value written here.
+        /// This property reads the brush from the main panel and writes it to Manager.Instance.Color
+        /// and to the main panel, which saves its colour when it closes.
         /// </summary>
         public SolidColorBrush Color
         {
-            get { return Manager.Instance.MainPanel.Color; }
-            set { Manager.Instance.Color = value; }
+            get { return Manager.Instance.ViewManager.MainPanel.Color; }
+            set { Manager.Instance.Color = value; Manager.Instance.ViewManager.MainPanel.Color = value; }
         }
 
         private int m_Red;

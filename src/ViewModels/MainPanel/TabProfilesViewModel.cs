@@ -1,9 +1,13 @@
-namespace WindowsFirewallControl.Model {
+using WindowsFirewallControl.Common;
+using WindowsFirewallControl.Enums;
+using WindowsFirewallControl.Interfaces;
+
+namespace WindowsFirewallControl.ViewModels.MainPanel {
     /// <summary>
     /// View model for the protection profile tab. It mirrors Manager.Instance.Profile as four
     /// exclusive flags and holds the timed restore settings.
     /// </summary>
-    public class TabProfiles : TabBase {
+    public class TabProfilesViewModel : BaseViewModel, ITabViewModel {
         private bool m_IsHigh;
         private bool m_IsMedium;
         private bool m_IsLow;
@@ -12,9 +16,7 @@ namespace WindowsFirewallControl.Model {
         private int m_RestoreProfile;
         private int m_RestoreTimeout;
 
-        public TabProfiles() {
-            TabImage = 10;
-            TabName = Utils.Lang.Items["100"];
+        public TabProfilesViewModel() {
             GetProfile();
             IsAvailable = Manager.Instance.IsAvailable;
             m_IsRestoreActive = Manager.Instance.IsRestoreActive;
@@ -22,16 +24,16 @@ namespace WindowsFirewallControl.Model {
             // The restore profile is stored as an index 0..3 in the order High, Medium, Low,
             // Disabled. NotSet leaves the index at 0, which RestoreProfile maps to High.
             switch (Manager.Instance.RestoreProfile) {
-            case Proxy.Profile.High:
+            case Profile.High:
                 m_RestoreProfile = 0;
                 break;
-            case Proxy.Profile.Medium:
+            case Profile.Medium:
                 m_RestoreProfile = 1;
                 break;
-            case Proxy.Profile.Low:
+            case Profile.Low:
                 m_RestoreProfile = 2;
                 break;
-            case Proxy.Profile.Disabled:
+            case Profile.Disabled:
                 m_RestoreProfile = 3;
                 break;
             }
@@ -48,7 +50,10 @@ namespace WindowsFirewallControl.Model {
             {
                 m_IsHigh = value;
                 if (m_IsHigh)
-                    Manager.Instance.Profile = Proxy.Profile.High;
+                {
+                    Manager.Instance.Profile = Profile.High;
+                    Manager.Instance.SetCurrentIcon(Manager.Instance.Profile);
+                }
             }
         }
 
@@ -59,7 +64,10 @@ namespace WindowsFirewallControl.Model {
             {
                 m_IsMedium = value;
                 if (m_IsMedium)
-                    Manager.Instance.Profile = Proxy.Profile.Medium;
+                {
+                    Manager.Instance.Profile = Profile.Medium;
+                    Manager.Instance.SetCurrentIcon(Manager.Instance.Profile);
+                }
             }
         }
 
@@ -70,7 +78,10 @@ namespace WindowsFirewallControl.Model {
             {
                 m_IsLow = value;
                 if (m_IsLow)
-                    Manager.Instance.Profile = Proxy.Profile.Low;
+                {
+                    Manager.Instance.Profile = Profile.Low;
+                    Manager.Instance.SetCurrentIcon(Manager.Instance.Profile);
+                }
             }
         }
 
@@ -81,7 +92,10 @@ namespace WindowsFirewallControl.Model {
             {
                 m_IsDisabled = value;
                 if (m_IsDisabled)
-                    Manager.Instance.Profile = Proxy.Profile.Disabled;
+                {
+                    Manager.Instance.Profile = Profile.Disabled;
+                    Manager.Instance.SetCurrentIcon(Manager.Instance.Profile);
+                }
             }
         }
 
@@ -95,7 +109,7 @@ namespace WindowsFirewallControl.Model {
                 if (m_IsRestoreActive == value) return;
                 m_IsRestoreActive = value;
                 Manager.Instance.IsRestoreActive = m_IsRestoreActive;
-                Manager.Instance.Proxy.SetRestoreActive(m_IsRestoreActive);
+                Manager.Instance.ProxyClient.SetRestoreActive(m_IsRestoreActive);
                 OnPropertyChanged("IsRestoreActive");
             }
         }
@@ -113,19 +127,19 @@ namespace WindowsFirewallControl.Model {
                 m_RestoreProfile = value;
                 switch (m_RestoreProfile) {
                 case 0:
-                    Manager.Instance.RestoreProfile = Proxy.Profile.High;
+                    Manager.Instance.RestoreProfile = Profile.High;
                     break;
                 case 1:
-                    Manager.Instance.RestoreProfile = Proxy.Profile.Medium;
+                    Manager.Instance.RestoreProfile = Profile.Medium;
                     break;
                 case 2:
-                    Manager.Instance.RestoreProfile = Proxy.Profile.Low;
+                    Manager.Instance.RestoreProfile = Profile.Low;
                     break;
                 case 3:
-                    Manager.Instance.RestoreProfile = Proxy.Profile.Disabled;
+                    Manager.Instance.RestoreProfile = Profile.Disabled;
                     break;
                 }
-                Manager.Instance.Proxy.SetRestoreProfile(Manager.Instance.RestoreProfile);
+                Manager.Instance.ProxyClient.SetRestoreProfile(Manager.Instance.RestoreProfile);
                 OnPropertyChanged("RestoreProfile");
             }
         }
@@ -138,7 +152,7 @@ namespace WindowsFirewallControl.Model {
                 if (m_RestoreTimeout == value) return;
                 m_RestoreTimeout = value;
                 Manager.Instance.RestoreTimeout = m_RestoreTimeout;
-                Manager.Instance.Proxy.SetRestoreTimeout(m_RestoreTimeout);
+                Manager.Instance.ProxyClient.SetRestoreTimeout(m_RestoreTimeout);
                 OnPropertyChanged("RestoreTimeout");
             }
         }
@@ -149,25 +163,25 @@ namespace WindowsFirewallControl.Model {
         /// </summary>
         public void GetProfile() {
             switch (Manager.Instance.Profile) {
-            case Proxy.Profile.High:
+            case Profile.High:
                 m_IsHigh = true;
                 m_IsMedium = false;
                 m_IsLow = false;
                 m_IsDisabled = false;
                 break;
-            case Proxy.Profile.Medium:
+            case Profile.Medium:
                 m_IsHigh = false;
                 m_IsMedium = true;
                 m_IsLow = false;
                 m_IsDisabled = false;
                 break;
-            case Proxy.Profile.Low:
+            case Profile.Low:
                 m_IsHigh = false;
                 m_IsMedium = false;
                 m_IsLow = true;
                 m_IsDisabled = false;
                 break;
-            case Proxy.Profile.Disabled:
+            case Profile.Disabled:
                 m_IsHigh = false;
                 m_IsMedium = false;
                 m_IsLow = false;

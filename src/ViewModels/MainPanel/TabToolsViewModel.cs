@@ -1,11 +1,9 @@
-namespace WindowsFirewallControl.Model {
-    public class TabTools : TabBase {
-        /// <summary>
-        /// Tab using image 14 and language entry 500.
-        /// </summary>
-        public TabTools() {
-            TabImage = 14;
-            TabName = Utils.Lang.Items["500"];
+using WindowsFirewallControl.Common;
+using WindowsFirewallControl.Interfaces;
+
+namespace WindowsFirewallControl.ViewModels.MainPanel {
+    public class TabToolsViewModel : BaseViewModel, ITabViewModel {
+        public TabToolsViewModel() {
             IsAvailable = Manager.Instance.IsAvailable;
         }
     }
