@@ -260,6 +260,27 @@ namespace WindowsFirewallControl
 
         internal void DisableTimer() => DisableNotificationTimer?.Invoke();
 
+        // Settings of the main panel's tabs: each is read from the service (the URL choices from
+        // the registry) until a tab sets it; the tabs save them themselves.
+        private bool? m_NotificationOnTop;
+        private bool? m_IsRestoreActive;
+        private int? m_RestoreTimeout;
+        private Profile? m_RestoreProfile;
+        private int? m_UrlCheckIp;
+        private int? m_UrlCheckWhoIs;
+
+        internal bool NotificationOnTop { get => m_NotificationOnTop ?? ProxyClient.GetNotificationTopMost(); set => m_NotificationOnTop = value; }
+
+        internal bool IsRestoreActive { get => m_IsRestoreActive ?? ProxyClient.GetRestoreActive(); set => m_IsRestoreActive = value; }
+
+        internal int RestoreTimeout { get => m_RestoreTimeout ?? ProxyClient.GetRestoreTimeout(); set => m_RestoreTimeout = value; }
+
+        internal Profile RestoreProfile { get => m_RestoreProfile ?? ProxyClient.GetRestoreProfile(); set => m_RestoreProfile = value; }
+
+        internal int UrlCheckIp { get => m_UrlCheckIp ?? UrlServices.GetIndex(RegistryServices.GetValue(RegValue.UrlCheckIp)); set => m_UrlCheckIp = value; }
+
+        internal int UrlCheckWhoIs { get => m_UrlCheckWhoIs ?? UrlServices.GetIndex(RegistryServices.GetValue(RegValue.UrlCheckWhoIs)); set => m_UrlCheckWhoIs = value; }
+
         internal void PlayNotificationSound()
         {
             try

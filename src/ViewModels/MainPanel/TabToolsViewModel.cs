@@ -1,0 +1,10 @@
+using WindowsFirewallControl.Common;
+using WindowsFirewallControl.Interfaces;
+
+namespace WindowsFirewallControl.ViewModels.MainPanel {
+    public class TabToolsViewModel : BaseViewModel, ITabViewModel {
+        public TabToolsViewModel() {
+            IsAvailable = Manager.Instance.IsAvailable;
+        }
+    }
+}
