@@ -119,6 +119,27 @@ namespace WindowsFirewallControl.Tests
         }
 
         [Fact]
+        public void RuleIsDuplicatedGroupedAndExportedAlone()
+        {
+            Assert.True(m_Client.CreateRule(new RuleData { Name = "Editor", Program = @"C:\Apps\editor.exe" }));
+            RuleData rule = m_Client.GetRules().Single();
+            rule.IsDuplicate = true;
+            Assert.True(m_Client.CreateRule(rule));
+            Assert.Equal(2, m_Client.GetRules().Select(x => x.Guid).Distinct().Count());
+
+            RuleData duplicate = m_Client.GetRules().Last();
+            duplicate.Group = "Tools";
+            Assert.True(m_Client.ModifyRule(duplicate));
+
+            string file = Path.Combine(m_Folder, "selected.xml");
+            Assert.True(m_Client.ExportPartialPolicy(m_Client.GetRules().Where(x => x.Group == "Tools").ToList(), file));
+            Assert.True(m_Client.RestorePolicy());
+            Assert.Empty(m_Client.GetRules());
+            Assert.True(m_Client.ImportPolicy(file));
+            Assert.Equal(duplicate.Guid, m_Client.GetRules().Single().Guid);
+        }
+
+        [Fact]
         public void SettingsAndRulesAreKeptForTheNextStart()
         {
             Assert.True(m_Client.CreateRule(new RuleData { Name = "Editor", Program = @"C:\Apps\editor.exe" }));
