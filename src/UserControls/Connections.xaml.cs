@@ -54,7 +54,7 @@ namespace WindowsFirewallControl.UserControls
         /// </summary>
         public void SaveUserSettings()
         {
-            RegistryServices.SetValue(RegValue.LogColumnsVisibility, UiServices.RetrieveColumnsVisibility(m_ContextMenuDictionary));
+            RegistryServices.SetValue(RegValue.LogColumnsVisibility, string.Join("", m_ContextMenuDictionary.Values).Substring(1));
             RegistryServices.SetValue(RegValue.LogColumnsOrder, UiServices.RetrieveColumnsOrder(DataGrid));
             RegistryServices.SetValue(RegValue.LogColumnsSize, UiServices.RetrieveColumnsSize(DataGrid));
             
