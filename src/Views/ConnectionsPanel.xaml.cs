@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Input;
+using WindowsFirewallControl.Interfaces;
 using WindowsFirewallControl.Proxy;
 using WindowsFirewallControl.Services;
 using WindowsFirewallControl.UserControls;
@@ -31,7 +32,7 @@ namespace WindowsFirewallControl.Views
             m_WizardToolbox = new WizardToolbox(m_WizardViewModel);
 
             ComboBox0.Items.Add(TranslationService.GetValue("721"));
-            ComboBox0.Items.Add(TranslationService.GetValue("722"));
+            ComboBox0.Items.Add(TranslationService.GetValue("750"));
             ComboBox0.SelectedIndex = 0;
             SetActiveView(ActiveView.Connections);
 
@@ -59,13 +60,21 @@ namespace WindowsFirewallControl.Views
                     ToolboxContainer.Content = m_ConnectionsToolbox;
                     break;
                 case ActiveView.Wizard:
-                    Title = App.ApplicationName + " - " + TranslationService.GetValue("722");
+                    Title = App.ApplicationName + " - " + TranslationService.GetValue("750");
                     ViewContainer.Content = m_Wizard;
                     ToolboxContainer.Content = m_WizardToolbox;
                     break;
             }
 
+            ActiveHeaderContextMenu.ContextMenu = ((IView)ViewContainer.Content).HeaderContextMenu;
             ActiveView = activeView;
+        }
+
+        private void ActiveHeaderContextMenuClick(Object sender, System.Windows.RoutedEventArgs e)
+        {
+            // The wizard has no column menu.
+            if (ActiveHeaderContextMenu.ContextMenu != null)
+                ActiveHeaderContextMenu.ContextMenu.IsOpen = true;
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
