@@ -210,9 +210,9 @@ namespace WindowsFirewallControl.Data
                 // present throws KeyNotFoundException.
                 EditProtocol = Manager.Instance.Protocols[m_ProtocolIndex];
                 OnPropertyChanged();
-                // Port fields depend on the protocol index, so their enabled state must be
-                // renotified.
-                OnPropertyChanged("IsPortEnabled");
+                // Port fields depend on the protocol index, so their enabled state and their
+                // validation must be renotified.
+                Refresh();
             }
         }
 
