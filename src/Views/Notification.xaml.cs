@@ -52,6 +52,7 @@ namespace WindowsFirewallControl.Views
       // Sound, position and countdown come after InitializeComponent because TextBlock1 and
       // Width/Height only exist once the XAML is loaded.
       InitializeComponent();
+      Topmost = Manager.Instance.NotificationOnTop;
 
       if (Manager.Instance.IsNotificationSound)
       {
