@@ -369,7 +369,9 @@ namespace WindowsFirewallControl.Views
 
             if (!string.IsNullOrEmpty(error))
             {
-                ShowUpdateDialogResult(new UpdateConfig { HasError = true, Exception = error });
+                // A 407 (proxy authentication required) opens the proxy configuration instead.
+                if (error.Contains("407")) Manager.Instance.ViewManager.OpenProxyConfigurationDialog(new ProxyData());
+                else ShowUpdateDialogResult(new UpdateConfig { HasError = true, Exception = error });
                 return;
             }
 
