@@ -369,6 +369,11 @@ namespace WindowsFirewallControl.Views
 
             if (!string.IsNullOrEmpty(error))
             {
+                if (error.Contains("407"))
+                {
+                    Manager.Instance.ViewManager.OpenProxyConfigurationDialog(new ProxyData());
+                    return;
+                }
                 ShowUpdateDialogResult(new UpdateConfig { HasError = true, Exception = error });
                 return;
             }
