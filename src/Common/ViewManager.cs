@@ -150,6 +150,7 @@ namespace WindowsFirewallControl.Common
 
             if(!PropertiesView.IsVisible)
                 PropertiesView.ShowDialog();
+            if (PropertiesView == null) return;
 
             PropertiesView.Activate();
 
