@@ -610,9 +610,9 @@ namespace WindowsFirewallControl.Views {
             // that point Program becomes null, which is harmless.
             if (ComboApplicationName.SelectedIndex == 0) {
                 Program = null;
-                OnPropertyChanged("ApplicationName");
+                OnPropertyChanged("Program");
             } else if (ComboApplicationName.SelectedIndex == 1) {
-                OnPropertyChanged("ApplicationName");
+                OnPropertyChanged("Program");
             }
         }
 
