@@ -1107,6 +1107,7 @@ namespace WindowsFirewallControl.ViewModels
                 .Split(',').Distinct().OrderBy(x => x).ToArray();
             Array.Sort(remotePort, (x1, x2) => x1.Length.CompareTo(x2.Length));
             newRule.RemotePorts = !string.IsNullOrEmpty(remotePort.First()) ? string.Join(",", remotePort) : null;
+            Manager.Instance.Response = false;
             Manager.Instance.ViewManager.OpenProperties(newRule, ViewPurpose.Merge);
 
             // MergedRule must be non-null whenever the properties window leaves Response true,
