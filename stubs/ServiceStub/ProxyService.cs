@@ -294,16 +294,13 @@ namespace WindowsFirewallControl.ServiceStub
             {
                 Guid = Guid.NewGuid(),
                 Name = name,
-                Program = program,
+                Program = Environment.ExpandEnvironmentVariables(program),
                 ServiceName = serviceName,
                 Direction = RuleDirection.Out,
                 Action = RuleAction.Allow,
                 Enabled = RuleEnabled.Yes,
                 Protocol = protocol,
-                LocalPorts = "*",
                 RemotePorts = remotePorts,
-                LocalAddresses = "*",
-                RemoteAddresses = "*",
                 InterfaceTypes = "All",
                 Location = int.MaxValue,
                 Group = "Recommended"
