@@ -116,6 +116,12 @@ namespace WindowsFirewallControl
             IsActivated = ProxyClient.GetActivationStatus();
             IsAvailable = ProxyClient.GetLockMode();
             m_Color = RegistryServices.GetValue(RegValue.UserColor) ?? m_Color;
+            NotificationOnTop = ProxyClient.GetNotificationTopMost();
+            IsRestoreActive = ProxyClient.GetRestoreActive();
+            RestoreTimeout = ProxyClient.GetRestoreTimeout();
+            RestoreProfile = ProxyClient.GetRestoreProfile();
+            UrlCheckIp = UrlServices.GetIndex(RegistryServices.GetValue(RegValue.UrlCheckIp));
+            UrlCheckWhoIs = UrlServices.GetIndex(RegistryServices.GetValue(RegValue.UrlCheckWhoIs));
             InitializeNotifications();
             return true;
         }
@@ -163,12 +169,12 @@ namespace WindowsFirewallControl
 
         internal void WhoIs(string address)
         {
-            OpenUrl(UrlServices.GetUrlCheckWhoIs(RegistryServices.GetValue(RegValue.UrlCheckWhoIs)), address);
+            OpenUrl(UrlServices.GetUrlCheckWhoIs(UrlCheckWhoIs), address);
         }
 
         internal void CheckIp(string address)
         {
-            OpenUrl(UrlServices.GetUrlCheckIp(RegistryServices.GetValue(RegValue.UrlCheckIp)), address);
+            OpenUrl(UrlServices.GetUrlCheckIp(UrlCheckIp), address);
         }
 
         private static void OpenUrl(string url, string value)
@@ -219,8 +225,6 @@ namespace WindowsFirewallControl
         #region Notifications
 
         private int m_Timeout;
-        private bool m_IsNotificationSound;
-        private string m_NotificationSoundFile;
 
         /// <summary>
         /// The protocols the notification's customize list offers, by index: any, TCP, UDP, ICMPv4.
@@ -236,20 +240,13 @@ namespace WindowsFirewallControl
             set { if (ProxyClient.SetNotificationTimeout(value)) m_Timeout = value; }
         }
 
-        internal bool IsNotificationSound
-        {
-            get => m_IsNotificationSound;
-            set { if (ProxyClient.SetNotificationSound(value)) m_IsNotificationSound = value; }
-        }
+        // The windows that set the sound save it through the service themselves.
+        internal bool IsNotificationSound { get; set; }
 
         /// <summary>
         /// The sound file the user chose; empty for the program's own sound.
         /// </summary>
-        internal string NotificationSoundFile
-        {
-            get => m_NotificationSoundFile;
-            set { if (ProxyClient.SetNotificationSoundFile(value)) m_NotificationSoundFile = value; }
-        }
+        internal string NotificationSoundFile { get; set; }
 
         internal bool IsNotificationOpen { get; set; }
 
@@ -260,26 +257,18 @@ namespace WindowsFirewallControl
 
         internal void DisableTimer() => DisableNotificationTimer?.Invoke();
 
-        // Settings of the main panel's tabs: each is read from the service (the URL choices from
-        // the registry) until a tab sets it; the tabs save them themselves.
-        private bool? m_NotificationOnTop;
-        private bool? m_IsRestoreActive;
-        private int? m_RestoreTimeout;
-        private Profile? m_RestoreProfile;
-        private int? m_UrlCheckIp;
-        private int? m_UrlCheckWhoIs;
+        // Settings of the main panel's tabs, read at the start; the tabs save them themselves.
+        internal bool NotificationOnTop { get; set; }
 
-        internal bool NotificationOnTop { get => m_NotificationOnTop ?? ProxyClient.GetNotificationTopMost(); set => m_NotificationOnTop = value; }
+        internal bool IsRestoreActive { get; set; }
 
-        internal bool IsRestoreActive { get => m_IsRestoreActive ?? ProxyClient.GetRestoreActive(); set => m_IsRestoreActive = value; }
+        internal int RestoreTimeout { get; set; }
 
-        internal int RestoreTimeout { get => m_RestoreTimeout ?? ProxyClient.GetRestoreTimeout(); set => m_RestoreTimeout = value; }
+        internal Profile RestoreProfile { get; set; }
 
-        internal Profile RestoreProfile { get => m_RestoreProfile ?? ProxyClient.GetRestoreProfile(); set => m_RestoreProfile = value; }
+        internal int UrlCheckIp { get; set; }
 
-        internal int UrlCheckIp { get => m_UrlCheckIp ?? UrlServices.GetIndex(RegistryServices.GetValue(RegValue.UrlCheckIp)); set => m_UrlCheckIp = value; }
-
-        internal int UrlCheckWhoIs { get => m_UrlCheckWhoIs ?? UrlServices.GetIndex(RegistryServices.GetValue(RegValue.UrlCheckWhoIs)); set => m_UrlCheckWhoIs = value; }
+        internal int UrlCheckWhoIs { get; set; }
 
         internal void PlayNotificationSound()
         {
@@ -319,8 +308,8 @@ namespace WindowsFirewallControl
         private void InitializeNotifications()
         {
             m_Timeout = ProxyClient.GetNotificationTimeout();
-            m_IsNotificationSound = ProxyClient.GetNotificationSound();
-            m_NotificationSoundFile = ProxyClient.GetNotificationSoundFile();
+            IsNotificationSound = ProxyClient.GetNotificationSound();
+            NotificationSoundFile = ProxyClient.GetNotificationSoundFile();
             ProxyClient.CallbackNotification += OnCallbackNotification;
         }
 
