@@ -100,7 +100,7 @@ namespace WindowsFirewallControl
         /// </summary>
         internal string FileExtensions => "Programs (*.exe)|*.exe|All files (*.*)|*.*";
 
-        private const string PolicyFilter = "Policy (*.xml)|*.xml";
+        internal const string PolicyFilter = "Policy (*.xml)|*.xml";
 
         /// <summary>
         /// Reads the state the service keeps. False when the service cannot be reached.

@@ -18,7 +18,7 @@ namespace WindowsFirewallControl.Services
         /// </summary>
         internal static void ExportSelectedRules(Window owner, List<RuleData> rules)
         {
-            var dialog = new Microsoft.Win32.SaveFileDialog { Filter = "Policy (*.xml)|*.xml" };
+            var dialog = new Microsoft.Win32.SaveFileDialog { Filter = Manager.PolicyFilter };
             if (dialog.ShowDialog(owner) != true) return;
             var result = Manager.Instance.ProxyClient.ExportPartialPolicy(rules, dialog.FileName) ? ResultType.PolicyPartialExported : ResultType.PolicyExportFailed;
             new ResultDialog(result, owner, dialog.FileName).ShowDialog();
