@@ -25,7 +25,7 @@ namespace WindowsFirewallControl.ViewModels
     /// shows them filtered by Display and Filter, and drives the rule actions for the current
     /// selection.
     /// </summary>
-    internal class RulesViewModel : BaseViewModel, IRulesViewModel, IRulesPanelViewModel
+    internal class RulesViewModel : BaseViewModel, IRulesPanelViewModel
     {
         #region Variables
 
