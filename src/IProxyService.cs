@@ -38,8 +38,8 @@ namespace WindowsFirewallControl
         bool ToggleRule(RuleData ruleData);
 
         /// <summary>
-        /// The newest entries of the connection log: entries is how many, direction 0 out, 1 in,
-        /// eventId 5156 allowed, 5157 blocked; one entry per program.
+        /// The newest entries of the connection log, newest first: entries is how many entries,
+        /// direction 0 out, 1 in, eventId 5156 allowed, 5157 blocked.
         /// </summary>
         [OperationContract]
         List<RuleData> GetLogConnections(int entries, int direction, int eventId);

@@ -80,24 +80,19 @@ namespace WindowsFirewallControl.Tests
         }
 
         [Fact]
-        public void BlockedEntryAppendedToTheLogIsPushed()
+        public void BlockedEntryIsNotPushedWhileActivationIsRefused()
         {
-            RuleData pushed = null;
             var received = new ManualResetEventSlim();
-            Action<RuleData> handler = x =>
-            {
-                pushed = x;
-                received.Set();
-            };
+            Action<RuleData> handler = x => received.Set();
             ProxyClient.CallbackNotification += handler;
             try
             {
+                Assert.False(m_Client.CheckActivationCode("any-hash"));
                 File.AppendAllText(m_LogFile, "2026-12-13T15:30:00|5157|out|C:\\Apps\\game.exe|4321|192.168.1.2|50000|93.184.216.34|443|6\n");
 
-                Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
-                Assert.Equal(@"C:\Apps\game.exe", pushed.Program);
-                Assert.Equal(RuleAction.Block, pushed.Action);
-                Assert.Equal("443", pushed.RemotePorts);
+                // The stand-in polls the log every second.
+                Assert.False(received.Wait(TimeSpan.FromSeconds(3)));
+                Assert.False(m_Client.GetActivationStatus());
             }
             finally
             {
@@ -178,8 +173,8 @@ namespace WindowsFirewallControl.Tests
             });
 
             var blockedOut = m_Client.GetLogConnections(0, 0, 5157);
-            Assert.Equal(new[] { @"C:\Apps\b.exe", @"C:\Apps\a.exe" }, blockedOut.Select(x => x.Program));
-            Assert.Equal("80", blockedOut[0].RemotePorts);
+            Assert.Equal(new[] { @"C:\Apps\b.exe", @"C:\Apps\b.exe", @"C:\Apps\a.exe" }, blockedOut.Select(x => x.Program));
+            Assert.Equal(new[] { "80", "443" }, blockedOut.Take(2).Select(x => x.RemotePorts));
             Assert.Equal(@"C:\Apps\b.exe", m_Client.GetLogConnections(1, 0, 5157).Single().Program);
             Assert.Equal(@"C:\Apps\c.exe", m_Client.GetLogConnections(0, 0, 5156).Single().Program);
             Assert.Equal(@"C:\Apps\d.exe", m_Client.GetLogConnections(0, 1, 5157).Single().Program);

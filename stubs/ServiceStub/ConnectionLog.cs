@@ -34,8 +34,8 @@ namespace WindowsFirewallControl.ServiceStub
         }
 
         /// <summary>
-        /// The newest entries first, one per program, at most entries (all when entries is 0 or
-        /// less); direction 0 out, 1 in, other both; eventId 5156 or 5157, other both.
+        /// The newest entries first, every one that matches, at most entries (all when entries is 0
+        /// or less); direction 0 out, 1 in, other both; eventId 5156 or 5157, other both.
         /// </summary>
         public List<RuleData> GetConnections(int entries, int direction, int eventId)
         {
@@ -50,9 +50,7 @@ namespace WindowsFirewallControl.ServiceStub
             all.Reverse();
             IEnumerable<RuleData> query = all.OrderByDescending(x => x.TimeGenerated)
                 .Where(x => direction != 0 && direction != 1 || x.Direction == (RuleDirection)direction)
-                .Where(x => eventId != 5156 && eventId != 5157 || x.Action == (eventId == 5157 ? RuleAction.Block : RuleAction.Allow))
-                .GroupBy(x => x.Program, StringComparer.OrdinalIgnoreCase)
-                .Select(x => x.First());
+                .Where(x => eventId != 5156 && eventId != 5157 || x.Action == (eventId == 5157 ? RuleAction.Block : RuleAction.Allow));
             if (entries > 0)
                 query = query.Take(entries);
             return query.ToList();
@@ -148,7 +146,7 @@ namespace WindowsFirewallControl.ServiceStub
             string program = fields[3];
             return new RuleData
             {
-                Name = program.Substring(program.LastIndexOfAny(new[] { '\\', '/' }) + 1),
+                Name = FileName(program),
                 Program = program,
                 TimeGenerated = time,
                 Action = fields[1] == "5157" ? RuleAction.Block : RuleAction.Allow,
@@ -161,6 +159,14 @@ namespace WindowsFirewallControl.ServiceStub
                 Protocol = protocol,
                 Location = int.MaxValue
             };
+        }
+
+        /// <summary>
+        /// The file name of a program's path, Windows or not.
+        /// </summary>
+        public static string FileName(string program)
+        {
+            return program.Substring(program.LastIndexOfAny(new[] { '\\', '/' }) + 1);
         }
     }
 }

@@ -18,8 +18,9 @@ namespace WindowsFirewallControl.ServiceStub
 {
     /// <summary>
     /// One instance serves every client. Changes are saved to the JSON file at once; rule changes
-    /// raise RefreshCallback(0) to the subscribers, and blocked entries appended to the log file
-    /// are pushed as NotificationCallback while notifications are on and no rule has the program.
+    /// raise RefreshCallback(0) to the subscribers, and blocked outgoing entries appended to the
+    /// log file are pushed as NotificationCallback while the program is activated (never here),
+    /// notifications are on, blocked connections are logged and no rule has the program.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public class ProxyService : IProxyService, IDisposable
@@ -107,23 +108,22 @@ namespace WindowsFirewallControl.ServiceStub
         }
 
         /// <summary>
-        /// Gives the rule a Guid when it has none or is a duplicate of another; refuses a Guid
-        /// already used.
+        /// Gives the rule a Guid when it has none or is a duplicate of another, and its program's
+        /// file name when it has no name; refuses a Guid already used.
         /// </summary>
         public bool CreateRule(RuleData ruleData)
         {
             if (ruleData == null)
                 return false;
             if (ruleData.Guid == Guid.Empty || ruleData.IsDuplicate)
-            {
                 ruleData.Guid = Guid.NewGuid();
-                ruleData.IsDuplicate = false;
-            }
+            if (string.IsNullOrEmpty(ruleData.Name) && !string.IsNullOrEmpty(ruleData.Program))
+                ruleData.Name = ConnectionLog.FileName(ruleData.Program);
             return ChangeRules(rules =>
             {
                 if (rules.Any(x => x.Guid == ruleData.Guid))
                     return false;
-                rules.Add(ruleData);
+                rules.Add(Stored(ruleData));
                 return true;
             });
         }
@@ -135,9 +135,20 @@ namespace WindowsFirewallControl.ServiceStub
                 int index = rules.FindIndex(x => x.Guid == ruleData.Guid);
                 if (index < 0)
                     return false;
-                rules[index] = ruleData;
+                rules[index] = Stored(ruleData);
                 return true;
             });
+        }
+
+        /// <summary>
+        /// IsInvalid and IsDuplicate belong to one view of the client's, so the rule is kept
+        /// without them.
+        /// </summary>
+        private static RuleData Stored(RuleData ruleData)
+        {
+            ruleData.IsInvalid = false;
+            ruleData.IsDuplicate = false;
+            return ruleData;
         }
 
         public bool DeleteRule(RuleData ruleData)
@@ -173,8 +184,9 @@ namespace WindowsFirewallControl.ServiceStub
         }
 
         /// <summary>
-        /// Pushes each new blocked entry whose program no rule has, in the log's order, while
-        /// notifications are on; then waits a second for the next poll.
+        /// Pushes each new blocked outgoing entry whose program no rule has, in the log's order,
+        /// while the program is activated, notifications are on and blocked connections are
+        /// logged; then waits a second for the next poll.
         /// </summary>
         private void PollLog()
         {
@@ -200,11 +212,13 @@ namespace WindowsFirewallControl.ServiceStub
 
         private void Notify(List<RuleData> entries)
         {
-            foreach (RuleData entry in entries.Where(x => x.Action == RuleAction.Block))
+            foreach (RuleData entry in entries.Where(x => x.Action == RuleAction.Block && x.Direction == RuleDirection.Out))
             {
                 lock (m_Lock)
                 {
-                    if (m_Store.Settings.NotificationLevel == NotificationLevel.Disabled
+                    if (!GetActivationStatus()
+                        || m_Store.Settings.NotificationLevel == NotificationLevel.Disabled
+                        || m_Store.Settings.Log != Log.All && m_Store.Settings.Log != Log.Blocked
                         || m_Store.Rules.Any(x => string.Equals(x.Program, entry.Program, StringComparison.OrdinalIgnoreCase)))
                         continue;
                 }
@@ -238,7 +252,7 @@ namespace WindowsFirewallControl.ServiceStub
             return ChangeRules(rules =>
             {
                 rules.Clear();
-                rules.AddRange(imported);
+                rules.AddRange(imported.Select(Stored));
                 return true;
             });
         }
@@ -274,16 +288,20 @@ namespace WindowsFirewallControl.ServiceStub
         }
 
         /// <summary>
-        /// Replaces the rules with the small recommended set: Windows update and name resolution
-        /// allowed out.
+        /// Recreates the small recommended set, Windows update and name resolution allowed out:
+        /// a rule of the same name is replaced, and the other rules stay.
         /// </summary>
         public bool RestoreRecommendedRules()
         {
+            var recommended = new[]
+            {
+                Recommended("Windows Update", @"%SystemRoot%\System32\svchost.exe", "wuauserv", 6, "80,443"),
+                Recommended("DNS Client", @"%SystemRoot%\System32\svchost.exe", "dnscache", 17, "53")
+            };
             return ChangeRules(rules =>
             {
-                rules.Clear();
-                rules.Add(Recommended("Windows Update", @"%SystemRoot%\System32\svchost.exe", "wuauserv", 6, "80,443"));
-                rules.Add(Recommended("DNS Client", @"%SystemRoot%\System32\svchost.exe", "dnscache", 17, "53"));
+                rules.RemoveAll(x => recommended.Any(y => y.Name == x.Name));
+                rules.AddRange(recommended);
                 return true;
             });
         }
