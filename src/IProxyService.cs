@@ -47,8 +47,19 @@ namespace WindowsFirewallControl
         [OperationContract]
         bool ClearSecurityEventLog();
 
+        /// <summary>
+        /// Adds the rules of a partial policy file, or replaces all rules with those of a complete
+        /// one.
+        /// </summary>
         [OperationContract]
         bool ImportPolicy(string file);
+
+        /// <summary>
+        /// True when the file is a partial policy, as ExportPartialPolicy writes; false for a
+        /// complete one, as ExportPolicy writes.
+        /// </summary>
+        [OperationContract]
+        bool IsPartialPolicy(string file);
 
         [OperationContract]
         bool ExportPolicy(string file);

@@ -183,11 +183,17 @@ namespace WindowsFirewallControl
             Process.Start(string.Format(url, value));
         }
 
+        /// <summary>
+        /// Asks to import the chosen file as the complete or partial policy it is, then imports it.
+        /// </summary>
         internal void ImportPolicy(Window owner)
         {
             var dialog = new Microsoft.Win32.OpenFileDialog { Filter = PolicyFilter };
             if (dialog.ShowDialog(owner) != true) return;
-            var result = ProxyClient.ImportPolicy(dialog.FileName) ? ResultType.PolicyCompleteImported : ResultType.PolicyImportFailed;
+            var isPartial = ProxyClient.IsPartialPolicy(dialog.FileName);
+            if (!Confirm(isPartial ? DialogAction.ImportPartial : DialogAction.ImportComplete, owner)) return;
+            var result = !ProxyClient.ImportPolicy(dialog.FileName) ? ResultType.PolicyImportFailed
+                : isPartial ? ResultType.PolicyPartialImported : ResultType.PolicyCompleteImported;
             new Views.ResultDialog(result, owner, dialog.FileName).ShowDialog();
         }
 
@@ -201,14 +207,26 @@ namespace WindowsFirewallControl
 
         internal void RestorePolicy(Window owner)
         {
+            if (!Confirm(DialogAction.RestoreOriginal, owner)) return;
             var result = ProxyClient.RestorePolicy() ? ResultType.PolicyRestored : ResultType.PolicyError;
             new Views.ResultDialog(result, owner).ShowDialog();
         }
 
         internal void RestoreRecommendedRules(Window owner)
         {
+            if (!Confirm(DialogAction.RestoreRecommended, owner)) return;
             var result = ProxyClient.RestoreRecommendedRules() ? ResultType.RecommendedRules : ResultType.PolicyError;
             new Views.ResultDialog(result, owner).ShowDialog();
+        }
+
+        /// <summary>
+        /// True when the user chose Yes in the action's dialog.
+        /// </summary>
+        private static bool Confirm(DialogAction action, Window owner)
+        {
+            var window = new Views.ActionDialog(action) { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = owner };
+            window.ShowDialog();
+            return window.Action;
         }
 
         /// <summary>

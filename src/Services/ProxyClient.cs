@@ -172,6 +172,8 @@ namespace WindowsFirewallControl.Services
 
         public bool ImportPolicy(string file) => Call(x => x.ImportPolicy(file), false);
 
+        public bool IsPartialPolicy(string file) => Call(x => x.IsPartialPolicy(file), false);
+
         public bool ExportPolicy(string file) => Call(x => x.ExportPolicy(file), false);
 
         public bool ExportPartialPolicy(List<RuleData> rules, string file) => Call(x => x.ExportPartialPolicy(rules, file), false);

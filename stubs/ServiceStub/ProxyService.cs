@@ -231,42 +231,64 @@ namespace WindowsFirewallControl.ServiceStub
         #region Policy
 
         /// <summary>
-        /// Replaces the rules with those of the file, a JSON list of rules as ExportPolicy writes.
+        /// Adds the rules of a partial file to the current ones, or replaces the rules with those
+        /// of a complete file. A rule gets a new Guid when it has none or its Guid is in use.
         /// </summary>
         public bool ImportPolicy(string file)
         {
-            List<RuleData> imported;
-            try
-            {
-                imported = StubStore.ReadRules(file);
-            }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is JsonException || e is ArgumentException)
-            {
-                return false;
-            }
-            if (imported == null)
+            PolicyFile policy = ReadPolicy(file);
+            if (policy?.Rules == null)
                 return false;
 
-            foreach (RuleData rule in imported.Where(x => x.Guid == Guid.Empty))
-                rule.Guid = Guid.NewGuid();
             return ChangeRules(rules =>
             {
-                rules.Clear();
-                rules.AddRange(imported.Select(Stored));
+                if (!policy.Partial)
+                    rules.Clear();
+                foreach (RuleData rule in policy.Rules)
+                {
+                    if (rule.Guid == Guid.Empty || rules.Any(x => x.Guid == rule.Guid))
+                        rule.Guid = Guid.NewGuid();
+                    rules.Add(Stored(rule));
+                }
                 return true;
             });
         }
 
+        public bool IsPartialPolicy(string file)
+        {
+            return ReadPolicy(file)?.Partial == true;
+        }
+
+        /// <summary>
+        /// The file's policy; null when it cannot be read.
+        /// </summary>
+        private static PolicyFile ReadPolicy(string file)
+        {
+            try
+            {
+                return StubStore.ReadPolicy(file);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is JsonException || e is ArgumentException)
+            {
+                return null;
+            }
+        }
+
         public bool ExportPolicy(string file)
         {
-            return ExportPartialPolicy(GetRules(), file);
+            return WritePolicy(file, new PolicyFile { Rules = GetRules() });
         }
 
         public bool ExportPartialPolicy(List<RuleData> rules, string file)
         {
+            return WritePolicy(file, new PolicyFile { Partial = true, Rules = rules ?? new List<RuleData>() });
+        }
+
+        private static bool WritePolicy(string file, PolicyFile policy)
+        {
             try
             {
-                StubStore.WriteJson(file, rules ?? new List<RuleData>());
+                StubStore.WriteJson(file, policy);
                 return true;
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException)

@@ -37,6 +37,15 @@ namespace WindowsFirewallControl.ServiceStub
     }
 
     /// <summary>
+    /// A policy file: its rules, and whether it holds only some rules (partial) or all (complete).
+    /// </summary>
+    public class PolicyFile
+    {
+        public bool Partial { get; set; }
+        public List<RuleData> Rules { get; set; }
+    }
+
+    /// <summary>
     /// Everything the stand-in keeps. The owner saves it after each change.
     /// </summary>
     public class StubStore
@@ -84,11 +93,11 @@ namespace WindowsFirewallControl.ServiceStub
         }
 
         /// <summary>
-        /// Reads a policy file: a JSON list of rules.
+        /// Reads a policy file, as ProxyService writes it.
         /// </summary>
-        public static List<RuleData> ReadRules(string file)
+        public static PolicyFile ReadPolicy(string file)
         {
-            return JsonConvert.DeserializeObject<List<RuleData>>(File.ReadAllText(file), s_JsonSettings);
+            return JsonConvert.DeserializeObject<PolicyFile>(File.ReadAllText(file), s_JsonSettings);
         }
 
         /// <summary>
