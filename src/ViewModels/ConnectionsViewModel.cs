@@ -188,9 +188,9 @@ namespace WindowsFirewallControl.ViewModels
             {
                 m_IsLoadingAnimation = value;
                 OnPropertyChanged("IsLoadingAnimation");
-                // When loading ends with no items the text switches to the empty-list message;
-                // with items it is cleared.
-                LoadingText = m_LogItems.Any() ? string.Empty : Lang.Items["793"];
+                // While loading the text is 793; when loading ends with no items it returns to the
+                // idle text 792, with items it is cleared.
+                LoadingText = value ? Lang.Items["793"] : m_LogItems.Any() ? string.Empty : Lang.Items["792"];
             }
         }
 

@@ -145,9 +145,9 @@ namespace WindowsFirewallControl.ViewModels
             {
                 m_IsLoadingAnimation = value;
                 OnPropertyChanged("IsLoadingAnimation");
-                // Runs on every change of the loading flag, in either direction. The second text
-                // appears only while the list is empty.
-                LoadingText = m_RuleItems.Any() ? string.Empty : Lang.Items["793"];
+                // While loading the text is 793; when done it is cleared if the list has items,
+                // else it returns to the idle text 792.
+                LoadingText = value ? Lang.Items["793"] : m_RuleItems.Any() ? string.Empty : Lang.Items["792"];
             }
             get => m_IsLoadingAnimation;
         }

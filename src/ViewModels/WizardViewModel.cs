@@ -100,9 +100,9 @@ namespace WindowsFirewallControl.ViewModels {
                 {
                     m_IsLoadingAnimation = value;
                     OnPropertyChanged("IsLoadingAnimation");
-                    // Derived from the current list, so setting this before FoundItems is updated
-                    // would show the message for the previous result.
-                    LoadingText = m_FoundItems.Any() ? string.Empty :  Lang.Items["793"];
+                    // While loading the text is 793; when done it is derived from the current list,
+                    // so clearing this before FoundItems is updated would show the previous result.
+                    LoadingText = value ? Lang.Items["793"] : m_FoundItems.Any() ? string.Empty :  Lang.Items["792"];
                 }
             }
 
@@ -231,7 +231,7 @@ namespace WindowsFirewallControl.ViewModels {
             }
             CanQuery = true;
             // Set after FoundItems is filled, because the setter picks LoadingText from whether
-            // any items were found: empty text when there are results, message 793 when there are
+            // any items were found: empty text when there are results, message 792 when there are
             // none.
             IsLoadingAnimation = false;
             ItemsCount = m_FoundItems.Count;
