@@ -230,6 +230,26 @@ namespace WindowsFirewallControl
         }
 
         /// <summary>
+        /// Carries the lock state to what is open: the main panel and its tabs follow it, and the
+        /// properties view, the rules panel and the connections panel close when it is locked.
+        /// </summary>
+        internal void LockStatusUpdate()
+        {
+            var mainPanel = ViewManager.MainPanel;
+            if (mainPanel != null)
+            {
+                mainPanel.IsAvailable = IsAvailable;
+                foreach (BaseViewModel bvm in mainPanel.ListItems.Select(x => x.Tab).Cast<BaseViewModel>())
+                    bvm.IsAvailable = IsAvailable;
+            }
+
+            if (IsAvailable) return;
+            ViewManager.PropertiesView?.Close();
+            ViewManager.RulesPanel?.Close();
+            ViewManager.ConnectionsPanel?.Close();
+        }
+
+        /// <summary>
         /// Opens the panel whose saved hot key was pressed.
         /// </summary>
         internal void OnHotKeyPressed(object sender, string hotKeyString)

@@ -245,11 +245,7 @@ namespace WindowsFirewallControl.Views
         private void LockClick(object sender, RoutedEventArgs e)
         {
             Manager.Instance.ViewManager.OpenLockDialog();
-            IsAvailable = Manager.Instance.IsAvailable;
-            foreach (BaseViewModel bvm in ListItems.Select(x => x.Tab).Cast<BaseViewModel>())
-            {
-                bvm.IsAvailable = IsAvailable;
-            }
+            Manager.Instance.LockStatusUpdate();
         }
 
         private void OpenManageRulesClick(object sender, RoutedEventArgs e)
