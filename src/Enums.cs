@@ -13,8 +13,9 @@ namespace WindowsFirewallControl
         void NotificationCallback (RuleData ruleData);        
 
         /// <summary>
-        /// One-way. The service raises it after its rules changed (0) or its connection log
-        /// changed (1), whoever changed them; the client hands it on as ProxyClient.CallbackRefresh.
+        /// One-way. The service raises it after its rules changed (0), its connection log
+        /// changed (1), whoever changed them, or its timed restore changed the profile (2); the
+        /// client hands it on as ProxyClient.CallbackRefresh.
         /// </summary>
         [OperationContract (IsOneWay = true)]
         void RefreshCallback (int input);

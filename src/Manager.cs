@@ -123,11 +123,13 @@ namespace WindowsFirewallControl
             UrlCheckIp = UrlServices.GetIndex(RegistryServices.GetValue(RegValue.UrlCheckIp));
             UrlCheckWhoIs = UrlServices.GetIndex(RegistryServices.GetValue(RegValue.UrlCheckWhoIs));
             InitializeNotifications();
+            ProxyClient.CallbackRefresh += OnCallbackRefresh;
             return true;
         }
 
         /// <summary>
-        /// Shows the tray icon of the profile: /Icons/10.ico for High up to 40.ico for Disabled.
+        /// Shows the tray icon of the profile: /Icons/10.ico for High up to 40.ico for Disabled;
+        /// an open main panel updates its profile image and dashboard.
         /// </summary>
         internal void SetCurrentIcon(Profile profile)
         {
@@ -136,6 +138,24 @@ namespace WindowsFirewallControl
             using (var stream = Application.GetResourceStream(uri).Stream)
                 NotifyIcon.Icon = new System.Drawing.Icon(stream);
             NotifyIcon.Text = App.ApplicationName;
+
+            var mainPanel = ViewManager.MainPanel;
+            if (mainPanel == null) return;
+            mainPanel.UpdateProfileImage();
+            (mainPanel.ListItems[7].Tab as ViewModels.MainPanel.TabDashboardViewModel)?.UpdateStatus();
+        }
+
+        /// <summary>
+        /// The service's timed restore changed the profile (2): shows the one it has now.
+        /// </summary>
+        private void OnCallbackRefresh(int input)
+        {
+            if (input != 2) return;
+            Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                m_Profile = ProxyClient.GetProfile();
+                SetCurrentIcon(m_Profile);
+            }));
         }
 
         /// <summary>

@@ -33,6 +33,7 @@ namespace WindowsFirewallControl.ServiceStub
         private readonly ConnectionLog m_Log;
         private readonly List<IProxyCallback> m_Subscribers = new List<IProxyCallback>();
         private readonly Timer m_LogTimer;
+        private readonly Timer m_RestoreTimer;
 
         #endregion
 
@@ -46,11 +47,13 @@ namespace WindowsFirewallControl.ServiceStub
             m_Store = StubStore.Load(dataFile);
             m_Log = new ConnectionLog(logFile);
             m_LogTimer = new Timer(x => PollLog(), null, 1000, Timeout.Infinite);
+            m_RestoreTimer = new Timer(x => RestoreTimedProfile(), null, Timeout.Infinite, Timeout.Infinite);
         }
 
         public void Dispose()
         {
             m_LogTimer.Dispose();
+            m_RestoreTimer.Dispose();
         }
 
         #region Subscription
@@ -353,7 +356,33 @@ namespace WindowsFirewallControl.ServiceStub
 
         public Profile GetProfile() => Read(x => x.Settings.Profile);
 
-        public bool SetProfile(Profile profile) => Change(x => x.Settings.Profile = profile);
+        /// <summary>
+        /// While the timed restore is active, each change starts its time again.
+        /// </summary>
+        public bool SetProfile(Profile profile) => Change(x =>
+        {
+            x.Settings.Profile = profile;
+            if (x.Settings.RestoreActive)
+                m_RestoreTimer.Change(TimeSpan.FromMinutes(x.Settings.RestoreTimeout), Timeout.InfiniteTimeSpan);
+        });
+
+        /// <summary>
+        /// The timed restore: sets the restore profile when the restore is still active and the
+        /// profile is another, then tells the clients with RefreshCallback(2).
+        /// </summary>
+        private void RestoreTimedProfile()
+        {
+            lock (m_Lock)
+            {
+                StubSettings settings = m_Store.Settings;
+                if (!settings.RestoreActive || settings.Profile == settings.RestoreProfile)
+                    return;
+                settings.Profile = settings.RestoreProfile;
+                if (!Save())
+                    return;
+            }
+            Broadcast(x => x.RefreshCallback(2));
+        }
 
         public NotificationLevel GetNotificationLevel() => Read(x => x.Settings.NotificationLevel);
 
