@@ -1,6 +1,7 @@
-// The stand-in for the product's background service, run as a console program:
+// The stand-in for the product's background service and its update server, run as a console program:
 //   mono ServiceStub.exe [--address net.tcp://localhost:8733/wfc] [--data FILE] [--log FILE]
-// Activation always refuses. See ProxyService for what it does.
+//                        [--update http://localhost:8734/]
+// Activation always refuses. See ProxyService and UpdateServer for what they do.
 using System;
 using System.IO;
 using System.Threading;
@@ -9,7 +10,8 @@ namespace WindowsFirewallControl.ServiceStub
 {
     /// <summary>
     /// Starts the stand-in and serves until Ctrl+C. The data file (rules and settings, JSON) and
-    /// the connection log file default to ServiceStub.json and connections.log beside the program.
+    /// the connection log file default to ServiceStub.json and connections.log beside the program;
+    /// the update server serves the folder update beside the program.
     /// </summary>
     public static class Program
     {
@@ -19,6 +21,7 @@ namespace WindowsFirewallControl.ServiceStub
             string address = StubHost.DefaultAddress;
             string dataFile = Path.Combine(folder, "ServiceStub.json");
             string logFile = Path.Combine(folder, "connections.log");
+            string update = UpdateServer.DefaultPrefix;
 
             for (int i = 0; i < args.Length; i++)
             {
@@ -37,8 +40,12 @@ namespace WindowsFirewallControl.ServiceStub
                         logFile = Path.GetFullPath(value);
                         i++;
                         break;
+                    case "--update" when value != null:
+                        update = value;
+                        i++;
+                        break;
                     default:
-                        Console.Error.WriteLine("Usage: ServiceStub.exe [--address URL] [--data FILE] [--log FILE]");
+                        Console.Error.WriteLine("Usage: ServiceStub.exe [--address URL] [--data FILE] [--log FILE] [--update URL-PREFIX]");
                         return 2;
                 }
             }
@@ -51,8 +58,10 @@ namespace WindowsFirewallControl.ServiceStub
             };
 
             using (new StubHost(address, dataFile, logFile))
+            using (new UpdateServer(update, Path.Combine(folder, "update")))
             {
                 Console.WriteLine("Service stand-in serving on " + address);
+                Console.WriteLine("Update stand-in serving on " + update);
                 Console.WriteLine("Data file: " + dataFile);
                 Console.WriteLine("Connection log: " + logFile);
                 stop.WaitOne();
