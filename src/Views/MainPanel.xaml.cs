@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -328,10 +329,11 @@ namespace WindowsFirewallControl.Views
             var newVersion = string.Empty;
             var url = string.Empty;
             var error = string.Empty;
+            var address = ConfigurationManager.AppSettings["UpdateAddress"];
             try
             {
                 using (new WaitCursor())
-                using (var reader = new System.Xml.XmlTextReader("http://www.vendor.example/update.xml"))
+                using (var reader = new System.Xml.XmlTextReader(string.IsNullOrWhiteSpace(address) ? "http://www.vendor.example/update.xml" : address))
                 {
                     reader.XmlResolver = null;
                     reader.MoveToContent();
