@@ -10,6 +10,7 @@ using System.Windows.Media;
 using WindowsFirewallControl.Common;
 using WindowsFirewallControl.Enums;
 using WindowsFirewallControl.Services;
+using WindowsFirewallControl.Update;
 
 namespace WindowsFirewallControl
 {
@@ -36,6 +37,11 @@ namespace WindowsFirewallControl
         internal ProxyClient ProxyClient { get; set; } = new ProxyClient();
 
         internal System.Windows.Forms.NotifyIcon NotifyIcon { get; set; }
+
+        /// <summary>
+        /// The update check's proxy, kept for the program's run.
+        /// </summary>
+        internal ProxyData ProxyData { get; } = new ProxyData();
 
         internal HotKeysService HotKeysService { get; set; }
 

@@ -1,12 +1,11 @@
 namespace WindowsFirewallControl.Update
 {
     /// <summary>
-    /// Update check settings edited by the proxy configuration dialog; the dialog writes them back
+    /// The update check's proxy, edited by the proxy configuration dialog; the dialog writes it back
     /// only when confirmed.
     /// </summary>
     class ProxyData
     {
-        public bool IsAutomaticUpdate { get; set; }
         public bool IsProxyEnabled { get; set; }
         public string Address { get; set; }
         public string Username { get; set; }

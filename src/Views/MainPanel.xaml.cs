@@ -332,6 +332,8 @@ namespace WindowsFirewallControl.Views
             var address = ConfigurationManager.AppSettings["UpdateAddress"];
             try
             {
+                var proxyData = Manager.Instance.ProxyData;
+                if (proxyData.IsProxyEnabled) WebRequest.DefaultWebProxy = new WebProxy(proxyData.Address) { Credentials = new NetworkCredential(proxyData.Username, proxyData.Password) };
                 using (new WaitCursor())
                 using (var reader = new System.Xml.XmlTextReader(string.IsNullOrWhiteSpace(address) ? "http://www.vendor.example/update.xml" : address))
                 {
@@ -371,8 +373,8 @@ namespace WindowsFirewallControl.Views
 
             if (!string.IsNullOrEmpty(error))
             {
-                // A 407 (proxy authentication required) opens the proxy configuration instead.
-                if (error.Contains("407")) Manager.Instance.ViewManager.OpenProxyConfigurationDialog(new ProxyData());
+                // A 407 (proxy authentication required) opens the proxy configuration instead; the next check uses it.
+                if (error.Contains("407")) Manager.Instance.ViewManager.OpenProxyConfigurationDialog(Manager.Instance.ProxyData);
                 else ShowUpdateDialogResult(new UpdateConfig { HasError = true, Exception = error });
                 return;
             }

@@ -5,7 +5,7 @@ using WindowsFirewallControl.Utils;
 namespace WindowsFirewallControl.Views
 {
     /// <summary>
-    /// Edits the update check and proxy settings; OK writes them back into the ProxyData it was
+    /// Edits the update check's proxy settings; OK writes them back into the ProxyData it was
     /// given, Cancel leaves it unchanged.
     /// </summary>
     internal partial class ProxyDialog : DialogBase
@@ -17,7 +17,6 @@ namespace WindowsFirewallControl.Views
             m_ProxyData = proxyData;
             InitializeComponent();
 
-            AutomaticUpdateCheckBox.IsChecked = proxyData.IsAutomaticUpdate;
             ProxyEnabledCheckBox.IsChecked = proxyData.IsProxyEnabled;
             AddressTextBox.Text = proxyData.Address;
             UsernameTextBox.Text = proxyData.Username;
@@ -26,7 +25,6 @@ namespace WindowsFirewallControl.Views
 
         private void OkClick(object sender, RoutedEventArgs e)
         {
-            m_ProxyData.IsAutomaticUpdate = AutomaticUpdateCheckBox.IsChecked == true;
             m_ProxyData.IsProxyEnabled = ProxyEnabledCheckBox.IsChecked == true;
             m_ProxyData.Address = AddressTextBox.Text;
             m_ProxyData.Username = UsernameTextBox.Text;
