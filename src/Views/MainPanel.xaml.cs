@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -324,10 +325,13 @@ namespace WindowsFirewallControl.Views
             var newVersion = string.Empty;
             var url = string.Empty;
             var error = string.Empty;
+            var address = ConfigurationManager.AppSettings["UpdateAddress"];
             try
             {
+                var proxyData = Manager.Instance.ProxyData;
+                if (proxyData.IsProxyEnabled) WebRequest.DefaultWebProxy = new WebProxy(proxyData.Address) { Credentials = new NetworkCredential(proxyData.Username, proxyData.Password) };
                 using (new WaitCursor())
-                using (var reader = new System.Xml.XmlTextReader("http://www.vendor.example/update.xml"))
+                using (var reader = new System.Xml.XmlTextReader(string.IsNullOrWhiteSpace(address) ? "http://www.vendor.example/update.xml" : address))
                 {
                     reader.XmlResolver = null;
                     reader.MoveToContent();
@@ -365,8 +369,8 @@ namespace WindowsFirewallControl.Views
 
             if (!string.IsNullOrEmpty(error))
             {
-                // A 407 (proxy authentication required) opens the proxy configuration instead.
-                if (error.Contains("407")) Manager.Instance.ViewManager.OpenProxyConfigurationDialog(new ProxyData());
+                // A 407 (proxy authentication required) opens the proxy configuration instead; the next check uses it.
+                if (error.Contains("407")) Manager.Instance.ViewManager.OpenProxyConfigurationDialog(Manager.Instance.ProxyData);
                 else ShowUpdateDialogResult(new UpdateConfig { HasError = true, Exception = error });
                 return;
             }
