@@ -329,7 +329,8 @@ namespace WindowsFirewallControl.Views
             try
             {
                 var proxyData = Manager.Instance.ProxyData;
-                if (proxyData.IsProxyEnabled) WebRequest.DefaultWebProxy = new WebProxy(proxyData.Address) { Credentials = new NetworkCredential(proxyData.Username, proxyData.Password) };
+                if (proxyData.IsProxyEnabled)
+                    WebRequest.DefaultWebProxy = new WebProxy(proxyData.Address) { Credentials = new NetworkCredential(proxyData.Username, proxyData.Password) };
                 using (new WaitCursor())
                 using (var reader = new System.Xml.XmlTextReader(string.IsNullOrWhiteSpace(address) ? "http://www.vendor.example/update.xml" : address))
                 {
