@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -13,11 +14,14 @@ namespace WindowsFirewallControl
     /// <summary>
     /// The program's start: one instance per session, the texts, the service connection, the tray
     /// icon and the hot keys. A later start hands its arguments to the first one; the argument
-    /// "-uninstall" opens the uninstall dialog.
+    /// "-uninstall" opens the uninstall dialog, and "-allow" or "-block" followed by a program's
+    /// path, as the shell integration starts the program, creates that rule.
     /// </summary>
     public class App : Application
     {
         internal const string UninstallArgument = "-uninstall";
+        internal const string AllowArgument = "-allow";
+        internal const string BlockArgument = "-block";
         internal const string FirewallServiceName = "MpsSvc";
 
         internal static string ApplicationLocation { get; } = Assembly.GetExecutingAssembly().Location;
@@ -74,8 +78,21 @@ namespace WindowsFirewallControl
 
         private static void HandleArguments(string[] args)
         {
-            if (args != null && args.Contains(UninstallArgument, StringComparer.OrdinalIgnoreCase))
+            if (args == null) return;
+            if (args.Contains(UninstallArgument, StringComparer.OrdinalIgnoreCase))
                 Manager.Instance.ViewManager.OpenUninstallDialog();
+
+            var index = Array.FindIndex(args, x => string.Equals(x, AllowArgument, StringComparison.OrdinalIgnoreCase)
+                                                   || string.Equals(x, BlockArgument, StringComparison.OrdinalIgnoreCase));
+            if (index < 0 || index + 1 >= args.Length) return;
+            var rule = new Data.RuleData
+            {
+                Program = args[index + 1],
+                Protocol = 256,
+                Action = string.Equals(args[index], AllowArgument, StringComparison.OrdinalIgnoreCase) ? RuleAction.Allow : RuleAction.Block,
+                Direction = Manager.Instance.Direction
+            };
+            Services.RuleServices.CreateRule(new List<Data.RuleData> { rule }, true);
         }
     }
 }
