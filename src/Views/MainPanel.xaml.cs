@@ -49,8 +49,8 @@ namespace WindowsFirewallControl.Views
             IsAvailable = Manager.Instance.IsAvailable;
             IsActivated = Manager.Instance.IsActivated;
 
-            Left = SystemParameters.WorkArea.Width - Width - 6;
-            Top = SystemParameters.WorkArea.Height - Height - 6;
+            Left = SystemParameters.WorkArea.Right - Width - 6;
+            Top = SystemParameters.WorkArea.Bottom - Height - 6;
         }
 
         #region Properties
@@ -376,8 +376,7 @@ namespace WindowsFirewallControl.Views
                 return;
             }
 
-            var compareResult = string.Compare(App.ApplicationVersion, newVersion, true, CultureInfo.InvariantCulture);
-            if (compareResult == -1)
+            if (System.Version.TryParse(newVersion, out var publishedVersion) && new System.Version(App.ApplicationVersion) < publishedVersion)
             {
                 if (ShowUpdateDialogResult(new UpdateConfig { IsNewVersion = true, Version = newVersion, Url = url }))
                 {
@@ -391,6 +390,17 @@ namespace WindowsFirewallControl.Views
                         {
                             myWebClient.DownloadFile(new Uri(url), fullName);
                         }
+
+                        // A download that Windows cannot verify as signed is not kept.
+                        if (!AuthenticodeTools.CheckIfSigned(fullName, out var signed))
+                        {
+                            File.Delete(fullName);
+                            throw new InvalidDataException(string.Format("{0}: {1}", TranslationService.GetValue("803"), signed));
+                        }
+                    };
+                    worker.RunWorkerCompleted += (s1, args1) =>
+                    {
+                        if (args1.Error != null) ShowUpdateDialogResult(new UpdateConfig { HasError = true, Exception = args1.Error.Message });
                     };
                     worker.RunWorkerAsync();
                 }
