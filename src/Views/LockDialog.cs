@@ -131,7 +131,7 @@ namespace WindowsFirewallControl.Views
     {
       if (e.Key == Key.U && Keyboard.IsKeyDown(Key.RightAlt) && (Keyboard.IsKeyDown(Key.RightCtrl) && Keyboard.IsKeyDown(Key.RightShift)) && !Manager.Instance.IsAvailable)
       {
-        Manager.Instance.ProxyClient.SetLockMode(Utils.Version.Info, true);
+        Manager.Instance.ProxyClient.SetLockMode(SecureStringService.HashSecureString(SecureStringService.StringToSecureString(this.Password)), true);
         this.Close();
       }
       if (e.Key == Key.F1)
