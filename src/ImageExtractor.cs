@@ -11,7 +11,7 @@ namespace WindowsFirewallControl {
                     if (ruleData.Program != null && ruleData.Program.ToLower() != "system") {
                         using (System.Drawing.Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(ruleData.Program)) {
                             if (icon != null) {
-                                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(icon.ToBitmap().GetHbitmap(), System.IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                                return Utils.Extract.BmpToBmpSource(icon.ToBitmap());
                             }
                         }
                     }
@@ -22,7 +22,7 @@ namespace WindowsFirewallControl {
                 System.Drawing.Icon fallbackIcon = System.Drawing.Icon.ExtractAssociatedIcon( "C:\\Windows\\System32\\svchost.exe");
                 try {
                     if (fallbackIcon != null) {
-                        return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(fallbackIcon.ToBitmap().GetHbitmap(), System.IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                        return Utils.Extract.BmpToBmpSource(fallbackIcon.ToBitmap());
                     }
                 } finally {
                     if (fallbackIcon != null) {

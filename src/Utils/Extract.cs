@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 
@@ -56,11 +57,25 @@ namespace WindowsFirewallControl.Utils
             return m_DefaultIcon;
         }
 
-        private static BitmapSource BmpToBmpSource(Bitmap bmp)
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(System.IntPtr hObject);
+
+        internal static BitmapSource BmpToBmpSource(Bitmap bmp)
         {
             // Converts the GDI bitmap into a WPF BitmapSource. Int32Rect.Empty takes the whole
-            // bitmap.
-            return Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), System.IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            // bitmap. The source holds a copy, so the bitmap and its GDI handle are released.
+            using (bmp)
+            {
+                System.IntPtr hBitmap = bmp.GetHbitmap();
+                try
+                {
+                    return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, System.IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
+            }
         }
     }
 }
