@@ -194,6 +194,7 @@ namespace WindowsFirewallControl.Services
             Dictionary.Add("051", "This rule contains extra properties which are configurable only from WFwAS");
             Dictionary.Add("052", "Count");
             Dictionary.Add("053", "None");
+            Dictionary.Add("054", "The rule could not be created");
             Dictionary.Add("060", "Refresh settings");
             Dictionary.Add("061", "Auto refresh on open");
             Dictionary.Add("070", "Dashboard");

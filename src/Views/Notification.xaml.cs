@@ -61,8 +61,8 @@ namespace WindowsFirewallControl.Views
 
       // Places the window in the bottom-right corner of the work area with a 6 pixel gap, e.g. a
       // 1920 wide area gives Left = 1920 - 440 - 6 = 1474.
-      Left = SystemParameters.WorkArea.Width - Width - 6;
-      Top = SystemParameters.WorkArea.Height - Height - 6;
+      Left = SystemParameters.WorkArea.Right - Width - 6;
+      Top = SystemParameters.WorkArea.Bottom - Height - 6;
 
       // A timeout of zero means no countdown: no timer is created, so m_Timer stays null from here
       // on.
@@ -305,7 +305,8 @@ namespace WindowsFirewallControl.Views
 
         // The rule is created from the fields written by CreateRuleExtension, which must run
         // first.
-        Manager.Instance.ProxyClient.CreateRule(SelectedRuleData.RuleData);
+        if (!Manager.Instance.ProxyClient.CreateRule(SelectedRuleData.RuleData))
+          throw new InvalidOperationException(TranslationService.GetValue("054"));
 
         if (Waiting.Count > 1)
         {
@@ -319,10 +320,11 @@ namespace WindowsFirewallControl.Views
           Close();
         }
       }
-      catch
+      catch (Exception ex)
       {
-        // Any failure while building or creating the rule closes the window with no message.
-        Close();
+        // A failure while building or creating the rule is shown; the request stays in the
+        // window, with the rest of the queue.
+        MessageBox.Show(this, ex.Message);
       }
     }
 
@@ -333,11 +335,10 @@ namespace WindowsFirewallControl.Views
       if (SelectedRuleData.IsEditing)
       {
         SelectedRuleData.RuleData.Name = SelectedRuleData.EditName;
-        // Edit fields are trimmed; a null edit field would throw here and end up in the catch that
-        // closes the window.
-        SelectedRuleData.RuleData.LocalPorts = SelectedRuleData.EditLocalPorts.Trim();
-        SelectedRuleData.RuleData.RemotePorts = SelectedRuleData.EditRemotePorts.Trim();
-        SelectedRuleData.RuleData.RemoteAddresses = SelectedRuleData.EditRemoteAddresses.Trim();
+        // Edit fields are trimmed; an empty one (null, as a rule without ports has) stays null.
+        SelectedRuleData.RuleData.LocalPorts = SelectedRuleData.EditLocalPorts?.Trim();
+        SelectedRuleData.RuleData.RemotePorts = SelectedRuleData.EditRemotePorts?.Trim();
+        SelectedRuleData.RuleData.RemoteAddresses = SelectedRuleData.EditRemoteAddresses?.Trim();
         SelectedRuleData.RuleData.Protocol = SelectedRuleData.EditProtocol;
 
         if (!SelectedRuleData.IsPortEnabled)
