@@ -74,7 +74,8 @@ namespace WindowsFirewallControl
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            if(e.Key == Key.Return)
+            // Enter starts the request only while the button does, one at a time.
+            if(e.Key == Key.Return && Button1.IsEnabled)
             {
                 OnEnable(null, e);
             }
@@ -114,13 +115,20 @@ namespace WindowsFirewallControl
 
         private void m_worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            Manager.Instance.ProxyClient.EnableService(_serviceName);
+            e.Result = Manager.Instance.ProxyClient.EnableService(_serviceName);
         }
 
         private void m_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Runs on the UI thread after the worker has finished or thrown, so closing the window
-            // here is allowed.
+            // here is allowed. When the service was not enabled the window stays, to try again.
+            if (e.Error != null || !(bool)e.Result)
+            {
+                if (e.Error != null) MessageBox.Show(this, e.Error.Message);
+                Button1.IsEnabled = true;
+                return;
+            }
+
             Close();
         }
     }
