@@ -5,7 +5,7 @@ using System.Net;
 
 namespace WindowsFirewallControl
 {
-    public static class Validations
+    public static class ParameterValidations
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static int CheckParameters(List<string> listToCheck)
