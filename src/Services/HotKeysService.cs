@@ -159,8 +159,8 @@ public class HotKeysService
 
         RegisterHotKey(IntPtr.Zero, hotKey.Id, (uint)hotKey.KeyModifier, (uint)key);
 
-        // Each call adds another subscription. The first handler marks WM_HOTKEY handled, and the
-        // others return at the handled check.
+        // One subscription serves every registered key: an earlier one is removed first.
+        ComponentDispatcher.ThreadFilterMessage -= OnHotKeyPressed;
         ComponentDispatcher.ThreadFilterMessage += OnHotKeyPressed;
 
         _registeredHotKeys.Add(hotKey);
@@ -194,6 +194,7 @@ public class HotKeysService
         }
             
         _registeredHotKeys.Clear();
+        ComponentDispatcher.ThreadFilterMessage -= OnHotKeyPressed;
     }
 
     private void OnHotKeyPressed(ref MSG msg, ref bool handled)

@@ -21,6 +21,7 @@ namespace WindowsFirewallControl.Utils
         {
             var systemSounds = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
 
+            using (systemSounds)
             using (var fileStream = new FileStream(fileToExtractTo, FileMode.Create))
             {
                 // A missing resource returns here, leaving an empty file behind because the stream

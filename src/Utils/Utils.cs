@@ -234,8 +234,9 @@ namespace WindowsFirewallControl.Utils {
                 string path = proc.MainModule.FileName;
 
                 return path;
-            } catch (Exception ex) {
-                return ex.Message;
+            } catch (Exception) {
+                // A process whose module cannot be read has no path to give.
+                return string.Empty;
             }
         }
 

@@ -29,10 +29,10 @@ namespace WindowsFirewallControl.Views
                 Width = 390;
                 Height = 70;
                 // Places the window 6 pixels in from the bottom-right corner of the work area, so
-                // it stays clear of the taskbar; for example a 1920-wide work area gives Left =
+                // it stays clear of the taskbar; for example a work area from 0 to 1920 gives Left =
                 // 1920 - 390 - 6 = 1524.
-                Left = SystemParameters.WorkArea.Width - Width - 6;
-                Top = SystemParameters.WorkArea.Height - Height - 6;
+                Left = SystemParameters.WorkArea.Right - Width - 6;
+                Top = SystemParameters.WorkArea.Bottom - Height - 6;
             }
             else
             {

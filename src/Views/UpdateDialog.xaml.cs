@@ -47,8 +47,8 @@ namespace WindowsFirewallControl.Views
             // a 1920 by 1040 work area gives Left 1570 and Top 830.
             Width = 300;
             Height = 160;
-            Left = SystemParameters.WorkArea.Width - Width - 50;
-            Top = SystemParameters.WorkArea.Height - Height - 50;
+            Left = SystemParameters.WorkArea.Right - Width - 50;
+            Top = SystemParameters.WorkArea.Bottom - Height - 50;
         }
 
         /// <summary>
