@@ -720,7 +720,16 @@ namespace WindowsFirewallControl.Views {
                             using (var wc = new WebClient()) {
                                 wc.DownloadFile(new Uri(url), desktopPath);
                             }
-
+                            string signed;
+                            args.Result = AuthenticodeTools.CheckIfSigned(desktopPath, out signed);
+                            if (!(bool)args.Result) {
+                                System.IO.File.Delete(desktopPath);
+                            }
+                        };
+                        m_Worker.RunWorkerCompleted += (s, args) => {
+                            if (args.Error != null || !(bool)args.Result) {
+                                ShowUpdateDialogResult(Updates.CantConnect);
+                            }
                         };
                         m_Worker.RunWorkerAsync();
                     }
