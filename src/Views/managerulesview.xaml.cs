@@ -1024,7 +1024,7 @@ namespace WindowsFirewallControl.Views
         value = Convert.ToInt32(menuItem.Tag);
       }
 
-      var rules = DataGrid1.SelectedItems.Cast<RuleData>().Where(rule => rule.Name != CoreOut || rule.Name != CoreIn).ToList();
+      var rules = DataGrid1.SelectedItems.Cast<RuleData>().Where(rule => rule.Name != CoreOut && rule.Name != CoreIn).ToList();
 
       foreach (var rule in rules)
       {
@@ -1122,7 +1122,7 @@ namespace WindowsFirewallControl.Views
     /// </summary>
     private void CreateDuplicateRule(object sender, RoutedEventArgs e)
     {
-      List<RuleData> rulesToDuplicate = DataGrid1.SelectedItems.Cast<RuleData>().Where(rule => rule.Name != CoreOut || rule.Name != CoreIn).ToList();
+      List<RuleData> rulesToDuplicate = DataGrid1.SelectedItems.Cast<RuleData>().Where(rule => rule.Name != CoreOut && rule.Name != CoreIn).ToList();
 
       // Duplicating calls the service off the UI thread. The list is reloaded when all copies are
       // done.
