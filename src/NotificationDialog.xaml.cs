@@ -576,9 +576,9 @@ namespace WindowsFirewallControl
             if (Expander1.IsExpanded)
             {
                 m_RuleDataExtOut.Program = m_RuleDataExtIn.Program;
-                m_RuleDataExtOut.LocalPorts = LocalPorts.Trim();
-                m_RuleDataExtOut.RemotePorts = RemotePorts.Trim();
-                m_RuleDataExtOut.RemoteAddresses = RemoteAddresses.Trim();
+                m_RuleDataExtOut.LocalPorts = LocalPorts?.Trim();
+                m_RuleDataExtOut.RemotePorts = RemotePorts?.Trim();
+                m_RuleDataExtOut.RemoteAddresses = RemoteAddresses?.Trim();
                 m_RuleDataExtOut.Name = RuleName;
 
                 // Any and ICMPv4 clear the ports copied just above, because those protocols carry
