@@ -556,6 +556,8 @@ namespace WindowsFirewallControl.Views {
                             if (operationSucceded) {
                                 ProfileSlider = 2;
                                 NotificationSlider = 1;
+                                m_CurrentProfile = Profile.Low;
+                                m_CurrentNotificationLevel = NotificationLevel.Disabled;
                                 Manager.Instance.NotificationLevel = Enums.NotificationLevel.Disabled;
                                 Manager.Instance.Profile = Enums.Profile.Low;
                                 Manager.Instance.SetCurrentIcon(Enums.Profile.Low);
@@ -625,6 +627,8 @@ namespace WindowsFirewallControl.Views {
                 if (Manager.Instance.ProxyClient.RestorePolicy()) {
                     ProfileSlider = 2;
                     NotificationSlider = 1;
+                    m_CurrentProfile = Profile.Low;
+                    m_CurrentNotificationLevel = NotificationLevel.Disabled;
                     Manager.Instance.SetCurrentIcon(Enums.Profile.Low);
                     var resultDialog = new ResultDialog(Enums.ResultType.PolicyRestored, this);
                     resultDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
