@@ -808,17 +808,16 @@ namespace WindowsFirewallControl.Views
 
         RuleCount.Text = RuleItems.Count.ToString(CultureInfo.InvariantCulture);
 
-        // The busy indicators are reset only if this result's view is still shown, so a query
-        // running for the visible view keeps its spinner.
+        // The busy indicators are reset, and the loaded grid becomes the selected one, only if
+        // this result's view is still shown, so a query running for the visible view keeps its
+        // spinner and the actions keep to the shown grid.
         if (ComboBox0.SelectedIndex == 0)
         {
           LoadingAnimation.Visibility = Visibility.Hidden;
           Status.Text = m_Idle;
           CanQuery = true;
+          SelectedDataGrid = DataGrid1;
         }
-
-        // The grid that finished loading becomes the selected one, even if another view is shown.
-        SelectedDataGrid = DataGrid1;
       }
 
       if (e.Result.Equals(TaskResult.LogLoaded))
@@ -839,9 +838,8 @@ namespace WindowsFirewallControl.Views
           LoadingAnimation.Visibility = Visibility.Hidden;
           Status.Text = m_Idle;
           CanQuery = true;
+          SelectedDataGrid = DataGrid2;
         }
-
-        SelectedDataGrid = DataGrid2;
       }
 
       if (e.Result.Equals(TaskResult.FilesLoaded))
@@ -861,9 +859,8 @@ namespace WindowsFirewallControl.Views
           LoadingAnimation.Visibility = Visibility.Hidden;
           Status.Text = m_Idle;
           CanQuery = true;
+          SelectedDataGrid = DataGrid3;
         }
-
-        SelectedDataGrid = DataGrid3;
       }
     }
 
