@@ -684,6 +684,7 @@ namespace WindowsFirewallControl.Views {
             bool connected = true;
             string serverVersion = "";
             string url = "";
+            System.Version newVersion = null;
 
             try {
                 using (var reader = new System.Xml.XmlTextReader("http://www.vendor.example/update.xml")) {
@@ -709,14 +710,14 @@ namespace WindowsFirewallControl.Views {
                         }
                     }
                 }
+                newVersion = new System.Version(serverVersion);
             }
             catch (Exception) {
                 connected = false;
                 ShowUpdateDialogResult(Updates.CantConnect);
             }
             if (connected) {
-                int updateResult = String.Compare(App.ApplicationVersion, serverVersion, StringComparison.InvariantCultureIgnoreCase);
-                if (updateResult == -1) {
+                if (new System.Version(App.ApplicationVersion) < newVersion) {
                     if (ShowUpdateDialogResult(Updates.NewVersion, serverVersion)) {
                         m_Worker = new BackgroundWorker();
                         m_Worker.DoWork += (s, args) => {
