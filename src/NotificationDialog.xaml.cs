@@ -620,7 +620,7 @@ namespace WindowsFirewallControl
 
         private static BitmapSource BmpToBmpSource(System.Drawing.Bitmap bmp)
         {
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            return Extract.BmpToBmpSource(bmp);
         }
 
         /// <summary>
