@@ -441,6 +441,7 @@ namespace WindowsFirewallControl.Views {
             userDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             userDialog.Owner = this;
             userDialog.ShowDialog();
+            UserDialog.CallbackCanceled -= ClickCanceled;
         }
 
         private void ClickExtension(object sender, EventArgs e) {
@@ -448,7 +449,7 @@ namespace WindowsFirewallControl.Views {
             int activeHwnd = NativeMethodsWrapper.GetActiveWindow();
             string fileToExecute = NativeMethodsWrapper.GetProcessPath((IntPtr)activeHwnd).Trim();
             if (activeHwnd > 0) {
-                if ((fileToExecute[1].ToString(CultureInfo.InvariantCulture) == ":") && (string.Compare(fileToExecute, App.ApplicationLocation, StringComparison.InvariantCultureIgnoreCase) != 0)) {
+                if ((fileToExecute.Length > 1) && (fileToExecute[1].ToString(CultureInfo.InvariantCulture) == ":") && (string.Compare(fileToExecute, App.ApplicationLocation, StringComparison.InvariantCultureIgnoreCase) != 0)) {
                     m_Timer.Enabled = false;
                     CallbackToCloseClickDialog.Invoke();
                     if (fileToExecute != string.Empty) {

@@ -1786,6 +1786,7 @@ namespace WindowsFirewallControl.Views
       userDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
       userDialog.Owner = this;
       userDialog.ShowDialog();
+      UserDialog.CallbackCanceled -= ClickCanceled;
       Topmost = false;
     }
 
@@ -1802,7 +1803,7 @@ namespace WindowsFirewallControl.Views
         // Only paths that start with a drive letter and colon are accepted, and the process path
         // of this program is excluded. This way the active window of another program is what gets
         // a rule.
-        if (path[1].ToString(CultureInfo.InvariantCulture) == ":" && string.Compare(path, App.ApplicationLocation, StringComparison.InvariantCultureIgnoreCase) != 0)
+        if (path.Length > 1 && path[1].ToString(CultureInfo.InvariantCulture) == ":" && string.Compare(path, App.ApplicationLocation, StringComparison.InvariantCultureIgnoreCase) != 0)
         {
           // The timer is stopped before the dialog is closed and the rule is created, so the next
           // tick cannot create a second rule for the same window.
