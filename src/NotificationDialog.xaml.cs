@@ -394,12 +394,13 @@ namespace WindowsFirewallControl
 
         /// <summary>
         /// Detaching both handlers stops later timer ticks and manager events from reaching a
-        /// closed window.
+        /// closed window; disposing the timer stops its ticks.
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
             m_Timer.Elapsed -= TimerElapsed;
             Manager.DisableNotificationTimer -= ManagerDisableNotificationTimer;
+            m_Timer.Dispose();
             m_Timer = null;
             base.OnClosed(e);
         }
