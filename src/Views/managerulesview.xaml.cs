@@ -1173,7 +1173,12 @@ namespace WindowsFirewallControl.Views
           // The flag is written on the worker thread and read in the completed handler after the
           // work has finished.
           worker.DoWork += (s, args) => operationSucceded = Manager.Instance.ProxyClient.ExportPartialPolicy(CopyRule<List<Data.RuleData>>(selectedRules), fileToExport);
-          worker.RunWorkerCompleted += delegate {
+          worker.RunWorkerCompleted += (s, args) => {
+                                         if (args.Error != null)
+                                         {
+                                           EventLog.WriteEntry("WFC", string.Format("ExportSelectedRules failed!\n{0}", args.Error.Message), EventLogEntryType.Error, 222);
+                                         }
+
                                          if (operationSucceded)
                                          {
                                            Application.Current.Dispatcher.Invoke(new Action(() => {
@@ -1217,6 +1222,7 @@ namespace WindowsFirewallControl.Views
           DisableRule = false;
           DeleteRule = false;
           PropertiesRule = false;
+          DuplicateRule = false;
 
           break;
         case 1:
