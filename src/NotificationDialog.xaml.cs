@@ -530,11 +530,14 @@ namespace WindowsFirewallControl
 
         /// <summary>
         /// The two temporary variants also set m_IsTempRule, which places the rule in the
-        /// "Temporary Rules" group. The dialog closes whether or not the rule was created.
+        /// "Temporary Rules" group. The dialog closes once the rule is created; a failure is shown
+        /// and the dialog stays.
         /// </summary>
         private void CreateRule(object sender, RoutedEventArgs e)
         {
             Button o = sender as Button;
+            // Reset on each click, as the dialog stays after a failure.
+            m_IsTempRule = false;
 
             if (o != null)
                 switch (o.Tag.ToString())
@@ -558,12 +561,13 @@ namespace WindowsFirewallControl
             try
             {
                 CreateRuleExtension();
-                Manager.Instance.ProxyClient.CreateRule(m_RuleDataExtOut);
+                if (!Manager.Instance.ProxyClient.CreateRule(m_RuleDataExtOut))
+                    throw new InvalidOperationException(Services.TranslationService.GetValue("054"));
                 Close();
             }
-            catch
+            catch (Exception ex)
             {
-                Close();
+                MessageBox.Show(this, ex.Message);
             }
         }
 
