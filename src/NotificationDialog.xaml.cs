@@ -143,8 +143,8 @@ namespace WindowsFirewallControl
 
             // Docks the window in the bottom-right of the work area with a 6-pixel gap. With a
             // 1920×1040 work area and the 420×420 size from the markup, Left = 1494 and Top = 614.
-            Left = SystemParameters.WorkArea.Width - Width - 6;
-            Top = SystemParameters.WorkArea.Height - Height - 6;
+            Left = SystemParameters.WorkArea.Right - Width - 6;
+            Top = SystemParameters.WorkArea.Bottom - Height - 6;
 
             // Maps the timeout setting index to seconds: 0→15, 1→30, 2→60, 3→300, 4→1000. Any
             // other value keeps the field default of 30.

@@ -49,8 +49,8 @@ namespace WindowsFirewallControl.Views {
             Initialize();
             ComboBoxTimeout.SelectedIndex = Manager.Instance.Timeout;
             ComboBoxTimeout.SelectionChanged += ComboBoxTimeoutSelectionChanged;
-            Left = SystemParameters.WorkArea.Width - Width - 6;
-            Top = SystemParameters.WorkArea.Height - Height - 6;
+            Left = SystemParameters.WorkArea.Right - Width - 6;
+            Top = SystemParameters.WorkArea.Bottom - Height - 6;
         }
 
         private void Initialize() {
