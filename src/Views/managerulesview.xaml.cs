@@ -1789,6 +1789,7 @@ namespace WindowsFirewallControl.Views
       var userDialog = new UserDialog(m_TempAction == "Allow" ? 0 : 1);
       // Cancelling the dialog goes through ClickCanceled, which stops and releases the timer.
       UserDialog.CallbackCanceled += ClickCanceled;
+      CallbackToCloseClickDialog = () => userDialog.Dispatcher.Invoke(userDialog.Close);
       userDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
       userDialog.Owner = this;
       userDialog.ShowDialog();
