@@ -179,7 +179,7 @@ namespace WindowsFirewallControl {
     private static double? IpToInt32(string ipAddress) {
       double result = 0;
       string[] ip = ipAddress.Split('.');
-      if (ip.Length == 1) { // not a dotted IPv4 address (keyword or IPv6)
+      if (ip.Length == 1 || ipAddress.Contains(':')) { // not dotted IPv4: keyword or IPv6, also "::ffff:10.0.0.1"
         return null;
       }
       for (int i = ip.Length - 1; i >= 0; i--) {

@@ -38,6 +38,7 @@ namespace WindowsFirewallControl.Tests
         [InlineData("10.1", "924")]
         [InlineData("10.0.0.9-10.0.0.1", "923")]
         [InlineData("10.0.0.1,10.0.0.1", "925")]
+        [InlineData("::ffff:10.0.0.1-::ffff:10.0.0.9", "923")]
         public void Addresses(string input, string message)
         {
             Assert.Equal(message, RuleValidation.ValidateRemoteAddresses(input));
