@@ -116,11 +116,12 @@ namespace WindowsFirewallControl.Services
         private static void RemoveSortOnDataGrid(DataGrid dataGrid)
         {
             //Obtenemos la vista default del datagrid y la ordenación de dicha vista
-            var dataView = CollectionViewSource.GetDefaultView(dataGrid.ItemsSource);
+            var dataView = CollectionViewSource.GetDefaultView(dataGrid.ItemsSource) ?? dataGrid.Items;
 
             // With no sort present, the else branch sorts by the first column and then recurses to
             // clear it. Either way the grid ends with no sort and no arrows. The grid needs at
-            // least one column.
+            // least one column. Without an ItemsSource there is no default view, and the grid's
+            // own Items, which the else branch sorts, are read instead.
             if(dataView is { SortDescriptions.Count: > 0 })
             {
                 dataView.SortDescriptions.Clear();
