@@ -622,9 +622,11 @@ namespace WindowsFirewallControl.ViewModels
         private void WorkerCompleted(object sender, RunWorkerCompletedEventArgs runWorkerCompletedEventArgs)
         {
             // The list is cleared first. When the service returns no rules, the screen stays empty
-            // and the groups are not reloaded.
+            // and the groups are not reloaded; when its call failed, the user is told so.
             RuleItems.Clear();
-            if (m_RuleItemsFromService.Any())
+            if (runWorkerCompletedEventArgs.Error != null)
+                MessageBox.Show(Lang.Items["940"], App.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Error);
+            else if (m_RuleItemsFromService.Any())
             {
                 // Display 0 shows both directions, 1 inbound and 2 outbound. Any other value
                 // leaves the list empty.
