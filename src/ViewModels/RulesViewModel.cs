@@ -892,34 +892,36 @@ namespace WindowsFirewallControl.ViewModels
         private void ExecuteToggleRuleCommand(string parameter)
         {
             // Each rule is changed locally before the service call. When the service rejects a
-            // change, the buttons are recomputed at once.
+            // change, the rule gets its former action and state back.
             foreach (var rule in SelectedItems)
             {
                 if (rule.IsReadOnly) continue;
+                var action = rule.Action;
+                var enabled = rule.Enabled;
                 switch (parameter)
                 {
                     case "Allow":
                         rule.Action = RuleAction.Allow;
                         if (!Manager.Instance.ProxyClient.ToggleRule(rule))
-                            SelectedItemsChanged();
+                            rule.Action = action;
                         break;
 
                     case "Block":
                         rule.Action = RuleAction.Block;
                         if (!Manager.Instance.ProxyClient.ToggleRule(rule))
-                            SelectedItemsChanged();
+                            rule.Action = action;
                         break;
 
                     case "Enable":
                         rule.Enabled = RuleEnabled.Yes;
                         if (!Manager.Instance.ProxyClient.ToggleRule(rule))
-                            SelectedItemsChanged();
+                            rule.Enabled = enabled;
                         break;
 
                     case "Disable":
                         rule.Enabled = RuleEnabled.No;
                         if (!Manager.Instance.ProxyClient.ToggleRule(rule))
-                            SelectedItemsChanged();
+                            rule.Enabled = enabled;
                         break;
                 }
             }
