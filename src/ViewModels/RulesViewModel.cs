@@ -1121,11 +1121,11 @@ namespace WindowsFirewallControl.ViewModels
                 Manager.Instance.Response = false;
                 // Take the action of the first selected rule.
                 MergedRule.Action = m_SelectedItems.First().Action;
-                // The originals are deleted first, skipping the confirmation dialog through the
-                // "merge" parameter. Only after that is the merged rule created and the list
-                // reloaded.
-                ExecuteDeleteRuleCommand("merge");
-                Manager.Instance.ProxyClient.CreateRule(MergedRule);
+                // The merged rule is created first. Only once the service has it are the originals
+                // deleted, skipping the confirmation dialog through the "merge" parameter; then the
+                // list is reloaded.
+                if (Manager.Instance.ProxyClient.CreateRule(MergedRule))
+                    ExecuteDeleteRuleCommand("merge");
                 Application.Current.Dispatcher.Invoke(new Action(() => { Refresh(); }), null);
             }
 
