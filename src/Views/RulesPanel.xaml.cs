@@ -374,18 +374,21 @@ namespace WindowsFirewallControl.Views
             }
 
             // The freeze item's check mark is flipped by hand, and the new state is saved straight
-            // to the registry, apart from the column visibility string.
+            // to the registry, apart from the column visibility string. The dictionary follows it,
+            // so the menu shows the mark as it is when it opens again.
             if (menuItem.Header.ToString().Equals(TranslationService.GetValue("642")))
             {
                 if (menuItem.IsChecked)
                 {
                     menuItem.IsChecked = false;
+                    m_ContextMenuDictionary[menuItem.Header.ToString()] = '0';
                     DataGrid.FrozenColumnCount = 0;
                     RegistryServices.SetValue(RegValue.RulesColumnsFreeze, "0");
                 }
                 else
                 {
                     menuItem.IsChecked = true;
+                    m_ContextMenuDictionary[menuItem.Header.ToString()] = '1';
                     DataGrid.FrozenColumnCount = 1;
                     RegistryServices.SetValue(RegValue.RulesColumnsFreeze, "1");
                 }
