@@ -413,6 +413,7 @@ namespace WindowsFirewallControl.ViewModels
                     // Button texts.
                     DeleteRuleText = Lang.Items["765"];
                     DuplicateRuleText = Lang.Items["767"];
+                    ExportSelectedRulesText = Lang.Items["745"];
                     MergeRuleText = Lang.Items["830"];
                     // Button states.
                     CanAllowRule = false;
@@ -492,12 +493,14 @@ namespace WindowsFirewallControl.ViewModels
                                 DeleteRuleText = Lang.Items["765"];
                                 DuplicateRuleText = Lang.Items["767"];
                                 ExportSelectedRulesText = Lang.Items["745"];
+                                MergeRuleText = Lang.Items["830"];
                             }
                             else
                             {
                                 DeleteRuleText = $"{Lang.Items["765"]} ({m_CountAll})";
                                 DuplicateRuleText = $"{Lang.Items["767"]} ({m_CountAll})";
                                 ExportSelectedRulesText = $"{Lang.Items["745"]} ({m_CountAll})";
+                                MergeRuleText = $"{Lang.Items["830"]} ({m_CountAll})";
                             }
 
                             CanAllowRule = false;
@@ -507,6 +510,7 @@ namespace WindowsFirewallControl.ViewModels
                             CanDeleteRule = false;
                             CanModifyRule = false;
                             CanDuplicateRule = false;
+                            CanMergeRule = false;
                             return;
                         }
 
