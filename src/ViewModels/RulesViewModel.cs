@@ -1092,12 +1092,13 @@ namespace WindowsFirewallControl.ViewModels
                     localAddress.OrderBy(x => x.Length).ThenBy(x => x))
                 : null;
 
-            // Combine the local port filters.
+            // Combine the local port filters. A rule without them allows any port, and so does the
+            // merged rule then.
             var localPort = string.Join(",", m_SelectedItems.Where(x => !string.IsNullOrEmpty(x.LocalPorts))
                 .Select(x => x.LocalPorts))
                 .Split(',').Distinct().OrderBy(x => x).ToArray();
-            Array.Sort(localPort, (x1, x2) => x1.Length.CompareTo(x2.Length));
-            newRule.LocalPorts = !string.IsNullOrEmpty(localPort.First()) ? string.Join(",", localPort) : null;
+            Array.Sort(localPort, (x1, x2) => x1.Length != x2.Length ? x1.Length.CompareTo(x2.Length) : string.Compare(x1, x2));
+            newRule.LocalPorts = m_SelectedItems.All(x => !string.IsNullOrEmpty(x.LocalPorts)) ? string.Join(",", localPort) : null;
 
             // Combine the remote address filters.
             var remoteAddress = string.Join(",", m_SelectedItems.Where(x => !string.IsNullOrEmpty(x.RemoteAddresses))
@@ -1109,12 +1110,13 @@ namespace WindowsFirewallControl.ViewModels
                         remoteAddress.OrderBy(x => x.Length).ThenBy(x => x))
                     : null;
 
-            // Combine the remote port filters.
+            // Combine the remote port filters. A rule without them allows any port, and so does the
+            // merged rule then.
             var remotePort = string.Join(",", m_SelectedItems.Where(x => !string.IsNullOrEmpty(x.RemotePorts))
                 .Select(x => x.RemotePorts))
                 .Split(',').Distinct().OrderBy(x => x).ToArray();
-            Array.Sort(remotePort, (x1, x2) => x1.Length.CompareTo(x2.Length));
-            newRule.RemotePorts = !string.IsNullOrEmpty(remotePort.First()) ? string.Join(",", remotePort) : null;
+            Array.Sort(remotePort, (x1, x2) => x1.Length != x2.Length ? x1.Length.CompareTo(x2.Length) : string.Compare(x1, x2));
+            newRule.RemotePorts = m_SelectedItems.All(x => !string.IsNullOrEmpty(x.RemotePorts)) ? string.Join(",", remotePort) : null;
             Manager.Instance.Response = false;
             Manager.Instance.ViewManager.OpenProperties(newRule, ViewPurpose.Merge);
 
