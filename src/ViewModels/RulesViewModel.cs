@@ -1083,11 +1083,12 @@ namespace WindowsFirewallControl.ViewModels
                 Protocol = sample.Protocol
             };
 
-            // Combine the local address filters.
+            // Combine the local address filters. A rule without them allows any address, and so
+            // does the merged rule then.
             var localAddress = string.Join(",", m_SelectedItems.Where(x => !string.IsNullOrEmpty(x.LocalAddresses))
                 .Select(x => x.LocalAddresses)).Split(',').Distinct()
                 .ToList();
-            newRule.LocalAddresses = !string.IsNullOrEmpty(localAddress.First())
+            newRule.LocalAddresses = m_SelectedItems.All(x => !string.IsNullOrEmpty(x.LocalAddresses))
                 ? string.Join(",",
                     localAddress.OrderBy(x => x.Length).ThenBy(x => x))
                 : null;
@@ -1100,12 +1101,13 @@ namespace WindowsFirewallControl.ViewModels
             Array.Sort(localPort, (x1, x2) => x1.Length != x2.Length ? x1.Length.CompareTo(x2.Length) : string.Compare(x1, x2));
             newRule.LocalPorts = m_SelectedItems.All(x => !string.IsNullOrEmpty(x.LocalPorts)) ? string.Join(",", localPort) : null;
 
-            // Combine the remote address filters.
+            // Combine the remote address filters. A rule without them allows any address, and so
+            // does the merged rule then.
             var remoteAddress = string.Join(",", m_SelectedItems.Where(x => !string.IsNullOrEmpty(x.RemoteAddresses))
                 .Select(x => x.RemoteAddresses)).Split(',').Distinct()
                 .ToList();
             newRule.RemoteAddresses =
-                !string.IsNullOrEmpty(remoteAddress.First())
+                m_SelectedItems.All(x => !string.IsNullOrEmpty(x.RemoteAddresses))
                     ? string.Join(",",
                         remoteAddress.OrderBy(x => x.Length).ThenBy(x => x))
                     : null;
