@@ -798,8 +798,11 @@ namespace WindowsFirewallControl.ViewModels
                 {
                     if (rule.IsReadOnly || rule.Group == group) continue;
 
+                    // A rule the service does not change keeps its former group.
+                    var previous = rule.Group;
                     rule.Group = group;
-                    Manager.Instance.ProxyClient.ModifyRule(rule);
+                    if (!Manager.Instance.ProxyClient.ModifyRule(rule))
+                        rule.Group = previous;
                 }
             };
 
