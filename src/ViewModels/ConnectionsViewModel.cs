@@ -33,8 +33,8 @@ namespace WindowsFirewallControl.ViewModels
 
             ForegroundColor = Manager.Instance.ForegroundColor;
 
-            // Starts both checkboxes from the stored log setting; any value other than Allowed or
-            // Blocked checks both, so Log.None also starts with both checked.
+            // Starts both checkboxes from the stored log setting; Log.None leaves both unchecked,
+            // and any value other than Allowed, Blocked or None checks both.
             switch (Manager.Instance.Log)
             {
                 case Log.Allowed:
@@ -42,6 +42,8 @@ namespace WindowsFirewallControl.ViewModels
                     break;
                 case Log.Blocked:
                     m_BlockedConnections = true;
+                    break;
+                case Log.None:
                     break;
                 default:
                     m_AllowedConnections = true;
