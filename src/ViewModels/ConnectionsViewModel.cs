@@ -381,8 +381,10 @@ namespace WindowsFirewallControl.ViewModels
             CanQuery = true;
 
             // The bound list is cleared even when the service returns null or nothing, so a failed
-            // or empty fetch leaves an empty view.
+            // or empty fetch leaves an empty view; a fetch whose call failed also says so.
             LogItems.Clear();
+            if (runWorkerCompletedEventArgs.Error != null)
+                MessageBox.Show(Lang.Items["940"], App.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Error);
 
             if (m_LogItemsFromService != null && m_LogItemsFromService.Any())
             {
