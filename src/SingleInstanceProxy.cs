@@ -11,9 +11,9 @@ namespace WindowsFirewallControl
 		/// Called through a proxy, this runs in the domain that created the object and sets that
 		/// domain's static values.
 		/// </summary>
-		public void SetCommandLineArgs(bool enabled, string[] arguments)
+		public void SetCommandLineArgs(bool isFirstInstance, string[] arguments)
 		{
-			SingleInstanceProxy.IsFirstInstance = enabled;
+			SingleInstanceProxy.IsFirstInstance = isFirstInstance;
 			SingleInstanceProxy.CommandLineArgs = arguments;
 		}
 
@@ -21,15 +21,15 @@ namespace WindowsFirewallControl
 		{
 			get
 			{
-				return SingleInstanceProxy.enabled;
+				return SingleInstanceProxy.isFirstInstance;
 			}
 			internal set
 			{
-				SingleInstanceProxy.enabled = value;
+				SingleInstanceProxy.isFirstInstance = value;
 			}
 		}
 
-		private static bool enabled;
+		private static bool isFirstInstance;
 
 		public static string[] CommandLineArgs
 		{
