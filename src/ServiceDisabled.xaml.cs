@@ -26,12 +26,11 @@ namespace WindowsFirewallControl
             // borders.
             try
             {
-                // Window Handle #1
-                var _window1Handle = new WindowInteropHelper(this).Handle;
+                var handle = new WindowInteropHelper(this).Handle;
                 // The handle exists only once the window has been created, which is why the hook
                 // is added on Loaded.
-                var _window1Source = HwndSource.FromHwnd(_window1Handle);
-                _window1Source.AddHook(Window1WndProc);
+                var source = HwndSource.FromHwnd(handle);
+                source.AddHook(WndProc);
             }
             catch
             {
@@ -40,7 +39,7 @@ namespace WindowsFirewallControl
 
         }
 
-        private IntPtr Window1WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             if(msg == 0x84) //0x0084 = WM_NCHITTEST - Mouse Capture Test
             {
