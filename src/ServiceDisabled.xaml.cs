@@ -68,13 +68,13 @@ namespace WindowsFirewallControl
 
             _serviceName = serviceName;
 
-            TextBox1.Text = serviceName;
+            ServiceNameText.Text = serviceName;
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
             // Enter starts the request only while the button does, one at a time.
-            if(e.Key == Key.Return && Button1.IsEnabled)
+            if(e.Key == Key.Return && EnableButton.IsEnabled)
             {
                 OnEnable(null, e);
             }
@@ -97,7 +97,7 @@ namespace WindowsFirewallControl
         private void OnEnable(object sender, RoutedEventArgs e)
         {
             // Blocks a second click from starting another request while one is running.
-            Button1.IsEnabled = false;
+            EnableButton.IsEnabled = false;
 
             var _worker = new BackgroundWorker();
 
@@ -124,7 +124,7 @@ namespace WindowsFirewallControl
             if (e.Error != null || !(bool)e.Result)
             {
                 if (e.Error != null) MessageBox.Show(this, e.Error.Message);
-                Button1.IsEnabled = true;
+                EnableButton.IsEnabled = true;
                 return;
             }
 
