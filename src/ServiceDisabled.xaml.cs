@@ -101,8 +101,8 @@ namespace WindowsFirewallControl
 
             var _worker = new BackgroundWorker();
 
-            _worker.DoWork += new DoWorkEventHandler(m_worker_DoWork);
-            _worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(m_worker_RunWorkerCompleted);
+            _worker.DoWork += new DoWorkEventHandler(Worker_DoWork);
+            _worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Worker_RunWorkerCompleted);
 
             _worker.RunWorkerAsync();
         }
@@ -112,12 +112,12 @@ namespace WindowsFirewallControl
             Close();
         }
 
-        private void m_worker_DoWork(object sender, DoWorkEventArgs e)
+        private void Worker_DoWork(object sender, DoWorkEventArgs e)
         {
             e.Result = Manager.Instance.ProxyClient.EnableService(_serviceName);
         }
 
-        private void m_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Runs on the UI thread after the worker has finished or thrown, so closing the window
             // here is allowed. When the service was not enabled the window stays, to try again.
