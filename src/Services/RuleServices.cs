@@ -28,7 +28,7 @@ namespace WindowsFirewallControl.Services
         #region Fields
 
         private const string FileExtensions = "Applications (*.exe; *.dll; *.bin; *.setup *.scr *.tmp)|*.exe;*.dll;*.bin;*.setup;*.scr;*.tmp";
-        private static string m_WindowTitle;
+        private static string m_ProgramPath;
 
         #endregion
 
@@ -154,7 +154,7 @@ namespace WindowsFirewallControl.Services
         /// <summary>
         /// Every 2 seconds this reads the process path of the active window. It accepts the first
         /// one that is a drive-letter path and is not this application's own path. The path travels
-        /// back through the static m_WindowTitle, which is reset to null after use. If the user
+        /// back through the static m_ProgramPath, which is reset to null after use. If the user
         /// closes the dialog first, no rule is created.
         /// </summary>
         internal static void ClickAndCreateRule(Window parentWindow, RuleAction action)
@@ -180,23 +180,23 @@ namespace WindowsFirewallControl.Services
                 // Obtenemos la ruta del proceso de la ventana activa
                 var activeWindow = NativeMethodsWrapper.GetActiveWindow();
 
-                var windowTitle = NativeMethodsWrapper.GetProcessPath((IntPtr)activeWindow).Trim();
+                var programPath = NativeMethodsWrapper.GetProcessPath((IntPtr)activeWindow).Trim();
 
                 if (activeWindow > 0)
                 {
                     // The Length check makes index 1 valid. The ':' test accepts only paths like
                     // "C:\...". Excluding our own path keeps a click back on this window from
                     // creating a rule for it.
-                    if (windowTitle.Length > 1 &&
-                        windowTitle[1].ToString(CultureInfo.InvariantCulture) == ":" &&
-                        string.Compare(windowTitle, App.ApplicationLocation, StringComparison.InvariantCultureIgnoreCase) !=
-                        0 && !string.IsNullOrWhiteSpace(windowTitle))
+                    if (programPath.Length > 1 &&
+                        programPath[1].ToString(CultureInfo.InvariantCulture) == ":" &&
+                        string.Compare(programPath, App.ApplicationLocation, StringComparison.InvariantCultureIgnoreCase) !=
+                        0 && !string.IsNullOrWhiteSpace(programPath))
                     {
                         // Stopping before storing the path keeps later ticks from capturing
                         // another window.
                         timer.Stop();
 
-                        m_WindowTitle = windowTitle;
+                        m_ProgramPath = programPath;
 
                         // Cerramos el dialogo del usuario
                         Application.Current.Dispatcher.Invoke(userDialog.Close);
@@ -211,17 +211,17 @@ namespace WindowsFirewallControl.Services
             // The dialog may have been closed by the user while the timer was still running.
             timer.Close();
 
-            if (m_WindowTitle != null)
+            if (m_ProgramPath != null)
             {
                 CreateRule([
                     new RuleData {
-                        Program = m_WindowTitle,
+                        Program = m_ProgramPath,
                         Protocol = 256,
                         Action = action,
                         Direction = GetDirection()
                     }]);
 
-                m_WindowTitle = null;
+                m_ProgramPath = null;
             }
 
             parentWindow.Topmost = false;
