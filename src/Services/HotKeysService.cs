@@ -117,7 +117,7 @@ public class HotKeysService
     #region Interop
 
     [DllImport("user32.dll")]
-    private static extern bool RegisterHotKey(IntPtr hWnd, int id, uint fsModifiers, uint vlc);
+    private static extern bool RegisterHotKey(IntPtr hWnd, int id, uint fsModifiers, uint vk);
 
     [DllImport("user32.dll")]
     private static extern bool UnregisterHotKey(IntPtr hWnd, int id);
@@ -238,18 +238,18 @@ public class HotKeysService
         }
 
         //Gets the bit just after the last "+" char 
-        var s = hotKeyString.Split(new[] { '+' }).Last();
+        var keyName = hotKeyString.Split(new[] { '+' }).Last();
 
         // "Ctrl+Num + " splits with a final " ", and "Ctrl++" splits with a final "". Both mean
         // the numpad plus key.
-        if (string.IsNullOrEmpty(s) || hotKeyString.EndsWith("Num + "))
+        if (string.IsNullOrEmpty(keyName) || hotKeyString.EndsWith("Num + "))
         {
-            s = "Num + ";
+            keyName = "Num + ";
         }
 
         // Key names not in Keys give null, and Register then does nothing. Values are WPF Key
         // values, turned into virtual keys in Register.
-        return !Keys.TryGetValue(s, out var key) ? null : new HotKey
+        return !Keys.TryGetValue(keyName, out var key) ? null : new HotKey
         {
                 KeyModifier = keyModifier,
                 Key = (Key)key,
