@@ -13,7 +13,7 @@ namespace WindowsFirewallControl.Services
         /// <summary>
         /// Registry key
         /// </summary>
-        private static readonly RegistryKey m_GetRegKey = Registry.CurrentUser.CreateSubKey(@"Software\VelriLor.org\Windows Firewall Control");
+        private static readonly RegistryKey m_RegKey = Registry.CurrentUser.CreateSubKey(@"Software\VelriLor.org\Windows Firewall Control");
 
         #endregion
 
@@ -31,7 +31,7 @@ namespace WindowsFirewallControl.Services
             if (value == null)
                 return;
             
-            m_GetRegKey.SetValue(regValue.ToString(), value);
+            m_RegKey.SetValue(regValue.ToString(), value);
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace WindowsFirewallControl.Services
         {
             // Booleans are stored as the strings "1" and "0", and GetValue returns them as
             // strings.
-            m_GetRegKey.SetValue(regValue.ToString(), (value) ? "1" : "0");
+            m_RegKey.SetValue(regValue.ToString(), (value) ? "1" : "0");
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace WindowsFirewallControl.Services
             // This returns null when the value is absent. A value stored with a non-string
             // registry type makes the cast throw InvalidCastException. Value names come from the
             // RegValue member names.
-            return (string)m_GetRegKey.GetValue(regValue.ToString());
+            return (string)m_RegKey.GetValue(regValue.ToString());
         }
 
         #endregion
