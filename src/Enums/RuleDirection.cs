@@ -1,7 +1,7 @@
 namespace WindowsFirewallControl.Enums
 {
     /// <summary>
-    /// Same order as the DirectionIndex mapping, except that index 0 is Out and 1 is In.
+    /// Same order as NotificationData.DirectionIndex: 0 Out, 1 In, 2 both ways.
     /// </summary>
     public enum RuleDirection
     {
