@@ -176,11 +176,11 @@ namespace WindowsFirewallControl.Utils {
 
             bool isInBounds = false;
             foreach (Screen screen in Screen.AllScreens) {
-                int top = Convert.ToInt32(Math.Round(Convert.ToDouble(placementArray[1])));
-                int left = Convert.ToInt32(Math.Round(Convert.ToDouble(placementArray[0])));
+                int left = Convert.ToInt32(Math.Round(Convert.ToDouble(placementArray[1])));
+                int top = Convert.ToInt32(Math.Round(Convert.ToDouble(placementArray[0])));
                 int width = Convert.ToInt32(Math.Round(Convert.ToDouble(placementArray[2])));
                 int height = Convert.ToInt32(Math.Round(Convert.ToDouble(placementArray[3])));
-                System.Drawing.Rectangle rect = new System.Drawing.Rectangle(top, left, width, height);
+                System.Drawing.Rectangle rect = new System.Drawing.Rectangle(left, top, width, height);
                 // The saved rectangle must fit wholly inside one screen's working area.
                 if (screen.WorkingArea.Contains(rect)) {
                     isInBounds = true;
