@@ -155,7 +155,7 @@ namespace WindowsFirewallControl.Utils {
                 // With nothing stored, only the notification window gets a default extended width
                 // of 80 pixels.
                 if (regValue == RegValue.PlacementNotification) {
-                    window.ExtendedWidth = new GridLength(Convert.ToDouble(80), GridUnitType.Pixel);
+                    window.ExtendedWidth = new GridLength(80, GridUnitType.Pixel);
                 }
 
                 return;
@@ -231,9 +231,8 @@ namespace WindowsFirewallControl.Utils {
             try {
                 GetWindowThreadProcessId(hwnd, out uint pid);
                 Process proc = Process.GetProcessById((int)pid);
-                string path = proc.MainModule.FileName;
 
-                return path;
+                return proc.MainModule.FileName;
             } catch (Exception) {
                 // A process whose module cannot be read has no path to give.
                 return string.Empty;
