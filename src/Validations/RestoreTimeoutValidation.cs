@@ -10,7 +10,7 @@ namespace WindowsFirewallControl.Validations
     public override ValidationResult Validate(object value, CultureInfo cultureInfo)
     {
       int result;
-      return value != null && int.TryParse(value.ToString(), out result) && result >= 1 && result <= 60 ? ValidationResult.ValidResult : new ValidationResult(false, (object) TranslationService.GetValue("934"));
+      return value != null && int.TryParse(value.ToString(), out result) && result >= 1 && result <= 60 ? ValidationResult.ValidResult : new ValidationResult(false, TranslationService.GetValue("934"));
     }
   }
 }

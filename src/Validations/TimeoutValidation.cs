@@ -10,7 +10,7 @@ namespace WindowsFirewallControl.Validations
     public override ValidationResult Validate(object value, CultureInfo cultureInfo)
     {
       int result;
-      return value != null && int.TryParse(value.ToString(), out result) && result >= 0 && result <= 999 ? ValidationResult.ValidResult : new ValidationResult(false, (object) TranslationService.GetValue("932"));
+      return value != null && int.TryParse(value.ToString(), out result) && result >= 0 && result <= 999 ? ValidationResult.ValidResult : new ValidationResult(false, TranslationService.GetValue("932"));
     }
   }
 }
