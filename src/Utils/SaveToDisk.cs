@@ -19,19 +19,19 @@ namespace WindowsFirewallControl.Utils
         /// </summary>
         public static void Resource(string resourceName, string fileToExtractTo)
         {
-            var systemSounds = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+            var resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
 
-            using (systemSounds)
+            using (resourceStream)
             using (var fileStream = new FileStream(fileToExtractTo, FileMode.Create))
             {
                 // A missing resource returns here, leaving an empty file behind because the stream
                 // was already opened with Create.
-                if (systemSounds == null) return;
+                if (resourceStream == null) return;
                 // The buffer is one byte longer than the resource, and the write below subtracts
                 // that byte, so only the resource bytes are written.
-                var bytesInStream = new byte[systemSounds.Length + 1];
-                systemSounds.Read(bytesInStream, 0, Convert.ToInt32(systemSounds.Length));
-                fileStream.Write(bytesInStream, 0, Convert.ToInt32(bytesInStream.Length - 1));
+                var bytesInStream = new byte[resourceStream.Length + 1];
+                resourceStream.Read(bytesInStream, 0, Convert.ToInt32(resourceStream.Length));
+                fileStream.Write(bytesInStream, 0, bytesInStream.Length - 1);
             }
         }
 
@@ -66,11 +66,11 @@ namespace WindowsFirewallControl.Utils
         /// </summary>
         public static void InstallCertificate(string cerFileName)
         {
-            var byteKey = new X509Certificate2(cerFileName);
+            var certificate = new X509Certificate2(cerFileName);
 
             var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadWrite);
-            store.Add(byteKey);
+            store.Add(certificate);
             store.Close();
         }
     }
