@@ -17,10 +17,10 @@ namespace WindowsFirewallControl.Converters
             // The bound value must be a boxed double; any other type or null throws here.
             double height = (double)value;
 
-            double i = height - 658;
+            double remaining = height - 658;
 
             // Below 758 the result is always the lower limit of 100.
-            return i > 100 ? i : 100;
+            return remaining > 100 ? remaining : 100;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
