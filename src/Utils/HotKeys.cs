@@ -96,8 +96,8 @@ namespace WindowsFirewallControl.Utils
             return;
 
          // The list is left as it is, so Unregister still finds these entries afterward.
-         foreach (var rhk in m_RegisteredHotKeys)
-            UnregisterHotKey(IntPtr.Zero, rhk.Id);
+         foreach (var registeredHotKey in m_RegisteredHotKeys)
+            UnregisterHotKey(IntPtr.Zero, registeredHotKey.Id);
       }
 
       private static void OnHotKeyPressed(ref MSG msg, ref bool handled)
@@ -108,9 +108,9 @@ namespace WindowsFirewallControl.Utils
             return;
 
          int id = (int)msg.wParam;
-         var ushk = m_RegisteredHotKeys.FirstOrDefault(x => x.Id == id);
-         if (ushk != null)
-            Manager.Instance.OnHotKeyPressed(ushk, null);
+         var hotKey = m_RegisteredHotKeys.FirstOrDefault(x => x.Id == id);
+         if (hotKey != null)
+            Manager.Instance.OnHotKeyPressed(hotKey, null);
 
          // Every WM_HOTKEY is marked as handled, even when its id matches no registered hotkey.
          handled = true;
