@@ -30,8 +30,8 @@ namespace WindowsFirewallControl.Utils
 
         public void Defer(TimeSpan delay)
         {
-            // A -1 ms period means the action fires once, not repeatedly.
-            m_Timer.Change(delay, TimeSpan.FromMilliseconds(-1));
+            // An infinite period means the action fires once, not repeatedly.
+            m_Timer.Change(delay, Timeout.InfiniteTimeSpan);
         }
 
         public void Dispose()
