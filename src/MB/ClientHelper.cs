@@ -14,12 +14,12 @@ namespace WindowsFirewallControl.MB {
         internal static string GetOsFileSystem() {
             // Only the drive named exactly C:\ is inspected, even if Windows is installed on
             // another drive.
-            var osDir = DriveInfo.GetDrives().FirstOrDefault(x => x.Name == @"C:\");
-            if (osDir == null)
+            var osDrive = DriveInfo.GetDrives().FirstOrDefault(x => x.Name == @"C:\");
+            if (osDrive == null)
                 return "unknown";
             // DriveFormat throws IOException when the drive is not ready, and that exception is
             // not caught here.
-            return osDir.DriveFormat.ToLowerInvariant();
+            return osDrive.DriveFormat.ToLowerInvariant();
         }
         internal static void GetDomainName(out string domainName, out bool domainJoined) {
             // Any exception counts as not joined, including a domain controller that cannot be
