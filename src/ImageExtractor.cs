@@ -26,7 +26,7 @@ namespace WindowsFirewallControl {
                     }
                 } finally {
                     if (fallbackIcon != null) {
-                        ((System.IDisposable) fallbackIcon).Dispose();
+                        fallbackIcon.Dispose();
                     }
                 }
                 return null;

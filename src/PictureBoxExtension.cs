@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Markup;
@@ -19,10 +18,9 @@ StreamResourceInfo streamResourceInfo = Application.GetResourceStream (uriSource
 // A missing resource gives no picture rather than an error.
 if (!ReferenceEquals (null, streamResourceInfo)) 
 {
-Stream stream = streamResourceInfo.Stream;
 // The stream stays open because a System.Drawing image keeps reading from its source stream while
 // in use.
-return System.Drawing.Image.FromStream (stream);
+return System.Drawing.Image.FromStream (streamResourceInfo.Stream);
 }
 
 return null;
