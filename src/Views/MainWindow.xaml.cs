@@ -18,7 +18,7 @@ namespace WindowsFirewallControl.Views {
     public partial class MainWindow {
         private BackgroundWorker m_Worker;
         private System.Timers.Timer m_Timer;
-        private string m_TempDirection = string.Empty;
+        private string m_TempAction = string.Empty;
         private RuleType m_RuleTypes;
         private string m_TextBoxSoundFile;
         private bool m_IsActivated;
@@ -431,11 +431,11 @@ namespace WindowsFirewallControl.Views {
                 return;
             }
             GrayScaleEffectIsEnabled = true;
-            m_TempDirection = button.Tag.ToString();
+            m_TempAction = button.Tag.ToString();
             m_Timer = new System.Timers.Timer { Interval = 2000 };
             m_Timer.Elapsed += ClickExtension;
             m_Timer.Enabled = true;
-            var userDialog = new UserDialog((m_TempDirection == "Allow") ? 0 : 1);
+            var userDialog = new UserDialog((m_TempAction == "Allow") ? 0 : 1);
             UserDialog.CallbackCanceled += ClickCanceled;
             CallbackToCloseClickDialog = () => userDialog.Dispatcher.Invoke(userDialog.Close);
             userDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -454,8 +454,8 @@ namespace WindowsFirewallControl.Views {
                     CallbackToCloseClickDialog.Invoke();
                     if (fileToExecute != string.Empty) {
                         GrayScaleEffectIsEnabled = false;
-                        RuleServices.CreateRule(new[] { new Data.RuleData { Program = fileToExecute, Protocol = 256, Action = m_TempDirection == "Allow" ? Enums.RuleAction.Allow : Enums.RuleAction.Block, Direction = RuleServices.GetDirection() } });
-                        m_TempDirection = string.Empty;
+                        RuleServices.CreateRule(new[] { new Data.RuleData { Program = fileToExecute, Protocol = 256, Action = m_TempAction == "Allow" ? Enums.RuleAction.Allow : Enums.RuleAction.Block, Direction = RuleServices.GetDirection() } });
+                        m_TempAction = string.Empty;
                         if (m_Timer != null) {
                             m_Timer.Enabled = false;
                             m_Timer.Elapsed -= ClickExtension;
