@@ -997,28 +997,28 @@ namespace WindowsFirewallControl.Views {
             }
         }
 
-        private void Checkbox1PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
-            if (Checkbox1.IsChecked == true && Checkbox2.IsChecked == false && Checkbox3.IsChecked == false) {
+        private void CheckBoxDomainPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
+            if (CheckBoxDomain.IsChecked == true && CheckBoxPrivate.IsChecked == false && CheckBoxPublic.IsChecked == false) {
                 e.Handled = true;
                 return;
             }
-            Manager.Instance.Location = GetCurrentProfileType(!Checkbox1.IsChecked, Checkbox2.IsChecked, Checkbox3.IsChecked);
+            Manager.Instance.Location = GetCurrentProfileType(!CheckBoxDomain.IsChecked, CheckBoxPrivate.IsChecked, CheckBoxPublic.IsChecked);
         }
 
-        private void Checkbox2PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
-            if (Checkbox2.IsChecked == true && Checkbox1.IsChecked == false && Checkbox3.IsChecked == false) {
+        private void CheckBoxPrivatePreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
+            if (CheckBoxPrivate.IsChecked == true && CheckBoxDomain.IsChecked == false && CheckBoxPublic.IsChecked == false) {
                 e.Handled = true;
                 return;
             }
-            Manager.Instance.Location = GetCurrentProfileType(Checkbox1.IsChecked, !Checkbox2.IsChecked, Checkbox3.IsChecked);
+            Manager.Instance.Location = GetCurrentProfileType(CheckBoxDomain.IsChecked, !CheckBoxPrivate.IsChecked, CheckBoxPublic.IsChecked);
         }
 
-        private void Checkbox3PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
-            if (Checkbox3.IsChecked == true && Checkbox1.IsChecked == false && Checkbox2.IsChecked == false) {
+        private void CheckBoxPublicPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
+            if (CheckBoxPublic.IsChecked == true && CheckBoxDomain.IsChecked == false && CheckBoxPrivate.IsChecked == false) {
                 e.Handled = true;
                 return;
             }
-            Manager.Instance.Location = GetCurrentProfileType(Checkbox1.IsChecked, Checkbox2.IsChecked, !Checkbox3.IsChecked);
+            Manager.Instance.Location = GetCurrentProfileType(CheckBoxDomain.IsChecked, CheckBoxPrivate.IsChecked, !CheckBoxPublic.IsChecked);
         }
 
         private static Enums.Location GetCurrentProfileType(bool? domainCheckBox, bool? privateCheckBox, bool? publicCheckBox) {
@@ -1084,39 +1084,39 @@ namespace WindowsFirewallControl.Views {
                 IsAdvancedRulesEnabled = true;
                 switch ((ProfileType)Enum.Parse(typeof(ProfileType), Manager.Instance.ProxyClient.GetLocation().ToString())) {
                     case ProfileType.All:
-                        Checkbox1.IsChecked = true;
-                        Checkbox2.IsChecked = true;
-                        Checkbox3.IsChecked = true;
+                        CheckBoxDomain.IsChecked = true;
+                        CheckBoxPrivate.IsChecked = true;
+                        CheckBoxPublic.IsChecked = true;
                         break;
                     case ProfileType.Domain:
-                        Checkbox1.IsChecked = true;
-                        Checkbox2.IsChecked = false;
-                        Checkbox3.IsChecked = false;
+                        CheckBoxDomain.IsChecked = true;
+                        CheckBoxPrivate.IsChecked = false;
+                        CheckBoxPublic.IsChecked = false;
                         break;
                     case ProfileType.Private:
-                        Checkbox1.IsChecked = false;
-                        Checkbox2.IsChecked = true;
-                        Checkbox3.IsChecked = false;
+                        CheckBoxDomain.IsChecked = false;
+                        CheckBoxPrivate.IsChecked = true;
+                        CheckBoxPublic.IsChecked = false;
                         break;
                     case ProfileType.DomainPrivate:
-                        Checkbox1.IsChecked = true;
-                        Checkbox2.IsChecked = true;
-                        Checkbox3.IsChecked = false;
+                        CheckBoxDomain.IsChecked = true;
+                        CheckBoxPrivate.IsChecked = true;
+                        CheckBoxPublic.IsChecked = false;
                         break;
                     case ProfileType.Public:
-                        Checkbox1.IsChecked = false;
-                        Checkbox2.IsChecked = false;
-                        Checkbox3.IsChecked = true;
+                        CheckBoxDomain.IsChecked = false;
+                        CheckBoxPrivate.IsChecked = false;
+                        CheckBoxPublic.IsChecked = true;
                         break;
                     case ProfileType.DomainPublic:
-                        Checkbox1.IsChecked = true;
-                        Checkbox2.IsChecked = false;
-                        Checkbox3.IsChecked = true;
+                        CheckBoxDomain.IsChecked = true;
+                        CheckBoxPrivate.IsChecked = false;
+                        CheckBoxPublic.IsChecked = true;
                         break;
                     case ProfileType.PrivatePublic:
-                        Checkbox1.IsChecked = false;
-                        Checkbox2.IsChecked = true;
-                        Checkbox3.IsChecked = true;
+                        CheckBoxDomain.IsChecked = false;
+                        CheckBoxPrivate.IsChecked = true;
+                        CheckBoxPublic.IsChecked = true;
                         break;
                 }
             } else {
