@@ -760,7 +760,7 @@ namespace WindowsFirewallControl.Views {
             TabActivation.Focus();
         }
 
-        private void TabControl1SelectionChanged(object sender, SelectionChangedEventArgs e) {
+        private void MainTabControlSelectionChanged(object sender, SelectionChangedEventArgs e) {
 
             if (!m_IsComboTimeoutChanged) {
                 BasicNotificationsGrid.Visibility = Visibility.Visible;
@@ -776,7 +776,7 @@ namespace WindowsFirewallControl.Views {
             }
 
             if (TabActivation.Visibility == Visibility.Visible) {
-                bool shouldCancel = TabControl1.SelectedIndex == 5;
+                bool shouldCancel = MainTabControl.SelectedIndex == 5;
                 if (!shouldCancel) {
                     TabActivation.Visibility = Visibility.Collapsed;
                     TabAbout.Visibility = Visibility.Visible;
