@@ -179,7 +179,7 @@ namespace WindowsFirewallControl
             else
             {
                 m_Timer.Enabled = false;
-                TextBlock1.Visibility = Visibility.Collapsed;
+                CountDownText.Visibility = Visibility.Collapsed;
             }
 
             // Check if file is signed asynchronous
@@ -206,7 +206,7 @@ namespace WindowsFirewallControl
         private void ManagerDisableNotificationTimer()
         {
             m_Timer.Enabled = false;
-            TextBlock1.Visibility = Visibility.Collapsed;
+            CountDownText.Visibility = Visibility.Collapsed;
         }
 
         #endregion
@@ -216,7 +216,7 @@ namespace WindowsFirewallControl
 
 
         /// <summary>
-        /// Bound to TextBlock1. It stays empty until the first timer tick.
+        /// Bound to CountDownText. It stays empty until the first timer tick.
         /// </summary>
         public string CountDown
         {
@@ -411,7 +411,7 @@ namespace WindowsFirewallControl
         /// </summary>
         protected override void OnMouseEnter(MouseEventArgs e)
         {
-            if (TextBlock1.Visibility == Visibility.Visible)
+            if (CountDownText.Visibility == Visibility.Visible)
                 Manager.Instance.DisableTimer();
             base.OnMouseEnter(e);
         }
@@ -471,24 +471,24 @@ namespace WindowsFirewallControl
                 {
                     // For example, a rule name "app" becomes "app (TCP-Out)".
                     RuleName += " (TCP-Out)";
-                    RadioButton2.IsChecked = true;
+                    RadioTcp.IsChecked = true;
                     SelectedRadioItem = 2;
                 }
                 else if (m_RuleDataExtIn.Protocol == "UDP")
                 {
                     RuleName += " (UDP-Out)";
-                    RadioButton3.IsChecked = true;
+                    RadioUdp.IsChecked = true;
                     SelectedRadioItem = 3;
                 }
                 else if (m_RuleDataExtIn.Protocol == "ICMPv4")
                 {
                     RuleName += " (ICMPv4-Out)";
-                    RadioButton4.Visibility = Visibility.Visible;
+                    RadioIcmpV4.Visibility = Visibility.Visible;
                     LocalPorts = null;
                     RemotePorts = null;
                     LocalPortsTextBox.IsEnabled = false;
                     RemotePortsTextBox.IsEnabled = false;
-                    RadioButton4.IsChecked = true;
+                    RadioIcmpV4.IsChecked = true;
                     SelectedRadioItem = 4;
                 }
 
@@ -502,7 +502,7 @@ namespace WindowsFirewallControl
             // While editing, the program and destination lookups are switched off.
             Program.IsEnabled = false;
             Remote.IsEnabled = false;
-            // Validation depends on Expander1.IsExpanded, so the fields are re-evaluated whenever
+            // Validation depends on CustomizeExpander.IsExpanded, so the fields are re-evaluated whenever
             // it changes. Collapsing clears their errors and re-enables the buttons.
             UpdateProperties();
         }
@@ -578,7 +578,7 @@ namespace WindowsFirewallControl
         {
             m_RuleDataExtOut.Direction = Manager.Instance.Direction;
 
-            if (Expander1.IsExpanded)
+            if (CustomizeExpander.IsExpanded)
             {
                 m_RuleDataExtOut.Program = m_RuleDataExtIn.Program;
                 m_RuleDataExtOut.LocalPorts = LocalPorts?.Trim();
@@ -711,13 +711,13 @@ namespace WindowsFirewallControl
 
                 if (propertyName == "RuleName")
                 {
-                    if (Expander1.IsExpanded && string.IsNullOrEmpty(RuleName))
+                    if (CustomizeExpander.IsExpanded && string.IsNullOrEmpty(RuleName))
                         ret = Lang.Items["920"];
                 }
 
                 if (propertyName == "LocalPorts")
                 {
-                    if (Expander1.IsExpanded)
+                    if (CustomizeExpander.IsExpanded)
                     {
                         if (string.IsNullOrEmpty(LocalPorts)) return ret;
                         // Disabled port boxes (Any or ICMPv4 selected) are never reported as
@@ -729,7 +729,7 @@ namespace WindowsFirewallControl
 
                 if (propertyName == "RemotePorts")
                 {
-                    if (Expander1.IsExpanded)
+                    if (CustomizeExpander.IsExpanded)
                     {
                         if (string.IsNullOrEmpty(RemotePorts)) return ret;
                         if (!RemotePortsTextBox.IsEnabled) return ret;
@@ -739,7 +739,7 @@ namespace WindowsFirewallControl
 
                 if (propertyName == "RemoteAddresses")
                 {
-                    if (Expander1.IsExpanded)
+                    if (CustomizeExpander.IsExpanded)
                     {
                         if (string.IsNullOrEmpty(RemoteAddresses)) return ret;
                         ret = RuleValidation.ValidateRemoteAddresses(RemoteAddresses);
