@@ -43,7 +43,7 @@ namespace WindowsFirewallControl
         /// <summary>
         /// Set after the first expansion has filled the editable fields.
         /// </summary>
-        private bool m_IsNotExpanded;
+        private bool m_WasExpanded;
         private System.Timers.Timer m_Timer;
         private int m_NoOfErrorsOnScreen;
         private bool m_IsTempRule;
@@ -117,27 +117,27 @@ namespace WindowsFirewallControl
                 // icon stands in for it. The same icon is used if extraction fails.
                 if (string.Compare(m_RuleDataExtIn.Program, "system", StringComparison.OrdinalIgnoreCase) != 0)
                 {
-                    using (Icon bitmap = System.Drawing.Icon.ExtractAssociatedIcon(m_RuleDataExtIn.Program))
+                    using (Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(m_RuleDataExtIn.Program))
                     {
-                        if (bitmap != null)
-                            AppIcon = BmpToBmpSource(bitmap.ToBitmap());
+                        if (icon != null)
+                            AppIcon = BmpToBmpSource(icon.ToBitmap());
                     }
                 }
                 else
                 {
-                    using (Icon bitmap = System.Drawing.Icon.ExtractAssociatedIcon(@"C:\Windows\System32\svchost.exe"))
+                    using (Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(@"C:\Windows\System32\svchost.exe"))
                     {
-                        if (bitmap != null)
-                            AppIcon = BmpToBmpSource(bitmap.ToBitmap());
+                        if (icon != null)
+                            AppIcon = BmpToBmpSource(icon.ToBitmap());
                     }
                 }
             }
             catch
             {
-                using (Icon bitmap = System.Drawing.Icon.ExtractAssociatedIcon( @"C:\Windows\System32\svchost.exe"))
+                using (Icon icon = System.Drawing.Icon.ExtractAssociatedIcon( @"C:\Windows\System32\svchost.exe"))
                 {
-                    if (bitmap != null)
-                        AppIcon = BmpToBmpSource(bitmap.ToBitmap());
+                    if (icon != null)
+                        AppIcon = BmpToBmpSource(icon.ToBitmap());
                 }
             }
 
@@ -184,20 +184,20 @@ namespace WindowsFirewallControl
 
             // Check if file is signed asynchronous
             BackgroundWorker validateWorker = new BackgroundWorker { WorkerSupportsCancellation = true };
-            validateWorker.RunWorkerCompleted += SearchRunWorkerCompleted;
-            validateWorker.DoWork += SearchDoWork;
+            validateWorker.RunWorkerCompleted += ValidateRunWorkerCompleted;
+            validateWorker.DoWork += ValidateDoWork;
             validateWorker.RunWorkerAsync();
         }
 
         /// <summary>
         /// Runs off the UI thread so a slow signature check does not freeze the popup.
         /// </summary>
-        private void SearchDoWork(object sender, DoWorkEventArgs e)
+        private void ValidateDoWork(object sender, DoWorkEventArgs e)
         {
             e.Result = AuthenticodeTools.CheckIfSigned(m_RuleDataExtIn.Program);
         }
 
-        private void SearchRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void ValidateRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             LoadingAnimation.Visibility = Visibility.Hidden;
             Signed.Text = e.Result.ToString();
@@ -463,7 +463,7 @@ namespace WindowsFirewallControl
         /// </summary>
         private void ExpanderExpanded(object sender, RoutedEventArgs e)
         {
-            if (!m_IsNotExpanded)
+            if (!m_WasExpanded)
             {
                 RuleName = m_RuleDataExtIn.Name;
 
@@ -496,7 +496,7 @@ namespace WindowsFirewallControl
                 RemotePorts = m_RuleDataExtIn.RemotePorts;
                 RemoteAddresses = m_RuleDataExtIn.RemoteAddresses;
                 Protocol = m_RuleDataExtIn.Protocol;
-                m_IsNotExpanded = true;
+                m_WasExpanded = true;
             }
 
             // While editing, the program and destination lookups are switched off.
@@ -535,12 +535,12 @@ namespace WindowsFirewallControl
         /// </summary>
         private void CreateRule(object sender, RoutedEventArgs e)
         {
-            Button o = sender as Button;
+            Button button = sender as Button;
             // Reset on each click, as the dialog stays after a failure.
             m_IsTempRule = false;
 
-            if (o != null)
-                switch (o.Tag.ToString())
+            if (button != null)
+                switch (button.Tag.ToString())
                 {
                     case "Allow":
                         m_RuleDataExtOut.Action = RuleAction.Allow;
@@ -648,10 +648,10 @@ namespace WindowsFirewallControl
 
         private void ClearFieldClick(object sender, RoutedEventArgs e)
         {
-            Button o = sender as Button;
+            Button button = sender as Button;
 
-            if (o != null)
-                switch (o.Tag.ToString())
+            if (button != null)
+                switch (button.Tag.ToString())
                 {
                     case "1":
                         RuleName = string.Empty;
