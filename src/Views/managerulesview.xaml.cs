@@ -79,10 +79,10 @@ namespace WindowsFirewallControl.Views
         SetActiveView(manageView);
 
         RestoreColumnsVisibility();
-        RestoreColumnsOrder(DataGrid1, RegistryServices.GetValue(RegValue.RulesColumnsOrder));
-        RestoreColumnsOrder(DataGrid2, RegistryServices.GetValue(RegValue.LogColumnsOrder));
-        RestoreColumnsSize(DataGrid1, RegistryServices.GetValue(RegValue.RulesColumnsSize));
-        RestoreColumnsSize(DataGrid2, RegistryServices.GetValue(RegValue.LogColumnsSize));
+        RestoreColumnsOrder(RulesGrid, RegistryServices.GetValue(RegValue.RulesColumnsOrder));
+        RestoreColumnsOrder(LogGrid, RegistryServices.GetValue(RegValue.LogColumnsOrder));
+        RestoreColumnsSize(RulesGrid, RegistryServices.GetValue(RegValue.RulesColumnsSize));
+        RestoreColumnsSize(LogGrid, RegistryServices.GetValue(RegValue.LogColumnsSize));
         // ComboBox0 gets its index here, before its handler is attached. The view itself was
         // already applied by SetActiveView above.
         SetActiveDataGrid(manageView);
@@ -135,7 +135,7 @@ namespace WindowsFirewallControl.Views
             break;
         }
 
-        SelectedDataGrid = DataGrid1;
+        SelectedDataGrid = RulesGrid;
 
         // Subscribe to callbacks
         ProxyClient.CallbackRefresh += RefreshRulesCallback;
@@ -626,16 +626,16 @@ namespace WindowsFirewallControl.Views
       RegistryServices.SetValue(RegValue.LogDirection, ComboBox4.SelectedIndex.ToString(CultureInfo.InvariantCulture));
       RegistryServices.SetValue(RegValue.LogTimeFrame, ComboBox5.SelectedIndex.ToString(CultureInfo.InvariantCulture));
       RegistryServices.SetValue(RegValue.RulesColumnsVisibility, SaveColumnsVisibility(m_ContextMenu1));
-      RegistryServices.SetValue(RegValue.RulesColumnsOrder, SaveColumnsOrder(DataGrid1));
-      RegistryServices.SetValue(RegValue.RulesColumnsSize, SaveColumnsSize(DataGrid1));
+      RegistryServices.SetValue(RegValue.RulesColumnsOrder, SaveColumnsOrder(RulesGrid));
+      RegistryServices.SetValue(RegValue.RulesColumnsSize, SaveColumnsSize(RulesGrid));
       RegistryServices.SetValue(RegValue.LogColumnsVisibility, SaveColumnsVisibility(m_ContextMenu2));
       // The log column order and sizes are saved only when every column has a display index.
-      string columns = SaveColumnsOrder(DataGrid2);
+      string columns = SaveColumnsOrder(LogGrid);
 
-      if (SaveColumnsOrder(DataGrid2) != null)
+      if (SaveColumnsOrder(LogGrid) != null)
       {
         RegistryServices.SetValue(RegValue.LogColumnsOrder, columns);
-        RegistryServices.SetValue(RegValue.LogColumnsSize, SaveColumnsSize(DataGrid2));
+        RegistryServices.SetValue(RegValue.LogColumnsSize, SaveColumnsSize(LogGrid));
       }
 
       base.OnClosing(e);
@@ -816,7 +816,7 @@ namespace WindowsFirewallControl.Views
           LoadingAnimation.Visibility = Visibility.Hidden;
           Status.Text = m_Idle;
           CanQuery = true;
-          SelectedDataGrid = DataGrid1;
+          SelectedDataGrid = RulesGrid;
         }
       }
 
@@ -838,7 +838,7 @@ namespace WindowsFirewallControl.Views
           LoadingAnimation.Visibility = Visibility.Hidden;
           Status.Text = m_Idle;
           CanQuery = true;
-          SelectedDataGrid = DataGrid2;
+          SelectedDataGrid = LogGrid;
         }
       }
 
@@ -859,7 +859,7 @@ namespace WindowsFirewallControl.Views
           LoadingAnimation.Visibility = Visibility.Hidden;
           Status.Text = m_Idle;
           CanQuery = true;
-          SelectedDataGrid = DataGrid3;
+          SelectedDataGrid = FilesGrid;
         }
       }
     }
@@ -910,7 +910,7 @@ namespace WindowsFirewallControl.Views
       foreach (var item in list)
       {
         RuleItems.Add(item);
-        DataGrid1.SelectedItems.Add(item);
+        RulesGrid.SelectedItems.Add(item);
       }
       
       // The toggle actions are switched off while the invalid-rule list is shown.
@@ -934,7 +934,7 @@ namespace WindowsFirewallControl.Views
         defaultView.Filter = FilterPredicate;
       }
       
-      RuleCount.Text = DataGrid1.Items.Count.ToString(CultureInfo.InvariantCulture);
+      RuleCount.Text = RulesGrid.Items.Count.ToString(CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -1021,7 +1021,7 @@ namespace WindowsFirewallControl.Views
         value = Convert.ToInt32(menuItem.Tag);
       }
 
-      var rules = DataGrid1.SelectedItems.Cast<RuleData>().Where(rule => rule.Name != CoreOut && rule.Name != CoreIn).ToList();
+      var rules = RulesGrid.SelectedItems.Cast<RuleData>().Where(rule => rule.Name != CoreOut && rule.Name != CoreIn).ToList();
 
       foreach (var rule in rules)
       {
@@ -1069,7 +1069,7 @@ namespace WindowsFirewallControl.Views
       }
 
       // Recomputes the enabled buttons from the rules' new state.
-      DataGrid1SelectionChanged(null, null);
+      RulesGridSelectionChanged(null, null);
     }
 
     /// <summary>
@@ -1077,7 +1077,7 @@ namespace WindowsFirewallControl.Views
     /// </summary>
     private void ModifyRule(object sender, RoutedEventArgs e)
     {
-      var ruleData = (RuleData)DataGrid1.SelectedItem;
+      var ruleData = (RuleData)RulesGrid.SelectedItem;
 
       // The two core blocking rules never open the properties window.
       if (ruleData == null || ruleData.Name == CoreOut || ruleData.Name == CoreIn)
@@ -1095,7 +1095,7 @@ namespace WindowsFirewallControl.Views
     {
       // The two core rules are never deleted. At the first failure the list is reloaded and the
       // method stops, so the grid matches the service again.
-      List<RuleData> rules = DataGrid1.SelectedItems.Cast<RuleData>().Where(rule => rule.Name != CoreOut && rule.Name != CoreIn).ToList();
+      List<RuleData> rules = RulesGrid.SelectedItems.Cast<RuleData>().Where(rule => rule.Name != CoreOut && rule.Name != CoreIn).ToList();
 
       foreach (RuleData rule in rules)
       {
@@ -1110,7 +1110,7 @@ namespace WindowsFirewallControl.Views
         }
       }
 
-      DataGrid1SelectionChanged(null, null);
+      RulesGridSelectionChanged(null, null);
       RuleCount.Text = RuleItems.Count.ToString(CultureInfo.InvariantCulture);
     }
 
@@ -1119,7 +1119,7 @@ namespace WindowsFirewallControl.Views
     /// </summary>
     private void CreateDuplicateRule(object sender, RoutedEventArgs e)
     {
-      List<RuleData> rulesToDuplicate = DataGrid1.SelectedItems.Cast<RuleData>().Where(rule => rule.Name != CoreOut && rule.Name != CoreIn).ToList();
+      List<RuleData> rulesToDuplicate = RulesGrid.SelectedItems.Cast<RuleData>().Where(rule => rule.Name != CoreOut && rule.Name != CoreIn).ToList();
 
       // Duplicating calls the service off the UI thread. The list is reloaded when all copies are
       // done.
@@ -1167,7 +1167,7 @@ namespace WindowsFirewallControl.Views
         if (fileToExport != string.Empty)
         {
           var operationSucceded = false;
-          var selectedRules = DataGrid1.SelectedItems.Cast<RuleData>().Where(rule => rule.Name != CoreOut && rule.Name != CoreIn).ToList();
+          var selectedRules = RulesGrid.SelectedItems.Cast<RuleData>().Where(rule => rule.Name != CoreOut && rule.Name != CoreIn).ToList();
 
           var worker = new BackgroundWorker();
           // The flag is written on the worker thread and read in the completed handler after the
@@ -1197,9 +1197,9 @@ namespace WindowsFirewallControl.Views
     }
 
     /// <summary>
-    /// Called when the user changes the selection in the DataGrid1.
+    /// Called when the user changes the selection in the RulesGrid.
     /// </summary>
-    private void DataGrid1SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void RulesGridSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
       // The counters are reset on each selection change. m_Count0 holds the selection size,
       // m_Count1 and m_Count2 count Allow and non-Allow rules, and m_Count3 and m_Count4 count
@@ -1210,7 +1210,7 @@ namespace WindowsFirewallControl.Views
       m_Count3 = 0;
       m_Count4 = 0;
 
-      int count = DataGrid1.SelectedItems.Count;
+      int count = RulesGrid.SelectedItems.Count;
 
       switch (count)
       {
@@ -1230,7 +1230,7 @@ namespace WindowsFirewallControl.Views
           DuplicateRuleText = Lang.Items["767"];
           ExportSelectedRulesText = Lang.Items["745"];
 
-          var ruleData = (RuleData)DataGrid1.SelectedItem;
+          var ruleData = (RuleData)RulesGrid.SelectedItem;
 
           if (ruleData.Name == CoreOut || ruleData.Name == CoreIn)
           {
@@ -1275,15 +1275,15 @@ namespace WindowsFirewallControl.Views
         // With mixed rules, both buttons of a pair stay enabled. For example, 3 selected with 2
         // Allow and 1 Block enables both Allow and Block.
         default:
-          m_Count0 = DataGrid1.SelectedItems.Count;
+          m_Count0 = RulesGrid.SelectedItems.Count;
       
-          foreach (RuleData rule in DataGrid1.SelectedItems)
+          foreach (RuleData rule in RulesGrid.SelectedItems)
           {
             // A core rule anywhere in the selection turns off every toggle but leaves Delete on.
             // The early return skips the counting.
             if (rule.Name == CoreOut || rule.Name == CoreIn)
             {
-              if (DataGrid1.SelectedItems.Count == 1)
+              if (RulesGrid.SelectedItems.Count == 1)
               {
                 DeleteRuleText = Lang.Items["765"];
                 DuplicateRuleText = Lang.Items["767"];
@@ -1371,7 +1371,7 @@ namespace WindowsFirewallControl.Views
     /// <summary>
     /// Called when user double clicks on a cell.
     /// </summary>
-    private void DataGrid1PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
+    private void RulesGridPreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
     {
       DependencyObject dep = (DependencyObject)e.OriginalSource;
 
@@ -1392,12 +1392,12 @@ namespace WindowsFirewallControl.Views
         return;
       }
 
-      if (DataGrid1.SelectedItems.Count != 1)
+      if (RulesGrid.SelectedItems.Count != 1)
       {
         return;
       }
 
-      var rule = DataGrid1.SelectedItem as RuleData;
+      var rule = RulesGrid.SelectedItem as RuleData;
 
       if (ReferenceEquals(rule, null))
       {
@@ -1415,12 +1415,12 @@ namespace WindowsFirewallControl.Views
     /// <summary>
     /// Called when user access key.
     /// </summary>
-    private void DataGrid1KeyUp(object sender, KeyEventArgs e)
+    private void RulesGridKeyUp(object sender, KeyEventArgs e)
     {
       switch (e.Key)
       {
         case Key.Return:
-          if (DataGrid1.SelectedItems.Count == 1)
+          if (RulesGrid.SelectedItems.Count == 1)
           {
             ModifyRule(null, null);
           }
@@ -1436,7 +1436,7 @@ namespace WindowsFirewallControl.Views
     /// <summary>
     /// Called when user press a key.
     /// </summary>
-    private void DataGrid1PreviewKeyDown(object sender, KeyEventArgs e)
+    private void RulesGridPreviewKeyDown(object sender, KeyEventArgs e)
     {
       // Return is swallowed so the grid does not move to the next row. KeyUp then opens the
       // properties window.
@@ -1447,7 +1447,7 @@ namespace WindowsFirewallControl.Views
 
       // The scroll viewer is looked up again on each key, because the grid's template may not
       // exist yet when it is first loaded.
-      m_ScrollViewer = GetVisualChild<ScrollViewer>(DataGrid1);
+      m_ScrollViewer = GetVisualChild<ScrollViewer>(RulesGrid);
 
       if (m_ScrollViewer == null)
       {
@@ -1486,7 +1486,7 @@ namespace WindowsFirewallControl.Views
     /// <summary>
     /// Called when user double clicks on a cell.
     /// </summary>
-    private void DataGrid2PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
+    private void LogGridPreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
     {
     }
 
@@ -1571,12 +1571,12 @@ namespace WindowsFirewallControl.Views
       {
         case ManageView.ManageRules:
           Title = string.Format("{0} - {1}", ProgramName, Lang.Items["720"]);
-          DataGrid1.Visibility = Visibility.Visible;
-          ScrollViewer1.Visibility = Visibility.Visible;
-          DataGrid2.Visibility = Visibility.Hidden;
-          ScrollViewer2.Visibility = Visibility.Hidden;
-          DataGrid3.Visibility = Visibility.Hidden;
-          ScrollViewer3.Visibility = Visibility.Hidden;
+          RulesGrid.Visibility = Visibility.Visible;
+          RulesScrollViewer.Visibility = Visibility.Visible;
+          LogGrid.Visibility = Visibility.Hidden;
+          LogScrollViewer.Visibility = Visibility.Hidden;
+          FilesGrid.Visibility = Visibility.Hidden;
+          FilesScrollViewer.Visibility = Visibility.Hidden;
 
           // The rules view shows the spinner without text while a query runs. It then always
           // starts a refresh, which is ignored if the worker is busy.
@@ -1591,27 +1591,27 @@ namespace WindowsFirewallControl.Views
             CanQuery = true;
           }
       
-          SelectedDataGrid = DataGrid1;
+          SelectedDataGrid = RulesGrid;
           RefreshRulesList();
           break;
         case ManageView.ConnectionsLog:
           Title = string.Format("{0} - {1}", ProgramName, Lang.Items["721"]);
-          DataGrid1.Visibility = Visibility.Hidden;
-          ScrollViewer1.Visibility = Visibility.Hidden;
-          DataGrid2.Visibility = Visibility.Visible;
-          ScrollViewer2.Visibility = Visibility.Visible;
-          DataGrid3.Visibility = Visibility.Hidden;
-          ScrollViewer3.Visibility = Visibility.Hidden;
+          RulesGrid.Visibility = Visibility.Hidden;
+          RulesScrollViewer.Visibility = Visibility.Hidden;
+          LogGrid.Visibility = Visibility.Visible;
+          LogScrollViewer.Visibility = Visibility.Visible;
+          FilesGrid.Visibility = Visibility.Hidden;
+          FilesScrollViewer.Visibility = Visibility.Hidden;
 
           if (WorkerLog.IsBusy)
           {
             // The loading text is shown only while the grid is still empty. An idle, empty log
             // view keeps the overlay with a hint text instead of hiding it.
-            LoadingText.Text = DataGrid2.Items.Count == 0 ? Lang.Items["793"] : string.Empty;
+            LoadingText.Text = LogGrid.Items.Count == 0 ? Lang.Items["793"] : string.Empty;
             LoadingAnimation.Visibility = Visibility.Visible;
             Status.Text = m_Busy;
           }
-          else if (DataGrid2.Items.Count == 0)
+          else if (LogGrid.Items.Count == 0)
           {
             LoadingText.Text = Lang.Items["792"];
             LoadingAnimation.Visibility = Visibility.Visible;
@@ -1624,24 +1624,24 @@ namespace WindowsFirewallControl.Views
             Status.Text = m_Idle;
           }
 
-          SelectedDataGrid = DataGrid2;
+          SelectedDataGrid = LogGrid;
           break;
         case ManageView.NewRulesWizard:
           Title = string.Format("{0} - {1}", ProgramName, Lang.Items["722"]);
-          DataGrid1.Visibility = Visibility.Hidden;
-          ScrollViewer1.Visibility = Visibility.Hidden;
-          DataGrid2.Visibility = Visibility.Hidden;
-          ScrollViewer2.Visibility = Visibility.Hidden;
-          DataGrid3.Visibility = Visibility.Visible;
-          ScrollViewer3.Visibility = Visibility.Visible;
+          RulesGrid.Visibility = Visibility.Hidden;
+          RulesScrollViewer.Visibility = Visibility.Hidden;
+          LogGrid.Visibility = Visibility.Hidden;
+          LogScrollViewer.Visibility = Visibility.Hidden;
+          FilesGrid.Visibility = Visibility.Visible;
+          FilesScrollViewer.Visibility = Visibility.Visible;
 
           if (WorkerFiles.IsBusy)
           {
-            LoadingText.Text = DataGrid3.Items.Count == 0 ? Lang.Items["793"] : string.Empty;
+            LoadingText.Text = FilesGrid.Items.Count == 0 ? Lang.Items["793"] : string.Empty;
             LoadingAnimation.Visibility = Visibility.Visible;
             Status.Text = m_Busy;
           }
-          else if (DataGrid3.Items.Count == 0)
+          else if (FilesGrid.Items.Count == 0)
           {
             LoadingText.Text = Lang.Items["792"];
             LoadingAnimation.Visibility = Visibility.Visible;
@@ -1654,7 +1654,7 @@ namespace WindowsFirewallControl.Views
             Status.Text = m_Idle;
           }
 
-          SelectedDataGrid = DataGrid3;
+          SelectedDataGrid = FilesGrid;
           break;
       }
     }
@@ -1914,10 +1914,10 @@ namespace WindowsFirewallControl.Views
       switch (ComboBox0.SelectedIndex)
       {
         case 0:
-          column1 = DataGrid1.Columns.FirstOrDefault(x => x.Header == menuItem.Header);
+          column1 = RulesGrid.Columns.FirstOrDefault(x => x.Header == menuItem.Header);
           break;
         case 1:
-          column1 = DataGrid2.Columns.FirstOrDefault(x => x.Header == menuItem.Header);
+          column1 = LogGrid.Columns.FirstOrDefault(x => x.Header == menuItem.Header);
           break;
       }
 
@@ -2014,7 +2014,7 @@ namespace WindowsFirewallControl.Views
       }
 
       // The sort-reset entry must be added first so that SaveColumnsVisibility can strip it. The
-      // entries after it follow the order of DataGrid1's columns, so columns[i] is the saved flag
+      // entries after it follow the order of RulesGrid's columns, so columns[i] is the saved flag
       // of column i. '1' means visible and '0' means hidden.
       m_ContextMenu1.Add(Lang.Items["795"], '0');
       m_ContextMenu1.Add(Lang.Items["701"], columns[0]);
@@ -2036,7 +2036,7 @@ namespace WindowsFirewallControl.Views
 
       foreach (var data in m_ContextMenu1)
       {
-        DataGridColumn column = DataGrid1.Columns.FirstOrDefault(x => x.Header.ToString() == data.Key);
+        DataGridColumn column = RulesGrid.Columns.FirstOrDefault(x => x.Header.ToString() == data.Key);
 
         if (column != null && data.Value == '0')
         {
@@ -2049,7 +2049,7 @@ namespace WindowsFirewallControl.Views
       // Log Columns
       columns = RegistryServices.GetValue(RegValue.LogColumnsVisibility) ?? "1111110111";
 
-      // DataGrid2 has 10 columns, so the log flags string must have exactly 10 characters;
+      // LogGrid has 10 columns, so the log flags string must have exactly 10 characters;
       // otherwise the default is used.
       if (columns.Length != 10)
       {
@@ -2071,7 +2071,7 @@ namespace WindowsFirewallControl.Views
 
       foreach (var data in m_ContextMenu2)
       {
-        DataGridColumn column = DataGrid2.Columns.FirstOrDefault(x => x.Header.ToString() == data.Key);
+        DataGridColumn column = LogGrid.Columns.FirstOrDefault(x => x.Header.ToString() == data.Key);
 
         if (column != null && data.Value == '0')
         {
@@ -2097,7 +2097,7 @@ namespace WindowsFirewallControl.Views
       // Drops the first character, which belongs to the sort-reset entry that
       // RestoreColumnsVisibility adds first. This relies on the dictionary keeping insertion
       // order. That holds because entries are only added once and later updated through the
-      // indexer, never removed. For example, 16 flags become the 15 stored for DataGrid1.
+      // indexer, never removed. For example, 16 flags become the 15 stored for RulesGrid.
       return result.ToString().Substring(1);
     }
 
@@ -2138,13 +2138,13 @@ namespace WindowsFirewallControl.Views
       string[] values = collection.Split('\'');
 
       // The stored order is applied only when the count matches the grid's column count, 15 here
-      // and 10 for DataGrid2. Otherwise the XAML order stays.
-      if (dataGrid.Name.Equals("DataGrid1") && values.Length != 15)
+      // and 10 for LogGrid. Otherwise the XAML order stays.
+      if (dataGrid.Name.Equals("RulesGrid") && values.Length != 15)
       {
         return;
       }
 
-      if (dataGrid.Name.Equals("DataGrid2") && values.Length != 10)
+      if (dataGrid.Name.Equals("LogGrid") && values.Length != 10)
       {
         return;
       }
@@ -2196,12 +2196,12 @@ namespace WindowsFirewallControl.Views
 
       string[] values = collection.Split('\'');
 
-      if (dataGrid.Name.Equals("DataGrid1") && values.Length != 15)
+      if (dataGrid.Name.Equals("RulesGrid") && values.Length != 15)
       {
         return;
       }
 
-      if (dataGrid.Name.Equals("DataGrid2") && values.Length != 10)
+      if (dataGrid.Name.Equals("LogGrid") && values.Length != 10)
       {
         return;
       }
@@ -2315,24 +2315,24 @@ namespace WindowsFirewallControl.Views
     }
 
     /// <summary>
-    /// Handles the Log DataGrid2 selection changed.
+    /// Handles the LogGrid selection changed.
     /// </summary>
-    private void DataGrid2SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void LogGridSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-      CanRequest = !(DataGrid2.SelectedItem == null);
+      CanRequest = !(LogGrid.SelectedItem == null);
     }
 
     /// <summary>
     /// Called when user press a key.
     /// </summary>
-    private void DataGrid2PreviewKeyDown(object sender, KeyEventArgs e)
+    private void LogGridPreviewKeyDown(object sender, KeyEventArgs e)
     {
       if (e.Key == Key.Return)
       {
         e.Handled = true;
       }
 
-      m_ScrollViewer = GetVisualChild<ScrollViewer>(DataGrid2);
+      m_ScrollViewer = GetVisualChild<ScrollViewer>(LogGrid);
 
       if (m_ScrollViewer == null)
       {
@@ -2480,11 +2480,11 @@ namespace WindowsFirewallControl.Views
     }
     
     /// <summary>
-    /// Handles the Log DataGrid3 selection changed.
+    /// Handles the FilesGrid selection changed.
     /// </summary>
-    private void DataGrid3SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void FilesGridSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-      CanRequest = !(DataGrid3.SelectedItem == null);
+      CanRequest = !(FilesGrid.SelectedItem == null);
     }
 
     /// <summary>
