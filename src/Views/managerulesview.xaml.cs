@@ -83,18 +83,18 @@ namespace WindowsFirewallControl.Views
         RestoreColumnsOrder(LogGrid, RegistryServices.GetValue(RegValue.LogColumnsOrder));
         RestoreColumnsSize(RulesGrid, RegistryServices.GetValue(RegValue.RulesColumnsSize));
         RestoreColumnsSize(LogGrid, RegistryServices.GetValue(RegValue.LogColumnsSize));
-        // ComboBox0 gets its index here, before its handler is attached. The view itself was
+        // ViewComboBox gets its index here, before its handler is attached. The view itself was
         // already applied by SetActiveView above.
         SetActiveDataGrid(manageView);
 
         // The stored values are combo indices that OnClosing wrote with the invariant culture.
-        ComboBox1.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.RulesDisplay));
-        ComboBox2.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.RulesFilter));
-        ComboBox3.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogConnections));
+        RulesDisplayComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.RulesDisplay));
+        RulesFilterComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.RulesFilter));
+        LogConnectionsComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogConnections));
 
         // The event id passed to the log query depends on the combo index. Any other index keeps
         // the field's initial 5157.
-        switch (ComboBox3.SelectedIndex)
+        switch (LogConnectionsComboBox.SelectedIndex)
         {
           case 0:
             m_EventId = 5157;
@@ -104,11 +104,11 @@ namespace WindowsFirewallControl.Views
             break;
         }
 
-        ComboBox4.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogDirection));
+        LogDirectionComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogDirection));
 
         // Index 0 maps to direction 0 and index 1 to direction 1. Any other index keeps the
         // current value.
-        switch (ComboBox4.SelectedIndex)
+        switch (LogDirectionComboBox.SelectedIndex)
         {
           case 0:
             m_Direction = 0;
@@ -118,11 +118,11 @@ namespace WindowsFirewallControl.Views
             break;
         }
 
-        ComboBox5.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogTimeFrame));
+        LogTimeFrameComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogTimeFrame));
 
         // The time frame is a negative day count handed to the log query: index 0 gives -1, index
         // 1 gives -3 and index 2 gives -7.
-        switch (ComboBox5.SelectedIndex)
+        switch (LogTimeFrameComboBox.SelectedIndex)
         {
           case 0:
             m_Days = -1;
@@ -141,12 +141,12 @@ namespace WindowsFirewallControl.Views
         ProxyClient.CallbackRefresh += RefreshRulesCallback;
 
         // Subscribe to events
-        ComboBox0.SelectionChanged += ComboBox0SelectionChanged;
-        ComboBox1.SelectionChanged += ComboBox1SelectionChanged;
-        ComboBox2.SelectionChanged += ComboBox2SelectionChanged;
-        ComboBox3.SelectionChanged += ComboBox3SelectionChanged;
-        ComboBox4.SelectionChanged += ComboBox4SelectionChanged;
-        ComboBox5.SelectionChanged += ComboBox5SelectionChanged;
+        ViewComboBox.SelectionChanged += ViewComboBoxSelectionChanged;
+        RulesDisplayComboBox.SelectionChanged += RulesDisplayComboBoxSelectionChanged;
+        RulesFilterComboBox.SelectionChanged += RulesFilterComboBoxSelectionChanged;
+        LogConnectionsComboBox.SelectionChanged += LogConnectionsComboBoxSelectionChanged;
+        LogDirectionComboBox.SelectionChanged += LogDirectionComboBoxSelectionChanged;
+        LogTimeFrameComboBox.SelectionChanged += LogTimeFrameComboBoxSelectionChanged;
       }
       catch (Exception ex)
       {
@@ -163,13 +163,13 @@ namespace WindowsFirewallControl.Views
       switch (manageView)
       {
         case ManageView.ManageRules:
-          ComboBox0.SelectedIndex = 0;
+          ViewComboBox.SelectedIndex = 0;
           break;
         case ManageView.ConnectionsLog:
-          ComboBox0.SelectedIndex = 1;
+          ViewComboBox.SelectedIndex = 1;
           break;
         case ManageView.NewRulesWizard:
-          ComboBox0.SelectedIndex = 2;
+          ViewComboBox.SelectedIndex = 2;
           break;
       }
     }
@@ -591,10 +591,10 @@ namespace WindowsFirewallControl.Views
       ProxyClient.CallbackRefresh -= RefreshRulesCallback;
 
       // Unsubscribe to events
-      ComboBox0.SelectionChanged -= ComboBox0SelectionChanged;
-      ComboBox1.SelectionChanged -= ComboBox1SelectionChanged;
-      ComboBox2.SelectionChanged -= ComboBox2SelectionChanged;
-      ComboBox3.SelectionChanged -= ComboBox3SelectionChanged;
+      ViewComboBox.SelectionChanged -= ViewComboBoxSelectionChanged;
+      RulesDisplayComboBox.SelectionChanged -= RulesDisplayComboBoxSelectionChanged;
+      RulesFilterComboBox.SelectionChanged -= RulesFilterComboBoxSelectionChanged;
+      LogConnectionsComboBox.SelectionChanged -= LogConnectionsComboBoxSelectionChanged;
 
       // The getter creates the worker when it is missing, so this condition is always true.
       if (!ReferenceEquals(WorkerRules, null))
@@ -620,11 +620,11 @@ namespace WindowsFirewallControl.Views
       FoundItems.Clear();
 
       WindowPlacement.SavePosition(this, RegValue.PlacementRulesPanel);
-      RegistryServices.SetValue(RegValue.RulesDisplay, ComboBox1.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-      RegistryServices.SetValue(RegValue.RulesFilter, ComboBox2.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-      RegistryServices.SetValue(RegValue.LogConnections, ComboBox3.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-      RegistryServices.SetValue(RegValue.LogDirection, ComboBox4.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-      RegistryServices.SetValue(RegValue.LogTimeFrame, ComboBox5.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+      RegistryServices.SetValue(RegValue.RulesDisplay, RulesDisplayComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+      RegistryServices.SetValue(RegValue.RulesFilter, RulesFilterComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+      RegistryServices.SetValue(RegValue.LogConnections, LogConnectionsComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+      RegistryServices.SetValue(RegValue.LogDirection, LogDirectionComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+      RegistryServices.SetValue(RegValue.LogTimeFrame, LogTimeFrameComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
       RegistryServices.SetValue(RegValue.RulesColumnsVisibility, SaveColumnsVisibility(m_ContextMenu1));
       RegistryServices.SetValue(RegValue.RulesColumnsOrder, SaveColumnsOrder(RulesGrid));
       RegistryServices.SetValue(RegValue.RulesColumnsSize, SaveColumnsSize(RulesGrid));
@@ -653,7 +653,7 @@ namespace WindowsFirewallControl.Views
 
       if (e.Key == Key.F5)
       {
-        switch (ComboBox0.SelectedIndex)
+        switch (ViewComboBox.SelectedIndex)
         {
           case 0:
             RefreshRulesList();
@@ -716,8 +716,8 @@ namespace WindowsFirewallControl.Views
       // selects all, enabled or disabled.
       if (e.Result.Equals(TaskResult.RulesLoaded))
       {
-        int display = ComboBox1.SelectedIndex;
-        int type = ComboBox2.SelectedIndex;
+        int display = RulesDisplayComboBox.SelectedIndex;
+        int type = RulesFilterComboBox.SelectedIndex;
 
         RuleItems.Clear();
 
@@ -811,7 +811,7 @@ namespace WindowsFirewallControl.Views
         // The busy indicators are reset, and the loaded grid becomes the selected one, only if
         // this result's view is still shown, so a query running for the visible view keeps its
         // spinner and the actions keep to the shown grid.
-        if (ComboBox0.SelectedIndex == 0)
+        if (ViewComboBox.SelectedIndex == 0)
         {
           LoadingAnimation.Visibility = Visibility.Hidden;
           Status.Text = m_Idle;
@@ -833,7 +833,7 @@ namespace WindowsFirewallControl.Views
 
         LogCount.Text = LogItems.Count.ToString(CultureInfo.InvariantCulture);
         
-        if (ComboBox0.SelectedIndex == 1)
+        if (ViewComboBox.SelectedIndex == 1)
         {
           LoadingAnimation.Visibility = Visibility.Hidden;
           Status.Text = m_Idle;
@@ -854,7 +854,7 @@ namespace WindowsFirewallControl.Views
 
         FilesCount.Text = FoundItems.Count.ToString(CultureInfo.InvariantCulture);
       
-      if (ComboBox0.SelectedIndex == 2)
+      if (ViewComboBox.SelectedIndex == 2)
         {
           LoadingAnimation.Visibility = Visibility.Hidden;
           Status.Text = m_Idle;
@@ -965,7 +965,7 @@ namespace WindowsFirewallControl.Views
     /// </summary>
     public void RefreshRulesList()
     {
-      if (ComboBox0.SelectedIndex != 0)
+      if (ViewComboBox.SelectedIndex != 0)
       {
         return;
       }
@@ -1520,23 +1520,23 @@ namespace WindowsFirewallControl.Views
     /// <summary>
     /// Called when user changes the rules filter.
     /// </summary>
-    private void ComboBox2SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void RulesFilterComboBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
       RefreshRulesList();
     }
 
     /// <summary>
-    /// Called when user changes the rules filter.
+    /// Called when user changes the rules display.
     /// </summary>
-    private void ComboBox1SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void RulesDisplayComboBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
       RefreshRulesList();
     }
 
     /// <summary>
-    /// Called when user changes the comboBox0 filter.
+    /// Called when user changes the ViewComboBox selection.
     /// </summary>
-    private void ComboBox0SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void ViewComboBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
       var comboBox = sender as ComboBox;
 
@@ -1911,7 +1911,7 @@ namespace WindowsFirewallControl.Views
 
       // Only the rules and log grids have configurable columns. In the files view nothing is found
       // and the method returns.
-      switch (ComboBox0.SelectedIndex)
+      switch (ViewComboBox.SelectedIndex)
       {
         case 0:
           column1 = RulesGrid.Columns.FirstOrDefault(x => x.Header == menuItem.Header);
@@ -1930,7 +1930,7 @@ namespace WindowsFirewallControl.Views
       {
         column1.Visibility = Visibility.Hidden;
 
-        switch (ComboBox0.SelectedIndex)
+        switch (ViewComboBox.SelectedIndex)
         {
           case 0:
             // The flag stored here is written to the registry when the window closes.
@@ -1947,7 +1947,7 @@ namespace WindowsFirewallControl.Views
       {
         column1.Visibility = Visibility.Visible;
         
-        switch (ComboBox0.SelectedIndex)
+        switch (ViewComboBox.SelectedIndex)
         {
           case 0:
             m_ContextMenu1[menuItem.Header.ToString()] = '1';
@@ -1975,7 +1975,7 @@ namespace WindowsFirewallControl.Views
 
       Dictionary<string, char> dictionary = null;
 
-      switch (ComboBox0.SelectedIndex)
+      switch (ViewComboBox.SelectedIndex)
       {
         case 0:
           dictionary = m_ContextMenu1;
@@ -2258,11 +2258,11 @@ namespace WindowsFirewallControl.Views
     }
 
     /// <summary>
-    /// Handles the Log ComboBox3 selection changed.
+    /// Handles the LogConnectionsComboBox selection changed.
     /// </summary>
-    private void ComboBox3SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void LogConnectionsComboBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-      switch (ComboBox3.SelectedIndex)
+      switch (LogConnectionsComboBox.SelectedIndex)
       {
         case 0:
           m_EventId = 5157;
@@ -2276,11 +2276,11 @@ namespace WindowsFirewallControl.Views
     }
 
     /// <summary>
-    /// Handles the Log ComboBox4 selection changed.
+    /// Handles the LogDirectionComboBox selection changed.
     /// </summary>
-    private void ComboBox4SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void LogDirectionComboBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-      switch (ComboBox4.SelectedIndex)
+      switch (LogDirectionComboBox.SelectedIndex)
       {
         case 0:
           m_Direction = 0;
@@ -2294,11 +2294,11 @@ namespace WindowsFirewallControl.Views
     }
 
     /// <summary>
-    /// Handles the Log ComboBox5 selection changed.
+    /// Handles the LogTimeFrameComboBox selection changed.
     /// </summary>
-    private void ComboBox5SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void LogTimeFrameComboBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-      switch (ComboBox5.SelectedIndex)
+      switch (LogTimeFrameComboBox.SelectedIndex)
       {
         case 0:
           m_Days = -1;
