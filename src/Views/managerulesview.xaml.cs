@@ -271,14 +271,14 @@ namespace WindowsFirewallControl.Views
     /// </summary>
     private readonly string m_Busy = string.Format("{0} ({1})", Lang.Items["723"], Lang.Items["794"]);
     private readonly string m_Idle = Lang.Items["723"];
-    private int m_Count0;
-    private int m_Count1;
-    private int m_Count2;
-    private int m_Count3;
-    private int m_Count4;
+    private int m_SelectedCount;
+    private int m_AllowCount;
+    private int m_BlockCount;
+    private int m_EnabledCount;
+    private int m_DisabledCount;
     private DataGrid SelectedDataGrid { get; set; }
-    private readonly Dictionary<string, char> m_ContextMenu1 = new Dictionary<string, char>();
-    private readonly Dictionary<string, char> m_ContextMenu2 = new Dictionary<string, char>();
+    private readonly Dictionary<string, char> m_RulesColumnsVisibility = new Dictionary<string, char>();
+    private readonly Dictionary<string, char> m_LogColumnsVisibility = new Dictionary<string, char>();
     private string m_TempAction = string.Empty;
     private List<RuleData> m_RulesFromService = new List<RuleData>();
     private List<RuleData> m_LogItemsFromService = new List<RuleData>();
@@ -625,10 +625,10 @@ namespace WindowsFirewallControl.Views
       RegistryServices.SetValue(RegValue.LogConnections, LogConnectionsComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
       RegistryServices.SetValue(RegValue.LogDirection, LogDirectionComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
       RegistryServices.SetValue(RegValue.LogTimeFrame, LogTimeFrameComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-      RegistryServices.SetValue(RegValue.RulesColumnsVisibility, SaveColumnsVisibility(m_ContextMenu1));
+      RegistryServices.SetValue(RegValue.RulesColumnsVisibility, SaveColumnsVisibility(m_RulesColumnsVisibility));
       RegistryServices.SetValue(RegValue.RulesColumnsOrder, SaveColumnsOrder(RulesGrid));
       RegistryServices.SetValue(RegValue.RulesColumnsSize, SaveColumnsSize(RulesGrid));
-      RegistryServices.SetValue(RegValue.LogColumnsVisibility, SaveColumnsVisibility(m_ContextMenu2));
+      RegistryServices.SetValue(RegValue.LogColumnsVisibility, SaveColumnsVisibility(m_LogColumnsVisibility));
       // The log column order and sizes are saved only when every column has a display index.
       string columns = SaveColumnsOrder(LogGrid);
 
@@ -1201,14 +1201,13 @@ namespace WindowsFirewallControl.Views
     /// </summary>
     private void RulesGridSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-      // The counters are reset on each selection change. m_Count0 holds the selection size,
-      // m_Count1 and m_Count2 count Allow and non-Allow rules, and m_Count3 and m_Count4 count
-      // enabled and disabled rules.
-      m_Count0 = 0;
-      m_Count1 = 0;
-      m_Count2 = 0;
-      m_Count3 = 0;
-      m_Count4 = 0;
+      // The counters are reset on each selection change. m_BlockCount counts every rule that is
+      // not Allow, and m_DisabledCount every rule that is not enabled.
+      m_SelectedCount = 0;
+      m_AllowCount = 0;
+      m_BlockCount = 0;
+      m_EnabledCount = 0;
+      m_DisabledCount = 0;
 
       int count = RulesGrid.SelectedItems.Count;
 
@@ -1275,7 +1274,7 @@ namespace WindowsFirewallControl.Views
         // With mixed rules, both buttons of a pair stay enabled. For example, 3 selected with 2
         // Allow and 1 Block enables both Allow and Block.
         default:
-          m_Count0 = RulesGrid.SelectedItems.Count;
+          m_SelectedCount = RulesGrid.SelectedItems.Count;
       
           foreach (RuleData rule in RulesGrid.SelectedItems)
           {
@@ -1291,9 +1290,9 @@ namespace WindowsFirewallControl.Views
               }
               else
               {
-                DeleteRuleText = string.Format("{0} ({1})", Lang.Items["765"], m_Count0);
-                DuplicateRuleText = string.Format("{0} ({1})", Lang.Items["767"], m_Count0);
-                ExportSelectedRulesText = string.Format("{0} ({1})", Lang.Items["745"], m_Count0);
+                DeleteRuleText = string.Format("{0} ({1})", Lang.Items["765"], m_SelectedCount);
+                DuplicateRuleText = string.Format("{0} ({1})", Lang.Items["767"], m_SelectedCount);
+                ExportSelectedRulesText = string.Format("{0} ({1})", Lang.Items["745"], m_SelectedCount);
               }
 
 
@@ -1310,29 +1309,29 @@ namespace WindowsFirewallControl.Views
 
             if (rule.Action == "Allow")
             {
-              m_Count1++;
+              m_AllowCount++;
             }
             else
             {
-              m_Count2++;
+              m_BlockCount++;
             }
 
             if (rule.Enabled == "Yes")
             {
-              m_Count3++;
+              m_EnabledCount++;
             }
             else
             {
-              m_Count4++;
+              m_DisabledCount++;
             }
           }
 
-          if (m_Count0 == m_Count1)
+          if (m_SelectedCount == m_AllowCount)
           {
             AllowRule = false;
             BlockRule = true;
           }
-          else if (m_Count0 == m_Count2)
+          else if (m_SelectedCount == m_BlockCount)
           {
             AllowRule = true;
             BlockRule = false;
@@ -1343,12 +1342,12 @@ namespace WindowsFirewallControl.Views
             BlockRule = true;
           }
 
-          if (m_Count0 == m_Count3)
+          if (m_SelectedCount == m_EnabledCount)
           {
             EnableRule = false;
             DisableRule = true;
           }
-          else if (m_Count0 == m_Count4)
+          else if (m_SelectedCount == m_DisabledCount)
           {
             EnableRule = true;
             DisableRule = false;
@@ -1360,9 +1359,9 @@ namespace WindowsFirewallControl.Views
           }
 
           DeleteRule = true;
-          DeleteRuleText = string.Format("{0} ({1})", Lang.Items["765"], m_Count0);
-          DuplicateRuleText = string.Format("{0} ({1})", Lang.Items["767"], m_Count0);
-          ExportSelectedRulesText = string.Format("{0} ({1})", Lang.Items["745"], m_Count0);
+          DeleteRuleText = string.Format("{0} ({1})", Lang.Items["765"], m_SelectedCount);
+          DuplicateRuleText = string.Format("{0} ({1})", Lang.Items["767"], m_SelectedCount);
+          ExportSelectedRulesText = string.Format("{0} ({1})", Lang.Items["745"], m_SelectedCount);
           PropertiesRule = false;
           break;
       }
@@ -1934,10 +1933,10 @@ namespace WindowsFirewallControl.Views
         {
           case 0:
             // The flag stored here is written to the registry when the window closes.
-            m_ContextMenu1[menuItem.Header.ToString()] = '0';
+            m_RulesColumnsVisibility[menuItem.Header.ToString()] = '0';
             break;
           case 1:
-            m_ContextMenu2[menuItem.Header.ToString()] = '0';
+            m_LogColumnsVisibility[menuItem.Header.ToString()] = '0';
             break;
         }
 
@@ -1950,10 +1949,10 @@ namespace WindowsFirewallControl.Views
         switch (ViewComboBox.SelectedIndex)
         {
           case 0:
-            m_ContextMenu1[menuItem.Header.ToString()] = '1';
+            m_RulesColumnsVisibility[menuItem.Header.ToString()] = '1';
             break;
           case 1:
-            m_ContextMenu2[menuItem.Header.ToString()] = '1';
+            m_LogColumnsVisibility[menuItem.Header.ToString()] = '1';
             break;
         }
         
@@ -1978,10 +1977,10 @@ namespace WindowsFirewallControl.Views
       switch (ViewComboBox.SelectedIndex)
       {
         case 0:
-          dictionary = m_ContextMenu1;
+          dictionary = m_RulesColumnsVisibility;
           break;
         case 1:
-          dictionary = m_ContextMenu2;
+          dictionary = m_LogColumnsVisibility;
           break;
       }
 
@@ -2016,25 +2015,25 @@ namespace WindowsFirewallControl.Views
       // The sort-reset entry must be added first so that SaveColumnsVisibility can strip it. The
       // entries after it follow the order of RulesGrid's columns, so columns[i] is the saved flag
       // of column i. '1' means visible and '0' means hidden.
-      m_ContextMenu1.Add(Lang.Items["795"], '0');
-      m_ContextMenu1.Add(Lang.Items["701"], columns[0]);
-      m_ContextMenu1.Add(Lang.Items["702"], columns[1]);
-      m_ContextMenu1.Add(Lang.Items["703"], columns[2]);
-      m_ContextMenu1.Add(Lang.Items["714"], columns[3]);
-      m_ContextMenu1.Add(Lang.Items["704"], columns[4]);
-      m_ContextMenu1.Add(Lang.Items["705"], columns[5]);
-      m_ContextMenu1.Add(Lang.Items["706"], columns[6]);
-      m_ContextMenu1.Add(Lang.Items["707"], columns[7]);
-      m_ContextMenu1.Add(Lang.Items["708"], columns[8]);
-      m_ContextMenu1.Add(Lang.Items["709"], columns[9]);
-      m_ContextMenu1.Add(Lang.Items["711"], columns[10]);
+      m_RulesColumnsVisibility.Add(Lang.Items["795"], '0');
+      m_RulesColumnsVisibility.Add(Lang.Items["701"], columns[0]);
+      m_RulesColumnsVisibility.Add(Lang.Items["702"], columns[1]);
+      m_RulesColumnsVisibility.Add(Lang.Items["703"], columns[2]);
+      m_RulesColumnsVisibility.Add(Lang.Items["714"], columns[3]);
+      m_RulesColumnsVisibility.Add(Lang.Items["704"], columns[4]);
+      m_RulesColumnsVisibility.Add(Lang.Items["705"], columns[5]);
+      m_RulesColumnsVisibility.Add(Lang.Items["706"], columns[6]);
+      m_RulesColumnsVisibility.Add(Lang.Items["707"], columns[7]);
+      m_RulesColumnsVisibility.Add(Lang.Items["708"], columns[8]);
+      m_RulesColumnsVisibility.Add(Lang.Items["709"], columns[9]);
+      m_RulesColumnsVisibility.Add(Lang.Items["711"], columns[10]);
 
-      m_ContextMenu1.Add(Lang.Items["710"], columns[11]);
-      m_ContextMenu1.Add(Lang.Items["712"], columns[12]);
-      m_ContextMenu1.Add(Lang.Items["713"], columns[13]);
-      m_ContextMenu1.Add(Lang.Items["621"], columns[14]);
+      m_RulesColumnsVisibility.Add(Lang.Items["710"], columns[11]);
+      m_RulesColumnsVisibility.Add(Lang.Items["712"], columns[12]);
+      m_RulesColumnsVisibility.Add(Lang.Items["713"], columns[13]);
+      m_RulesColumnsVisibility.Add(Lang.Items["621"], columns[14]);
 
-      foreach (var data in m_ContextMenu1)
+      foreach (var data in m_RulesColumnsVisibility)
       {
         DataGridColumn column = RulesGrid.Columns.FirstOrDefault(x => x.Header.ToString() == data.Key);
 
@@ -2057,19 +2056,19 @@ namespace WindowsFirewallControl.Views
       }
 
       // The reset entry is again first, so the saved log string drops it in the same way.
-      m_ContextMenu2.Add(Lang.Items["795"], '0');
-      m_ContextMenu2.Add(Lang.Items["715"], columns[0]);
-      m_ContextMenu2.Add(Lang.Items["700"], columns[1]);
-      m_ContextMenu2.Add(Lang.Items["701"], columns[2]);
-      m_ContextMenu2.Add(Lang.Items["703"], columns[3]);
-      m_ContextMenu2.Add(Lang.Items["707"], columns[4]);
-      m_ContextMenu2.Add(Lang.Items["709"], columns[5]);
-      m_ContextMenu2.Add(Lang.Items["708"], columns[6]);
-      m_ContextMenu2.Add(Lang.Items["711"], columns[7]);
-      m_ContextMenu2.Add(Lang.Items["710"], columns[8]);
-      m_ContextMenu2.Add(Lang.Items["712"], columns[9]);
+      m_LogColumnsVisibility.Add(Lang.Items["795"], '0');
+      m_LogColumnsVisibility.Add(Lang.Items["715"], columns[0]);
+      m_LogColumnsVisibility.Add(Lang.Items["700"], columns[1]);
+      m_LogColumnsVisibility.Add(Lang.Items["701"], columns[2]);
+      m_LogColumnsVisibility.Add(Lang.Items["703"], columns[3]);
+      m_LogColumnsVisibility.Add(Lang.Items["707"], columns[4]);
+      m_LogColumnsVisibility.Add(Lang.Items["709"], columns[5]);
+      m_LogColumnsVisibility.Add(Lang.Items["708"], columns[6]);
+      m_LogColumnsVisibility.Add(Lang.Items["711"], columns[7]);
+      m_LogColumnsVisibility.Add(Lang.Items["710"], columns[8]);
+      m_LogColumnsVisibility.Add(Lang.Items["712"], columns[9]);
 
-      foreach (var data in m_ContextMenu2)
+      foreach (var data in m_LogColumnsVisibility)
       {
         DataGridColumn column = LogGrid.Columns.FirstOrDefault(x => x.Header.ToString() == data.Key);
 
