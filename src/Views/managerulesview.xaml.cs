@@ -1906,28 +1906,28 @@ namespace WindowsFirewallControl.Views
         return;
       }
 
-      DataGridColumn column1 = null;
+      DataGridColumn toggledColumn = null;
 
       // Only the rules and log grids have configurable columns. In the files view nothing is found
       // and the method returns.
       switch (ViewComboBox.SelectedIndex)
       {
         case 0:
-          column1 = RulesGrid.Columns.FirstOrDefault(x => x.Header == menuItem.Header);
+          toggledColumn = RulesGrid.Columns.FirstOrDefault(x => x.Header == menuItem.Header);
           break;
         case 1:
-          column1 = LogGrid.Columns.FirstOrDefault(x => x.Header == menuItem.Header);
+          toggledColumn = LogGrid.Columns.FirstOrDefault(x => x.Header == menuItem.Header);
           break;
       }
 
-      if (column1 == null)
+      if (toggledColumn == null)
       {
         return;
       }
 
       if (menuItem.IsChecked)
       {
-        column1.Visibility = Visibility.Hidden;
+        toggledColumn.Visibility = Visibility.Hidden;
 
         switch (ViewComboBox.SelectedIndex)
         {
@@ -1944,7 +1944,7 @@ namespace WindowsFirewallControl.Views
       }
       else
       {
-        column1.Visibility = Visibility.Visible;
+        toggledColumn.Visibility = Visibility.Visible;
         
         switch (ViewComboBox.SelectedIndex)
         {
@@ -2514,48 +2514,47 @@ namespace WindowsFirewallControl.Views
       var pending = new Queue<string>();
       pending.Enqueue(root);
       
-      string[] tmp;
+      string[] entries;
 
       while (pending.Count > 0)
       {
         var path = pending.Dequeue();
-        var currentPath = path;
 
-        tmp = null;
+        entries = null;
 
         try
         {
-          tmp = Directory.GetFiles(currentPath, searchPattern);
+          entries = Directory.GetFiles(path, searchPattern);
         }
         catch
         {
           // ignored
         }
 
-        if (tmp != null && tmp.Length > 0)
+        if (entries != null && entries.Length > 0)
         {
-          foreach (var t in tmp)
+          foreach (var entry in entries)
           {
-            yield return t;
+            yield return entry;
           }
         }
 
-        tmp = null;
+        entries = null;
 
         try
         {
-          tmp = Directory.GetDirectories(path);
+          entries = Directory.GetDirectories(path);
         }
         catch
         {
           // ignored
         }
 
-        if (tmp != null && tmp.Length > 0)
+        if (entries != null && entries.Length > 0)
         {
-          foreach (var t in tmp)
+          foreach (var entry in entries)
           {
-            pending.Enqueue(t);
+            pending.Enqueue(entry);
           }
         }
       }
