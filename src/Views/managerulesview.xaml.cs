@@ -2432,8 +2432,8 @@ namespace WindowsFirewallControl.Views
       // The properties window sets Response when it created the rule.
       if (Manager.Instance.Response)
       {
-        // The allow result message has value 0, and any other tag gives 1.
-        var message = (ResultType)(value.Equals("Allow") ? 0 : 1);
+        // Any tag other than Allow gives the blocked result message.
+        var message = value.Equals("Allow") ? ResultType.RuleAllowed : ResultType.RuleBlocked;
         var resultDialog = new ResultDialog(message, this, rule.Program);
         resultDialog.ShowDialog();
         Manager.Instance.Response = false;
