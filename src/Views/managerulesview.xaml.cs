@@ -1124,7 +1124,7 @@ namespace WindowsFirewallControl.Views
       // Duplicating calls the service off the UI thread. The list is reloaded when all copies are
       // done.
       var worker = new BackgroundWorker();
-      worker.DoWork += (s1, args1) =>
+      worker.DoWork += (s, args) =>
         {
           foreach (RuleData rule in rulesToDuplicate)
           {
@@ -1133,7 +1133,7 @@ namespace WindowsFirewallControl.Views
             Manager.Instance.ProxyClient.CreateRule(duplicate);
           }
         };
-      worker.RunWorkerCompleted += (s1, args1) => RefreshRulesList();
+      worker.RunWorkerCompleted += (s, args) => RefreshRulesList();
       worker.RunWorkerAsync();
     }
 
