@@ -34,7 +34,7 @@ namespace WindowsFirewallControl.Views
       this.PasswordBox1.Focus();
       if (!Manager.Instance.IsAvailable)
       {
-        this.Button1.Content = (object) TranslationService.GetValue("033");
+        this.Button1.Content = TranslationService.GetValue("033");
         this.TextBlock1.Text = TranslationService.GetValue("036");
       }
     }
@@ -120,10 +120,10 @@ namespace WindowsFirewallControl.Views
 
     private static void SetSelection(PasswordBox passwordBox, int start, int length)
     {
-      passwordBox.GetType().GetMethod("Select", BindingFlags.Instance | BindingFlags.NonPublic).Invoke((object) passwordBox, new object[2]
+      passwordBox.GetType().GetMethod("Select", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(passwordBox, new object[2]
       {
-        (object) start,
-        (object) length
+        start,
+        length
       });
     }
 
@@ -135,17 +135,17 @@ namespace WindowsFirewallControl.Views
         this.Close();
       }
       if (e.Key == Key.F1)
-        Manager.Instance.OpenHelpFile(new int?(12));
+        Manager.Instance.OpenHelpFile(12);
       base.OnKeyDown(e);
     }
 
-    public string Error => (string) null;
+    public string Error => null;
 
     public string this[string propertyName]
     {
       get
       {
-        return propertyName == "Password" && this.m_FirstTyped && string.IsNullOrWhiteSpace(this.Password) ? TranslationService.GetValue("037") : (string) null;
+        return propertyName == "Password" && this.m_FirstTyped && string.IsNullOrWhiteSpace(this.Password) ? TranslationService.GetValue("037") : null;
       }
     }
   }
