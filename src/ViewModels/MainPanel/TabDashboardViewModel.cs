@@ -57,8 +57,7 @@ namespace WindowsFirewallControl.ViewModels.MainPanel
                 case 4:
                     FirewallLocation = TranslationService.GetValue("777");
                     break;
-                // 2147483647 is int.MaxValue.
-                case 2147483647:
+                case int.MaxValue:
                     FirewallLocation = TranslationService.GetValue("778");
                     break;
                 // For 3 FirewallLocation keeps its previous text, as it does for any value not
