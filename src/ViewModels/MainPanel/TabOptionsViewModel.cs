@@ -188,7 +188,7 @@ namespace WindowsFirewallControl.ViewModels.MainPanel
         /// </summary>
         private void SetColor()
         {
-            Color = new SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, (byte)m_Red, (byte)m_Green, (byte)m_Blue));
+            Color = new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, (byte)m_Red, (byte)m_Green, (byte)m_Blue));
         }
 
         public List<string> UrlsCheckIp { get { return UrlServices.UrlCheckIp; } }
