@@ -258,7 +258,7 @@ namespace WindowsFirewallControl.ViewModels
                             var window = new ActionDialog(DialogAction.DisableNotifications)
                             {
                                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                                Owner = (Window)Manager.Instance.ViewManager.ConnectionsPanel
+                                Owner = Manager.Instance.ViewManager.ConnectionsPanel
                             };
                             window.ShowDialog();
                             if (!window.Action) return;
@@ -443,7 +443,7 @@ namespace WindowsFirewallControl.ViewModels
             var window = new ActionDialog(DialogAction.ClearLog)
             {
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                Owner = (Window)Manager.Instance.ViewManager.ConnectionsPanel
+                Owner = Manager.Instance.ViewManager.ConnectionsPanel
             };
             window.ShowDialog();
             if (!window.Action) return;
