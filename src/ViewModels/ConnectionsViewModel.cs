@@ -473,7 +473,7 @@ namespace WindowsFirewallControl.ViewModels
                         Program = selectedItem.Program,
                         Protocol = 256, // Any
                         Action = (RuleAction)Enum.Parse(typeof(RuleAction), action),
-                        Direction = (RuleDirection)(LogDirection == 0 ? 0 : 1),
+                        Direction = LogDirection == 0 ? RuleDirection.Out : RuleDirection.In,
                     };
                     rules.Add(ruleData);
                 }
@@ -493,8 +493,8 @@ namespace WindowsFirewallControl.ViewModels
             {
                 Program = m_SelectedItems[0].Program,
                 Name = $"{m_SelectedItems[0].Name} ({Path.GetFileName(m_SelectedItems[0].Program)})",
-                Action = (RuleAction)(LogConnections == 5157 ? 1 : 0),
-                Direction = (RuleDirection)(LogDirection == 0 ? 0 : 1),
+                Action = LogConnections == 5157 ? RuleAction.Block : RuleAction.Allow,
+                Direction = LogDirection == 0 ? RuleDirection.Out : RuleDirection.In,
                 Location = RuleServices.GetLocation(),
                 Group = ProfilesService.DefaultGroup,
                 LocalAddresses = string.Join(",", m_SelectedItems.Select(x => x.LocalAddresses).Distinct().OrderBy(x => x)),
