@@ -484,9 +484,9 @@ namespace WindowsFirewallControl.ViewModels
                 // counts partial.
                 default:
                     m_CountAll = SelectedItems.Count;
-                    foreach (var rule1 in SelectedItems)
+                    foreach (var selectedRule in SelectedItems)
                     {
-                        if (rule1.IsReadOnly)
+                        if (selectedRule.IsReadOnly)
                         {
                             if (SelectedItems.Count == 1)
                             {
@@ -515,12 +515,12 @@ namespace WindowsFirewallControl.ViewModels
                         }
 
                         // Checks and counts.
-                        if (rule1.Action == RuleAction.Allow)
+                        if (selectedRule.Action == RuleAction.Allow)
                             m_CountAllow++;
                         else
                             m_CountBlock++;
 
-                        if (rule1.Enabled == RuleEnabled.Yes)
+                        if (selectedRule.Enabled == RuleEnabled.Yes)
                             m_CountEnabled++;
                         else
                             m_CountDisabled++;
