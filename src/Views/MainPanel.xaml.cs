@@ -193,52 +193,52 @@ namespace WindowsFirewallControl.Views
                 keyStr.Append(key);
             }
 
-            var uo = SelectedItem.Tab as TabOptionsViewModel;
-            if (uo == null) return;
+            var tabOptions = SelectedItem.Tab as TabOptionsViewModel;
+            if (tabOptions == null) return;
 
             if (Convert.ToInt32(((TextBox)sender).Tag) == 1)
             {
-                uo.MpHotKeyText = keyStr.ToString();
+                tabOptions.MpHotKeyText = keyStr.ToString();
             }
             else
             {
-                uo.RpHotKeyText = keyStr.ToString();
+                tabOptions.RpHotKeyText = keyStr.ToString();
             }
         }
 
         private void TextBoxPreviewKeyUp(object sender, KeyEventArgs e)
         {
-            var uo = SelectedItem.Tab as TabOptionsViewModel;
-            if (uo == null) return;
+            var tabOptions = SelectedItem.Tab as TabOptionsViewModel;
+            if (tabOptions == null) return;
 
             if (Convert.ToInt32(((TextBox)sender).Tag) == 1)
             {
-                if (string.IsNullOrEmpty(uo.MpHotKeyText))
+                if (string.IsNullOrEmpty(tabOptions.MpHotKeyText))
                 {
-                    uo.MpHotKeyText = "None";
+                    tabOptions.MpHotKeyText = "None";
                 }
-                else if (!uo.MpHotKeyText.Contains("+"))
+                else if (!tabOptions.MpHotKeyText.Contains("+"))
                 {
-                    uo.MpHotKeyText = "None";
+                    tabOptions.MpHotKeyText = "None";
                 }
-                else if (uo.MpHotKeyText[uo.MpHotKeyText.Length - 1] == '+')
+                else if (tabOptions.MpHotKeyText[tabOptions.MpHotKeyText.Length - 1] == '+')
                 {
-                    uo.MpHotKeyText = "None";
+                    tabOptions.MpHotKeyText = "None";
                 }
             }
             else
             {
-                if (string.IsNullOrEmpty(uo.RpHotKeyText))
+                if (string.IsNullOrEmpty(tabOptions.RpHotKeyText))
                 {
-                    uo.RpHotKeyText = "None";
+                    tabOptions.RpHotKeyText = "None";
                 }
-                else if (!uo.RpHotKeyText.Contains("+"))
+                else if (!tabOptions.RpHotKeyText.Contains("+"))
                 {
-                    uo.RpHotKeyText = "None";
+                    tabOptions.RpHotKeyText = "None";
                 }
-                else if (uo.RpHotKeyText[uo.RpHotKeyText.Length - 1] == '+')
+                else if (tabOptions.RpHotKeyText[tabOptions.RpHotKeyText.Length - 1] == '+')
                 {
-                    uo.RpHotKeyText = "None";
+                    tabOptions.RpHotKeyText = "None";
                 }
             }
         }
