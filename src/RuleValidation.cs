@@ -159,9 +159,9 @@ namespace WindowsFirewallControl {
     }
 
     private static bool IsValidIp(string addr) {
-      IPAddress dummy;
-      if (IPAddress.TryParse(addr, out dummy)) {
-        switch (dummy.AddressFamily) {
+      IPAddress address;
+      if (IPAddress.TryParse(addr, out address)) {
+        switch (address.AddressFamily) {
         case System.Net.Sockets.AddressFamily.InterNetwork:
           // IPAddress.TryParse also accepts shortened IPv4 forms such as "10" or "10.1"; requiring
           // exactly three dots rejects them.
