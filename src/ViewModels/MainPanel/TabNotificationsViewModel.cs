@@ -184,10 +184,9 @@ namespace WindowsFirewallControl.ViewModels.MainPanel {
                         Filter = "Wav files (*.wav)|*.wav",
                         Title = Utils.Lang.Items["216"]
                     };
-                    bool? result = openFileDialog.ShowDialog();
                     // True only when the user confirmed. A cancelled or closed dialog counts as no
                     // selection.
-                    if (result.GetValueOrDefault() && result.HasValue) {
+                    if (openFileDialog.ShowDialog() == true) {
                         NotificationSoundFile = openFileDialog.FileName;
                         Manager.Instance.NotificationSoundFile = openFileDialog.FileName;
                         Manager.Instance.ProxyClient.SetNotificationSoundFile(openFileDialog.FileName);
