@@ -39,15 +39,15 @@ namespace WindowsFirewallControl.UserControls
         /// </summary>
         public void SaveUserSettings()
         {
-            RegistryServices.SetValue(RegValue.LogConnections, ComboBox1.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-            RegistryServices.SetValue(RegValue.LogDirection, ComboBox2.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-            RegistryServices.SetValue(RegValue.LogDays, ComboBox3.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-            RegistryServices.SetValue(RegValue.LogEntries, ComboBox4.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+            RegistryServices.SetValue(RegValue.LogConnections, LogConnectionsComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+            RegistryServices.SetValue(RegValue.LogDirection, LogDirectionComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+            RegistryServices.SetValue(RegValue.LogDays, LogEntriesComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+            RegistryServices.SetValue(RegValue.LogEntries, LogKindComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
             
-            ComboBox1.SelectionChanged -= ComboBoxSelectionChanged;
-            ComboBox2.SelectionChanged -= ComboBoxSelectionChanged;
-            ComboBox3.SelectionChanged -= ComboBoxSelectionChanged;
-            ComboBox4.SelectionChanged -= ComboBoxSelectionChanged;
+            LogConnectionsComboBox.SelectionChanged -= ComboBoxSelectionChanged;
+            LogDirectionComboBox.SelectionChanged -= ComboBoxSelectionChanged;
+            LogEntriesComboBox.SelectionChanged -= ComboBoxSelectionChanged;
+            LogKindComboBox.SelectionChanged -= ComboBoxSelectionChanged;
         }
 
         public ContextMenu HeaderContextMenu { get; private set; }
@@ -61,10 +61,10 @@ namespace WindowsFirewallControl.UserControls
         private void RestoreUserSettings()
         {
             // Convert.ToInt32 turns a missing (null) value into 0, which selects the first choice.
-            ComboBox1.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogConnections));
-            ComboBox2.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogDirection));
-            ComboBox3.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogDays));
-            ComboBox4.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogEntries));
+            LogConnectionsComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogConnections));
+            LogDirectionComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogDirection));
+            LogEntriesComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogDays));
+            LogKindComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.LogEntries));
             
             // This pushes the restored choices into the view model. Passing null for e skips
             // Refresh.
@@ -72,10 +72,10 @@ namespace WindowsFirewallControl.UserControls
             
             // Handlers are attached only after the indexes are set, so restoring them triggers no
             // refresh.
-            ComboBox1.SelectionChanged += ComboBoxSelectionChanged;
-            ComboBox2.SelectionChanged += ComboBoxSelectionChanged;
-            ComboBox3.SelectionChanged += ComboBoxSelectionChanged;
-            ComboBox4.SelectionChanged += ComboBoxSelectionChanged;
+            LogConnectionsComboBox.SelectionChanged += ComboBoxSelectionChanged;
+            LogDirectionComboBox.SelectionChanged += ComboBoxSelectionChanged;
+            LogEntriesComboBox.SelectionChanged += ComboBoxSelectionChanged;
+            LogKindComboBox.SelectionChanged += ComboBoxSelectionChanged;
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace WindowsFirewallControl.UserControls
         /// </summary>
         private void ComboBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            switch (ComboBox1.SelectedIndex)
+            switch (LogConnectionsComboBox.SelectedIndex)
             {
                 case 0:
                     ConnectionsViewModel.LogConnections = 5157;
@@ -94,7 +94,7 @@ namespace WindowsFirewallControl.UserControls
                     break;
             }
 
-            switch (ComboBox2.SelectedIndex)
+            switch (LogDirectionComboBox.SelectedIndex)
             {
                 case 0:
                     ConnectionsViewModel.LogDirection = 0;
@@ -104,7 +104,7 @@ namespace WindowsFirewallControl.UserControls
                     break;
             }
 
-            switch (ComboBox3.SelectedIndex)
+            switch (LogEntriesComboBox.SelectedIndex)
             {
                 case 0:
                     ConnectionsViewModel.LogEntries = 100;
@@ -117,7 +117,7 @@ namespace WindowsFirewallControl.UserControls
                     break;
             }
 
-            switch (ComboBox4.SelectedIndex)
+            switch (LogKindComboBox.SelectedIndex)
             {
                 case 0:
                     ConnectionsViewModel.LogKind = 0;

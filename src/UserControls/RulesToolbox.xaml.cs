@@ -25,11 +25,11 @@ namespace WindowsFirewallControl.UserControls
         {
             // Indexes are saved as invariant-culture strings so Convert.ToInt32 reads them back. A
             // combo with no selection saves "-1".
-            RegistryServices.SetValue(Enums.RegValue.RulesDisplay, ComboBox1.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-            RegistryServices.SetValue(Enums.RegValue.RulesFilter, ComboBox2.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+            RegistryServices.SetValue(Enums.RegValue.RulesDisplay, RulesDisplayComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+            RegistryServices.SetValue(Enums.RegValue.RulesFilter, RulesFilterComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
 
-            ComboBox1.SelectionChanged -= ComboBoxSelectionChanged;
-            ComboBox2.SelectionChanged -= ComboBoxSelectionChanged;
+            RulesDisplayComboBox.SelectionChanged -= ComboBoxSelectionChanged;
+            RulesFilterComboBox.SelectionChanged -= ComboBoxSelectionChanged;
         }
 
         /// <summary>
@@ -52,16 +52,16 @@ namespace WindowsFirewallControl.UserControls
         {
             // A missing value is read as null, and Convert.ToInt32 turns null into index 0. A
             // non-numeric value throws.
-            ComboBox1.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(Enums.RegValue.RulesDisplay));
-            ComboBox2.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(Enums.RegValue.RulesFilter));
+            RulesDisplayComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(Enums.RegValue.RulesDisplay));
+            RulesFilterComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(Enums.RegValue.RulesFilter));
 
             // Call handler manually to set combobox settings
             ComboBoxSelectionChanged(null, null);
 
             // Attached only after the manual call, so the SelectedIndex assignments above cause no
             // refresh.
-            ComboBox1.SelectionChanged += ComboBoxSelectionChanged;
-            ComboBox2.SelectionChanged += ComboBoxSelectionChanged;
+            RulesDisplayComboBox.SelectionChanged += ComboBoxSelectionChanged;
+            RulesFilterComboBox.SelectionChanged += ComboBoxSelectionChanged;
         }
         
         /// <summary>
@@ -72,7 +72,7 @@ namespace WindowsFirewallControl.UserControls
         private void ComboBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Rule's displayable status
-            switch (ComboBox1.SelectedIndex)
+            switch (RulesDisplayComboBox.SelectedIndex)
             {
                 // Any other index, such as -1 for no selection, leaves Display unchanged.
                 case 0:
@@ -87,7 +87,7 @@ namespace WindowsFirewallControl.UserControls
             }
 
             // Rule's category, status, and direction
-            switch (ComboBox2.SelectedIndex)
+            switch (RulesFilterComboBox.SelectedIndex)
             {
                 // Any other index leaves Filter unchanged. Both switches run before the sender
                 // check, so a restore also sets both values.

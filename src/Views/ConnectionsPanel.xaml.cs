@@ -31,13 +31,13 @@ namespace WindowsFirewallControl.Views
             m_Wizard = new Wizard(m_WizardViewModel);
             m_WizardToolbox = new WizardToolbox(m_WizardViewModel);
 
-            ComboBox0.Items.Add(TranslationService.GetValue("721"));
-            ComboBox0.Items.Add(TranslationService.GetValue("750"));
-            ComboBox0.SelectedIndex = 0;
+            ViewComboBox.Items.Add(TranslationService.GetValue("721"));
+            ViewComboBox.Items.Add(TranslationService.GetValue("750"));
+            ViewComboBox.SelectedIndex = 0;
             SetActiveView(ActiveView.Connections);
 
             // Attached after the first view is set, so building the panel starts no switch.
-            ComboBox0.SelectionChanged += ComboBox0SelectionChanged;
+            ViewComboBox.SelectionChanged += ViewComboBoxSelectionChanged;
         }
 
         internal ActiveView ActiveView { get; private set; }
@@ -105,7 +105,7 @@ namespace WindowsFirewallControl.Views
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            ComboBox0.SelectionChanged -= ComboBox0SelectionChanged;
+            ViewComboBox.SelectionChanged -= ViewComboBoxSelectionChanged;
 
             m_Connections.SaveUserSettings();
             m_ConnectionsToolbox.SaveUserSettings();
@@ -122,9 +122,9 @@ namespace WindowsFirewallControl.Views
             base.OnClosing(e);
         }
 
-        private void ComboBox0SelectionChanged(Object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        private void ViewComboBoxSelectionChanged(Object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            switch (ComboBox0.SelectedIndex)
+            switch (ViewComboBox.SelectedIndex)
             {
                 case 0:
                     SetActiveView(ActiveView.Connections);

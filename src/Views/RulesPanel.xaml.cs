@@ -100,15 +100,15 @@ namespace WindowsFirewallControl.Views
             RegistryServices.SetValue(RegValue.RulesColumnsVisibility, UiServices.RetrieveColumnsVisibility(m_ContextMenuDictionary));
             RegistryServices.SetValue(RegValue.RulesColumnsOrder, UiServices.RetrieveColumnsOrder(DataGrid));
             RegistryServices.SetValue(RegValue.RulesColumnsSize, UiServices.RetrieveColumnsSize(DataGrid));
-            RegistryServices.SetValue(RegValue.RulesDisplay, ComboBox1.SelectedIndex.ToString(CultureInfo.InvariantCulture));
-            RegistryServices.SetValue(RegValue.RulesFilter, ComboBox2.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+            RegistryServices.SetValue(RegValue.RulesDisplay, RulesDisplayComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
+            RegistryServices.SetValue(RegValue.RulesFilter, RulesFilterComboBox.SelectedIndex.ToString(CultureInfo.InvariantCulture));
 
             WindowPlacement.SavePosition(this, RegValue.PlacementRulesPanel);
 
             // These handlers were attached at the end of Initialize and are removed in the same
             // set.
-            ComboBox1.SelectionChanged -= ComboBoxSelectionChanged;
-            ComboBox2.SelectionChanged -= ComboBoxSelectionChanged;
+            RulesDisplayComboBox.SelectionChanged -= ComboBoxSelectionChanged;
+            RulesFilterComboBox.SelectionChanged -= ComboBoxSelectionChanged;
             DataGrid.SelectionChanged -= DataGridSelectionChanged;
             DataGrid.PreviewMouseDoubleClick -= DataGridPreviewDoubleClick;
             DataGrid.PreviewKeyDown -= DataGridPreviewKeyDown;
@@ -257,16 +257,16 @@ namespace WindowsFirewallControl.Views
 
             // Convert.ToInt32 returns 0 for a null string, so with no saved value the first item
             // is selected. Non-numeric text throws FormatException.
-            ComboBox1.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.RulesDisplay));
-            ComboBox2.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.RulesFilter));
+            RulesDisplayComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.RulesDisplay));
+            RulesFilterComboBox.SelectedIndex = Convert.ToInt32(RegistryServices.GetValue(RegValue.RulesFilter));
             // Passing a null sender copies the combo choices into the view model without
             // refreshing. The constructor does the first refresh.
             ComboBoxSelectionChanged(null, null);
 
             // Handlers are attached only after restoring, so setting SelectedIndex above does not
             // trigger a refresh.
-            ComboBox1.SelectionChanged += ComboBoxSelectionChanged;
-            ComboBox2.SelectionChanged += ComboBoxSelectionChanged;
+            RulesDisplayComboBox.SelectionChanged += ComboBoxSelectionChanged;
+            RulesFilterComboBox.SelectionChanged += ComboBoxSelectionChanged;
             DataGrid.SelectionChanged += DataGridSelectionChanged;
             DataGrid.PreviewMouseDoubleClick += DataGridPreviewDoubleClick;
             DataGrid.PreviewKeyDown += DataGridPreviewKeyDown;
@@ -403,7 +403,7 @@ namespace WindowsFirewallControl.Views
         {
             // Indexes outside the listed cases, such as -1 when nothing is selected, leave the
             // previous Display value in place.
-            switch (ComboBox1.SelectedIndex)
+            switch (RulesDisplayComboBox.SelectedIndex)
             {
                 case 0:
                     ViewModel.Display = 0;
@@ -419,7 +419,7 @@ namespace WindowsFirewallControl.Views
             }
 
             // The same applies to Filter: any index other than 0 to 3 keeps the previous value.
-            switch (ComboBox2.SelectedIndex)
+            switch (RulesFilterComboBox.SelectedIndex)
             {
                 case 0:
                     ViewModel.Filter = 0;
