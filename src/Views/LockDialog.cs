@@ -30,12 +30,12 @@ namespace WindowsFirewallControl.Views
     public LockDialog()
     {
       this.InitializeComponent();
-      this.PasswordBox1.PasswordChanged += (sender, e) => this.Password = this.PasswordBox1.Password;
-      this.PasswordBox1.Focus();
+      this.MaskedPasswordBox.PasswordChanged += (sender, e) => this.Password = this.MaskedPasswordBox.Password;
+      this.MaskedPasswordBox.Focus();
       if (!Manager.Instance.IsAvailable)
       {
-        this.Button1.Content = TranslationService.GetValue("033");
-        this.TextBlock1.Text = TranslationService.GetValue("036");
+        this.LockButton.Content = TranslationService.GetValue("033");
+        this.PromptText.Text = TranslationService.GetValue("036");
       }
     }
 
@@ -58,18 +58,18 @@ namespace WindowsFirewallControl.Views
         this.m_ShowPassword = value;
         if (this.m_ShowPassword)
         {
-          this.PasswordBox1.Visibility = Visibility.Collapsed;
-          this.TextBox1.Visibility = Visibility.Visible;
-          this.TextBox1.Focus();
-          this.TextBox1.SelectionStart = this.TextBox1.Text.Length;
+          this.MaskedPasswordBox.Visibility = Visibility.Collapsed;
+          this.PlainPasswordBox.Visibility = Visibility.Visible;
+          this.PlainPasswordBox.Focus();
+          this.PlainPasswordBox.SelectionStart = this.PlainPasswordBox.Text.Length;
         }
         else
         {
-          this.PasswordBox1.Visibility = Visibility.Visible;
-          this.TextBox1.Visibility = Visibility.Collapsed;
-          this.PasswordBox1.Password = this.Password;
-          LockDialog.SetSelection(this.PasswordBox1, this.Password.Length, 0);
-          this.PasswordBox1.Focus();
+          this.MaskedPasswordBox.Visibility = Visibility.Visible;
+          this.PlainPasswordBox.Visibility = Visibility.Collapsed;
+          this.MaskedPasswordBox.Password = this.Password;
+          LockDialog.SetSelection(this.MaskedPasswordBox, this.Password.Length, 0);
+          this.MaskedPasswordBox.Focus();
         }
         this.OnPropertyChanged(nameof (ShowPassword));
       }
@@ -94,10 +94,10 @@ namespace WindowsFirewallControl.Views
             this.Password = string.Empty;
             if (this.ShowPassword)
             {
-              this.TextBox1.Focus();
+              this.PlainPasswordBox.Focus();
               return;
             }
-            this.PasswordBox1.Focus();
+            this.MaskedPasswordBox.Focus();
             return;
           }
           Manager.Instance.IsAvailable = true;
@@ -110,9 +110,9 @@ namespace WindowsFirewallControl.Views
         this.m_FirstTyped = true;
         this.OnPropertyChanged(nameof (Password));
         if (this.ShowPassword)
-          this.TextBox1.Focus();
+          this.PlainPasswordBox.Focus();
         else
-          this.PasswordBox1.Focus();
+          this.MaskedPasswordBox.Focus();
       }
     }
 

@@ -49,7 +49,7 @@ namespace WindowsFirewallControl.Views
 
       Waiting.Add(notificationData);
 
-      // Sound, position and countdown come after InitializeComponent because TextBlock1 and
+      // Sound, position and countdown come after InitializeComponent because CountDownText and
       // Width/Height only exist once the XAML is loaded.
       InitializeComponent();
       Topmost = Manager.Instance.NotificationOnTop;
@@ -76,7 +76,7 @@ namespace WindowsFirewallControl.Views
       }
       else
       {
-        TextBlock1.Visibility = Visibility.Hidden;
+        CountDownText.Visibility = Visibility.Hidden;
       }
     }
 
@@ -139,13 +139,13 @@ namespace WindowsFirewallControl.Views
 
     protected override void OnMouseEnter(MouseEventArgs e)
     {
-      // TextBlock1 is only visible when the timer exists, so this check also keeps m_Timer from
+      // CountDownText is only visible when the timer exists, so this check also keeps m_Timer from
       // being null; hovering cancels the auto-close for good.
-      if (TextBlock1.Visibility == Visibility.Visible)
+      if (CountDownText.Visibility == Visibility.Visible)
       {
         m_Timer.Elapsed -= TimerElapsed;
         m_Timer.Enabled = false;
-        TextBlock1.Visibility = Visibility.Hidden;
+        CountDownText.Visibility = Visibility.Hidden;
       }
 
       base.OnMouseEnter(e);

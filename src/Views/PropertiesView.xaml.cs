@@ -141,13 +141,13 @@ namespace WindowsFirewallControl.Views {
             if (ruleData.Location == int.MaxValue) {
                 // A location of int.MaxValue (all) turns on all three profiles. ComputeProfiles maps
                 // three checked boxes back to int.MaxValue.
-                Checkbox1.IsChecked = true;
-                Checkbox2.IsChecked = true;
-                Checkbox3.IsChecked = true;
+                CheckBoxDomain.IsChecked = true;
+                CheckBoxPrivate.IsChecked = true;
+                CheckBoxPublic.IsChecked = true;
             } else {
-                Checkbox1.IsChecked = (ruleData.Location & 1) != 0;
-                Checkbox2.IsChecked = (ruleData.Location & 2) != 0;
-                Checkbox3.IsChecked = (ruleData.Location & 4) != 0;
+                CheckBoxDomain.IsChecked = (ruleData.Location & 1) != 0;
+                CheckBoxPrivate.IsChecked = (ruleData.Location & 2) != 0;
+                CheckBoxPublic.IsChecked = (ruleData.Location & 4) != 0;
             }
 
             // Direction
@@ -243,13 +243,13 @@ namespace WindowsFirewallControl.Views {
             } else {
                 SpecificInterfaceTypes.IsChecked = true;
                 if (ruleData.InterfaceTypes.Contains("Lan")) {
-                    Checkbox4.IsChecked = true;
+                    CheckBoxLocalAreaNetwork.IsChecked = true;
                 }
                 if (ruleData.InterfaceTypes.Contains("RemoteAccess")) {
-                    Checkbox5.IsChecked = true;
+                    CheckBoxRemoteAccess.IsChecked = true;
                 }
                 if (ruleData.InterfaceTypes.Contains("Wireless")) {
-                    Checkbox6.IsChecked = true;
+                    CheckBoxWireless.IsChecked = true;
                 }
             }
 
@@ -562,19 +562,19 @@ namespace WindowsFirewallControl.Views {
         /// handlers below stop a click from unchecking the last profile.
         /// </summary>
         private void ComputeProfiles() {
-            if (Checkbox1.IsChecked == true && Checkbox2.IsChecked == true && Checkbox3.IsChecked == true) {
+            if (CheckBoxDomain.IsChecked == true && CheckBoxPrivate.IsChecked == true && CheckBoxPublic.IsChecked == true) {
                 m_ModifiedRule.Location = int.MaxValue;
-            } else if (Checkbox1.IsChecked == true && Checkbox2.IsChecked == true && Checkbox3.IsChecked == false) {
+            } else if (CheckBoxDomain.IsChecked == true && CheckBoxPrivate.IsChecked == true && CheckBoxPublic.IsChecked == false) {
                 m_ModifiedRule.Location = 3;
-            } else if (Checkbox1.IsChecked == true && Checkbox2.IsChecked == false && Checkbox3.IsChecked == true) {
+            } else if (CheckBoxDomain.IsChecked == true && CheckBoxPrivate.IsChecked == false && CheckBoxPublic.IsChecked == true) {
                 m_ModifiedRule.Location = 5;
-            } else if (Checkbox1.IsChecked == false && Checkbox2.IsChecked == true && Checkbox3.IsChecked == true) {
+            } else if (CheckBoxDomain.IsChecked == false && CheckBoxPrivate.IsChecked == true && CheckBoxPublic.IsChecked == true) {
                 m_ModifiedRule.Location = 6;
-            } else if (Checkbox1.IsChecked == true && Checkbox2.IsChecked == false && Checkbox3.IsChecked == false) {
+            } else if (CheckBoxDomain.IsChecked == true && CheckBoxPrivate.IsChecked == false && CheckBoxPublic.IsChecked == false) {
                 m_ModifiedRule.Location = 1;
-            } else if (Checkbox1.IsChecked == false && Checkbox2.IsChecked == true && Checkbox3.IsChecked == false) {
+            } else if (CheckBoxDomain.IsChecked == false && CheckBoxPrivate.IsChecked == true && CheckBoxPublic.IsChecked == false) {
                 m_ModifiedRule.Location = 2;
-            } else if (Checkbox1.IsChecked == false && Checkbox2.IsChecked == false && Checkbox3.IsChecked == true) {
+            } else if (CheckBoxDomain.IsChecked == false && CheckBoxPrivate.IsChecked == false && CheckBoxPublic.IsChecked == true) {
                 m_ModifiedRule.Location = 4;
             }
         }
@@ -587,19 +587,19 @@ namespace WindowsFirewallControl.Views {
             if (AllInterfaceTypes.IsChecked == true) {
                 m_ModifiedRule.InterfaceTypes = "All";
             } else {
-                if (Checkbox4.IsChecked == true && Checkbox5.IsChecked == true && Checkbox6.IsChecked == true) {
+                if (CheckBoxLocalAreaNetwork.IsChecked == true && CheckBoxRemoteAccess.IsChecked == true && CheckBoxWireless.IsChecked == true) {
                     m_ModifiedRule.InterfaceTypes = "Lan,Wireless,RemoteAccess";
-                } else if (Checkbox4.IsChecked == true && Checkbox5.IsChecked == true && Checkbox6.IsChecked == false) {
+                } else if (CheckBoxLocalAreaNetwork.IsChecked == true && CheckBoxRemoteAccess.IsChecked == true && CheckBoxWireless.IsChecked == false) {
                     m_ModifiedRule.InterfaceTypes = "Lan,RemoteAccess";
-                } else if (Checkbox4.IsChecked == true && Checkbox5.IsChecked == false && Checkbox6.IsChecked == true) {
+                } else if (CheckBoxLocalAreaNetwork.IsChecked == true && CheckBoxRemoteAccess.IsChecked == false && CheckBoxWireless.IsChecked == true) {
                     m_ModifiedRule.InterfaceTypes = "Lan,Wireless";
-                } else if (Checkbox4.IsChecked == false && Checkbox5.IsChecked == true && Checkbox6.IsChecked == true) {
+                } else if (CheckBoxLocalAreaNetwork.IsChecked == false && CheckBoxRemoteAccess.IsChecked == true && CheckBoxWireless.IsChecked == true) {
                     m_ModifiedRule.InterfaceTypes = "Wireless,RemoteAccess";
-                } else if (Checkbox4.IsChecked == true && Checkbox5.IsChecked == false && Checkbox6.IsChecked == false) {
+                } else if (CheckBoxLocalAreaNetwork.IsChecked == true && CheckBoxRemoteAccess.IsChecked == false && CheckBoxWireless.IsChecked == false) {
                     m_ModifiedRule.InterfaceTypes = "Lan";
-                } else if (Checkbox4.IsChecked == false && Checkbox5.IsChecked == true && Checkbox6.IsChecked == false) {
+                } else if (CheckBoxLocalAreaNetwork.IsChecked == false && CheckBoxRemoteAccess.IsChecked == true && CheckBoxWireless.IsChecked == false) {
                     m_ModifiedRule.InterfaceTypes = "RemoteAccess";
-                } else if (Checkbox4.IsChecked == false && Checkbox5.IsChecked == false && Checkbox6.IsChecked == true) {
+                } else if (CheckBoxLocalAreaNetwork.IsChecked == false && CheckBoxRemoteAccess.IsChecked == false && CheckBoxWireless.IsChecked == true) {
                     m_ModifiedRule.InterfaceTypes = "Wireless";
                 }
             }
@@ -715,19 +715,19 @@ namespace WindowsFirewallControl.Views {
         /// three profiles unchecked.
         /// </summary>
         private void Checkbox1PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e) {
-            if (Checkbox1.IsChecked == true && Checkbox2.IsChecked == false && Checkbox3.IsChecked == false) {
+            if (CheckBoxDomain.IsChecked == true && CheckBoxPrivate.IsChecked == false && CheckBoxPublic.IsChecked == false) {
                 e.Handled = true;
             }
         }
 
         private void Checkbox2PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e) {
-            if (Checkbox2.IsChecked == true && Checkbox1.IsChecked == false && Checkbox3.IsChecked == false) {
+            if (CheckBoxPrivate.IsChecked == true && CheckBoxDomain.IsChecked == false && CheckBoxPublic.IsChecked == false) {
                 e.Handled = true;
             }
         }
 
         private void Checkbox3PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e) {
-            if (Checkbox3.IsChecked == true && Checkbox1.IsChecked == false && Checkbox2.IsChecked == false) {
+            if (CheckBoxPublic.IsChecked == true && CheckBoxDomain.IsChecked == false && CheckBoxPrivate.IsChecked == false) {
                 e.Handled = true;
             }
         }

@@ -20,7 +20,7 @@ namespace WindowsFirewallControl.Views
             ProxyEnabledCheckBox.IsChecked = proxyData.IsProxyEnabled;
             AddressTextBox.Text = proxyData.Address;
             UsernameTextBox.Text = proxyData.Username;
-            PasswordBox1.Password = proxyData.Password;
+            ProxyPasswordBox.Password = proxyData.Password;
         }
 
         private void OkClick(object sender, RoutedEventArgs e)
@@ -28,7 +28,7 @@ namespace WindowsFirewallControl.Views
             m_ProxyData.IsProxyEnabled = ProxyEnabledCheckBox.IsChecked == true;
             m_ProxyData.Address = AddressTextBox.Text;
             m_ProxyData.Username = UsernameTextBox.Text;
-            m_ProxyData.Password = PasswordBox1.Password;
+            m_ProxyData.Password = ProxyPasswordBox.Password;
             Close();
         }
     }

@@ -91,49 +91,49 @@ namespace WindowsFirewallControl.Views
         {
             // Sets the default second line; a blank path shows the "784" text, but the allowed and
             // blocked cases below overwrite it with the raw path, even when empty.
-            Message2.Text = string.IsNullOrWhiteSpace(filePath) ? TranslationService.GetValue("784") : filePath; // N/A
+            DetailText.Text = string.IsNullOrWhiteSpace(filePath) ? TranslationService.GetValue("784") : filePath; // N/A
 
             switch (resultType)
             {
                 case ResultType.RuleAllowed:
-                    Message1.Text = $"{TranslationService.GetValue("012")} :"; // Application allowed
-                    Message2.Text = filePath;
+                    MessageText.Text = $"{TranslationService.GetValue("012")} :"; // Application allowed
+                    DetailText.Text = filePath;
                     break;
                 case ResultType.RuleBlocked:
-                    Message1.Text = $"{TranslationService.GetValue("013")} :"; // Application blocked
-                    Message2.Text = filePath;
+                    MessageText.Text = $"{TranslationService.GetValue("013")} :"; // Application blocked
+                    DetailText.Text = filePath;
                     break;
                 case ResultType.PolicyCompleteImported:
-                    Message1.Text = $"{TranslationService.GetValue("016")} :"; // Policy imported
+                    MessageText.Text = $"{TranslationService.GetValue("016")} :"; // Policy imported
                     break;
                 case ResultType.PolicyCompleteExported:
-                    Message1.Text = $"{TranslationService.GetValue("017")} :"; // Policy exported
+                    MessageText.Text = $"{TranslationService.GetValue("017")} :"; // Policy exported
                     break;
                 case ResultType.PolicyPartialImported:
-                    Message1.Text = $"{TranslationService.GetValue("022")} :"; // Partial policy imported
+                    MessageText.Text = $"{TranslationService.GetValue("022")} :"; // Partial policy imported
                     break;
                 case ResultType.PolicyPartialExported:
-                    Message1.Text = $"{TranslationService.GetValue("023")} :"; // Partial policy exported
+                    MessageText.Text = $"{TranslationService.GetValue("023")} :"; // Partial policy exported
                     break;
                 case ResultType.PolicyImportFailed:
-                    Message1.Text = $"{TranslationService.GetValue("024")} :"; // Partial policy import error
+                    MessageText.Text = $"{TranslationService.GetValue("024")} :"; // Partial policy import error
                     break;
                 case ResultType.PolicyExportFailed:
-                    Message1.Text = $"{TranslationService.GetValue("025")} :"; // Partial policy export error
+                    MessageText.Text = $"{TranslationService.GetValue("025")} :"; // Partial policy export error
                     break;
                 case ResultType.PolicyRestored:
-                    Message1.Text = TranslationService.GetValue("018"); // Policy restored 
-                    Message2.Text = DateTime.Now.ToString(CultureInfo.InvariantCulture);
+                    MessageText.Text = TranslationService.GetValue("018"); // Policy restored 
+                    DetailText.Text = DateTime.Now.ToString(CultureInfo.InvariantCulture);
                     break;
                 case ResultType.PolicyError:
-                    Message1.Text = TranslationService.GetValue("422"); // Policy error 
+                    MessageText.Text = TranslationService.GetValue("422"); // Policy error 
                     break;
                 case ResultType.RecommendedRules:
-                    Message1.Text = TranslationService.GetValue("418"); // Recommended rules imported
-                    Message2.Text = TranslationService.GetValue("419");
+                    MessageText.Text = TranslationService.GetValue("418"); // Recommended rules imported
+                    DetailText.Text = TranslationService.GetValue("419");
                     break;
                 case ResultType.UserSettingsExported:
-                    Message1.Text = $"{TranslationService.GetValue("328")} :"; // User settings exported
+                    MessageText.Text = $"{TranslationService.GetValue("328")} :"; // User settings exported
                     break;
                 // An unlisted value leaves the first line unchanged from its previous text.
                 default:

@@ -18,13 +18,13 @@ namespace WindowsFirewallControl.Views
 
             InitializeComponent();
 
-            // When an error occurs, only Button2 stays visible, relabelled, and the message shows
+            // When an error occurs, only NoButton stays visible, relabelled, and the message shows
             // the exception text.
             if (updateConfig.HasError)
             {
-                Button3.Visibility = Visibility.Collapsed;
-                Button1.Visibility = Visibility.Collapsed;
-                Button2.Content = TranslationService.GetValue("003");
+                ChangeLogButton.Visibility = Visibility.Collapsed;
+                YesButton.Visibility = Visibility.Collapsed;
+                NoButton.Content = TranslationService.GetValue("003");
 
                 Message = String.Format("{0}\n\n{1}", TranslationService.GetValue("603"), updateConfig.Exception);
             }
@@ -36,9 +36,9 @@ namespace WindowsFirewallControl.Views
             }
             else
             {
-                Button3.Visibility = Visibility.Collapsed;
-                Button1.Visibility = Visibility.Collapsed;
-                Button2.Content = TranslationService.GetValue("003");
+                ChangeLogButton.Visibility = Visibility.Collapsed;
+                YesButton.Visibility = Visibility.Collapsed;
+                NoButton.Content = TranslationService.GetValue("003");
 
                 Message = TranslationService.GetValue("605");
             }
@@ -70,9 +70,9 @@ namespace WindowsFirewallControl.Views
         {
             if (e.Key == Key.Return)
             {
-                // Enter means Yes only while Button1 is shown. In the error and up-to-date cases
+                // Enter means Yes only while YesButton is shown. In the error and up-to-date cases
                 // it closes like No.
-                if (Button1.Visibility == Visibility.Visible)
+                if (YesButton.Visibility == Visibility.Visible)
                 {
                     YesClick(null, e);
                 }
