@@ -792,7 +792,7 @@ namespace WindowsFirewallControl.ViewModels
             var worker = new BackgroundWorker();
 
             // Do work.
-            worker.DoWork += (s1, args1) =>
+            worker.DoWork += (s, args) =>
             {
                 foreach (var rule in SelectedItems)
                 {
@@ -807,7 +807,7 @@ namespace WindowsFirewallControl.ViewModels
             };
 
             // Reloading the groups afterwards lets a newly used group name appear in the list.
-            worker.RunWorkerCompleted += (s1, args1) =>
+            worker.RunWorkerCompleted += (s, args) =>
             {
                 CanQuery = true;
                 IsLoadingAnimation = false;
@@ -1021,7 +1021,7 @@ namespace WindowsFirewallControl.ViewModels
             // themselves until the refresh replaces them.
             var rulesToDuplicate = SelectedItems.Where(x => !x.IsReadOnly).ToList();
             var worker = new BackgroundWorker();
-            worker.DoWork += (s1, args1) =>
+            worker.DoWork += (s, args) =>
             {
                 foreach (var rule in rulesToDuplicate)
                 {
@@ -1032,7 +1032,7 @@ namespace WindowsFirewallControl.ViewModels
             };
 
             // The reload brings the new copies into the list.
-            worker.RunWorkerCompleted += (s1, args1) => { Refresh(); };
+            worker.RunWorkerCompleted += (s, args) => { Refresh(); };
 
             // Run thread worker.
             worker.RunWorkerAsync();
@@ -1101,7 +1101,7 @@ namespace WindowsFirewallControl.ViewModels
             var localPort = string.Join(",", m_SelectedItems.Where(x => !string.IsNullOrEmpty(x.LocalPorts))
                 .Select(x => x.LocalPorts))
                 .Split(',').Distinct().OrderBy(x => x).ToArray();
-            Array.Sort(localPort, (x1, x2) => x1.Length != x2.Length ? x1.Length.CompareTo(x2.Length) : string.Compare(x1, x2));
+            Array.Sort(localPort, (a, b) => a.Length != b.Length ? a.Length.CompareTo(b.Length) : string.Compare(a, b));
             newRule.LocalPorts = m_SelectedItems.All(x => !string.IsNullOrEmpty(x.LocalPorts)) ? string.Join(",", localPort) : null;
 
             // Combine the remote address filters. A rule without them allows any address, and so
@@ -1120,7 +1120,7 @@ namespace WindowsFirewallControl.ViewModels
             var remotePort = string.Join(",", m_SelectedItems.Where(x => !string.IsNullOrEmpty(x.RemotePorts))
                 .Select(x => x.RemotePorts))
                 .Split(',').Distinct().OrderBy(x => x).ToArray();
-            Array.Sort(remotePort, (x1, x2) => x1.Length != x2.Length ? x1.Length.CompareTo(x2.Length) : string.Compare(x1, x2));
+            Array.Sort(remotePort, (a, b) => a.Length != b.Length ? a.Length.CompareTo(b.Length) : string.Compare(a, b));
             newRule.RemotePorts = m_SelectedItems.All(x => !string.IsNullOrEmpty(x.RemotePorts)) ? string.Join(",", remotePort) : null;
             Manager.Instance.Response = false;
             Manager.Instance.ViewManager.OpenProperties(newRule, ViewPurpose.Merge);

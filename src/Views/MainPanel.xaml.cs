@@ -381,7 +381,7 @@ namespace WindowsFirewallControl.Views
                 if (ShowUpdateDialogResult(new UpdateConfig { IsNewVersion = true, Version = newVersion, Url = url }))
                 {
                     var worker = new System.ComponentModel.BackgroundWorker();
-                    worker.DoWork += (s1, args1) =>
+                    worker.DoWork += (s, args) =>
                     {
                         var desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
                         var fullName = Path.Combine(desktop, Path.GetFileName(url) ?? string.Empty);
@@ -398,9 +398,9 @@ namespace WindowsFirewallControl.Views
                             throw new InvalidDataException(string.Format("{0}: {1}", TranslationService.GetValue("803"), signed));
                         }
                     };
-                    worker.RunWorkerCompleted += (s1, args1) =>
+                    worker.RunWorkerCompleted += (s, args) =>
                     {
-                        if (args1.Error != null) ShowUpdateDialogResult(new UpdateConfig { HasError = true, Exception = args1.Error.Message });
+                        if (args.Error != null) ShowUpdateDialogResult(new UpdateConfig { HasError = true, Exception = args.Error.Message });
                     };
                     worker.RunWorkerAsync();
                 }
