@@ -177,31 +177,31 @@ namespace WindowsFirewallControl.Model
         {
             Location location = Location.All;
 
-            if (domainCheckBox.GetValueOrDefault() && domainCheckBox.HasValue && privateCheckBox.GetValueOrDefault() && privateCheckBox.HasValue && publicCheckBox.GetValueOrDefault() && publicCheckBox.HasValue)
+            if (domainCheckBox == true && privateCheckBox == true && publicCheckBox == true)
             {
                 location = Location.All;
             }
-            else if (domainCheckBox.GetValueOrDefault() && domainCheckBox.HasValue && !(privateCheckBox.GetValueOrDefault() && privateCheckBox.HasValue) && !(publicCheckBox.GetValueOrDefault() && publicCheckBox.HasValue))
+            else if (domainCheckBox == true && privateCheckBox != true && publicCheckBox != true)
             {
                 location = Location.Domain;
             }
-            else if (!(domainCheckBox.GetValueOrDefault() && domainCheckBox.HasValue) && (privateCheckBox.GetValueOrDefault() && privateCheckBox.HasValue) && !(publicCheckBox.GetValueOrDefault() && publicCheckBox.HasValue))
+            else if (domainCheckBox != true && privateCheckBox == true && publicCheckBox != true)
             {
                 location = Location.Private;
             }
-            else if (domainCheckBox.GetValueOrDefault() && domainCheckBox.HasValue && privateCheckBox.GetValueOrDefault() && privateCheckBox.HasValue && !(publicCheckBox.GetValueOrDefault() && publicCheckBox.HasValue))
+            else if (domainCheckBox == true && privateCheckBox == true && publicCheckBox != true)
             {
                 location = Location.DomainPrivate;
             }
-            else if (!(domainCheckBox.GetValueOrDefault() && domainCheckBox.HasValue) && !(privateCheckBox.GetValueOrDefault() && privateCheckBox.HasValue) && (publicCheckBox.GetValueOrDefault() && publicCheckBox.HasValue))
+            else if (domainCheckBox != true && privateCheckBox != true && publicCheckBox == true)
             {
                 location = Location.Public;
             }
-            else if (domainCheckBox.GetValueOrDefault() && domainCheckBox.HasValue && !(privateCheckBox.GetValueOrDefault() && privateCheckBox.HasValue) && (publicCheckBox.GetValueOrDefault() && publicCheckBox.HasValue))
+            else if (domainCheckBox == true && privateCheckBox != true && publicCheckBox == true)
             {
                 location = Location.DomainPublic;
             }
-            else if (!(domainCheckBox.GetValueOrDefault() && domainCheckBox.HasValue) && privateCheckBox.GetValueOrDefault() && privateCheckBox.HasValue && publicCheckBox.GetValueOrDefault() && publicCheckBox.HasValue)
+            else if (domainCheckBox != true && privateCheckBox == true && publicCheckBox == true)
             {
                 location = Location.PrivatePublic;
             }
